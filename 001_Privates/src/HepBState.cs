@@ -1,0 +1,28 @@
+using IxvaZa.Maths;
+using IxvaZa.Utility;
+using IxvaZa.Graphics;
+using IxvaZa.Map;
+using IxvaZa.Messaging;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using KiloWatt.Base;
+using KiloWatt.Base.Physics;
+using KiloWatt.Base.Physics.Models;
+using KiloWatt.Base.Physics.Objects;
+
+namespace Privates
+{
+    /// <summary>
+    /// Max sits in the middle. States after it have larger values, so a loop up to Max skips them.
+    /// </summary>
+    public enum HepBState
+    {
+        Exploring,
+        Hunting,
+        Dying,
+        Max,
+        Coughing,
+        Jumping,
+        Grabbing,
+    }
+}

@@ -1,0 +1,28 @@
+using IxvaZa.Entities;
+using IxvaZa.Graphics;
+using IxvaZa.Collision;
+using IxvaZa.Map;
+using IxvaZa.Core;
+using IxvaZa.Maths;
+using IxvaZa.AI.Tasks;
+
+using AGX;
+
+using Microsoft.Xna.Framework;
+using IxvaZa.Misc;
+using IxvaZa.Utility;
+
+
+namespace PrivatesDLL
+{
+    /// <summary>
+    /// An empty class with no members besides its constructor.
+    /// </summary>
+    public class Class1
+    {
+        public Class1()
+        {
+
+        }
+    }
+}

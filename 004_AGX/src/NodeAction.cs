@@ -1,0 +1,39 @@
+namespace AGX
+{
+	/// <summary>
+	/// The default is to move to the next node with no delay.
+	/// </summary>
+	public struct NodeActionData
+	{
+		public NodeActionData(NodeAction nodeAction)
+		{
+			this.NodeAction = nodeAction;
+			this.TargetNodeID = -1;
+			this.MillisecondsTillContinue = 0;
+		}
+
+		public float MillisecondsTillContinue;
+
+		public NodeAction NodeAction;
+
+		public int TargetNodeID;
+	}
+
+	/// <summary>
+	/// Continue honors MillisecondsTillContinue; ContinueNow moves on in the same update; Stay
+	/// repeats the node next update; Stop halts the script.
+	/// </summary>
+	public enum NodeAction
+	{
+		Continue,
+		ContinueNow,  
+		Stay,
+		Stop
+	}
+	
+	public enum ScriptState
+	{
+		Stopped,
+		Running
+	}	
+}
