@@ -1,0 +1,119 @@
+// Stand-in for XNA Framework 3.1: Rectangle.
+using System;
+using System.Globalization;
+
+namespace Microsoft.Xna.Framework
+{
+    [Serializable]
+    public struct Rectangle : IEquatable<Rectangle>
+    {
+        public int X;
+        public int Y;
+        public int Width;
+        public int Height;
+
+        public Rectangle(int x, int y, int width, int height)
+        {
+            X = x;
+            Y = y;
+            Width = width;
+            Height = height;
+        }
+
+        public static Rectangle Empty
+        {
+            get { return new Rectangle(); }
+        }
+
+        public int Left
+        {
+            get { return X; }
+        }
+
+        public int Right
+        {
+            get { return X + Width; }
+        }
+
+        public int Top
+        {
+            get { return Y; }
+        }
+
+        public int Bottom
+        {
+            get { return Y + Height; }
+        }
+
+        public Point Center
+        {
+            get { return new Point(X + Width / 2, Y + Height / 2); }
+        }
+
+        public void Inflate(int horizontalAmount, int verticalAmount)
+        {
+            X -= horizontalAmount;
+            Y -= verticalAmount;
+            Width += horizontalAmount * 2;
+            Height += verticalAmount * 2;
+        }
+
+        public void Offset(int offsetX, int offsetY)
+        {
+            X += offsetX;
+            Y += offsetY;
+        }
+
+        public bool Contains(int x, int y)
+        {
+            return X <= x && x < X + Width && Y <= y && y < Y + Height;
+        }
+
+        public bool Contains(Point value)
+        {
+            return Contains(value.X, value.Y);
+        }
+
+        public bool Contains(Rectangle value)
+        {
+            return X <= value.X && value.X + value.Width <= X + Width
+                && Y <= value.Y && value.Y + value.Height <= Y + Height;
+        }
+
+        public bool Intersects(Rectangle value)
+        {
+            return value.X < X + Width && X < value.X + value.Width
+                && value.Y < Y + Height && Y < value.Y + value.Height;
+        }
+
+        public bool Equals(Rectangle other)
+        {
+            return X == other.X && Y == other.Y && Width == other.Width && Height == other.Height;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Rectangle && Equals((Rectangle)obj);
+        }
+
+        public override int GetHashCode()
+        {
+            return X.GetHashCode() + Y.GetHashCode() + Width.GetHashCode() + Height.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.CurrentCulture, "{{X:{0} Y:{1} Width:{2} Height:{3}}}", X, Y, Width, Height);
+        }
+
+        public static bool operator ==(Rectangle a, Rectangle b)
+        {
+            return a.Equals(b);
+        }
+
+        public static bool operator !=(Rectangle a, Rectangle b)
+        {
+            return !a.Equals(b);
+        }
+    }
+}
