@@ -1,7 +1,0 @@
-// Stand-in for the KiloWatt library: placeholder until the stand-in's types land.
-namespace KiloWatt
-{
-    internal static class Placeholder
-    {
-    }
-}
