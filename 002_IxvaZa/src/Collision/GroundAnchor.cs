@@ -2,9 +2,8 @@ namespace IxvaZa.Collision
 {
     #region Using Statements
 
-    using System;
+    using global::System;
     using global::KiloWatt.Base.Physics;
-    using global::KiloWatt.Base.Physics.Primitives;
 
     using global::Microsoft.Xna.Framework;
     using IxvaZa.Entities;
@@ -302,7 +301,7 @@ namespace IxvaZa.Collision
             // The tilt's sign flips with facing, so the entity leans the same way against the
             // slope whichever way it faces. When the segment points toward negative X, the angle
             // is mirrored through π.
-            if (ConnectedEntity.Instance.Facing == FacingDirection.Right)
+            if (ConnectedEntity.Instance.Facing == IxvaZa.Graphics.Facing.Right)
             {
                 if (Right1.Y < Left1.Y)
                     ConnectedEntity.TargetGroundAngleZ = -(float)Math.Asin(OppDiff1.Length() / HypoDiff1.Length());

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using KiloWatt.Base.Physics;
 using Microsoft.Xna.Framework;
-using IxvaZa.Level;
-using IxvaZa.Level.Objects;
 using IxvaZa.Maths;
 
 namespace IxvaZa.Collision

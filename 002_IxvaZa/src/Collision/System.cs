@@ -3,8 +3,6 @@ using System.Security.Permissions;
 using KiloWatt.Base.Physics;
 using Microsoft.Xna.Framework;
 using IxvaZa.Entities;
-using IxvaZa.Level;
-using IxvaZa.Level.Objects;
 using IxvaZa.Maths;
 
 namespace IxvaZa.Collision

@@ -8,6 +8,18 @@ namespace IxvaZa.Control
     /// </summary>
     public class ControlSystem
     {
+        /// <summary>
+        /// Indexes of Manager.Systems by kind: the keyboard system is player 1's, system 0.
+        /// </summary>
+        public enum Type
+        {
+            KeyControlSystem = 0
+        }
+
+        /// <summary>
+        /// The system that steers the game, which cutscenes disable.
+        /// </summary>
+        public const Type GameControl = Type.KeyControlSystem;
 
         /// <summary>
         /// KeyDebounced remembers the key was down last frame, turning a held key into a single

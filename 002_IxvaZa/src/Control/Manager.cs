@@ -140,6 +140,14 @@ namespace IxvaZa.Control
         {
             return Manager.Get().Systems[nIndex];
         }
+        public static ControlSystem GetSystem(ControlSystems system)
+        {
+            return GetSystem((int)system);
+        }
+        public static ControlSystem GetSystem(ControlSystem.Type type)
+        {
+            return GetSystem((int)type);
+        }
         public static Manager Get()
         {
             return _system;

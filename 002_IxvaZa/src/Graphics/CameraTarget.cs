@@ -1,11 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using IxvaZa.Physics;
 using IxvaZa.Collision;
 using IxvaZa.Assets;
-using IxvaZa.Geometry;
-using IxvaZa.Game;
 using IxvaZa.Utility;
 
 namespace IxvaZa.Graphics

@@ -40,6 +40,53 @@ namespace IxvaZa.Graphics
 
         public Timer TimeSinceLetterbox = new Timer();
         public List<ParticleSystem> ParticleSystems = new List<ParticleSystem>();
+
+        /// <summary>
+        /// Index of each system in ParticleSystems, in the order Init adds them. Where callers
+        /// name one system two ways, both names have the same value: the antiviral rounds are
+        /// also the Fire that burns cancerous cells, and the floating cells are the Lifeforce a
+        /// burnt cell gives off.
+        /// </summary>
+        public enum ParticleTypes
+        {
+            ProjectileTrail = 0,
+            Explosion = 1,
+            BlasterHit = 2,
+            BlasterMuzzle = 3,
+            AntiViral_Fire = 4,
+            Fire = AntiViral_Fire,
+            AntiFungal = 5,
+            AntiBacterial = 6,
+            AntiViral_Hit = 7,
+            BacterialHit = 8,
+            FungalHit = 9,
+            ClammyBlood = 10,
+            Lifeforce = 11,
+            ImpactStar = 12,
+            HPVEyes = 13,
+            _2DSpark = 14,
+            CellCloud = 15,
+            Cough = 16,
+            HerpesPop = 17,
+            BacterialFalloff = 18,
+            Flames = 19,
+            VirusCloud = 20,
+            Flames2 = 21,
+            BacterialEnd = 22,
+            Gas = 23,
+            GonnoPuke = 24,
+            Smoke = 25,
+            SmokeTeleport = 26,
+            CoughSmoke = 27,
+            Teleporter = 28,
+            EndExplosionFire = 29,
+            EndExplosionSmoke = 30,
+            PukeSplat = 31,
+            AntiFungalSpray = 32,
+            HerpesSplat = 33,
+            GonnoPuke2 = 34,
+            GasSmoke = 35,
+        }
         public bool first = true;
         Vector3 lastEye = Vector3.One;
         Matrix lastView = Matrix.Identity;

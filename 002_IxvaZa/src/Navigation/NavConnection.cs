@@ -1,7 +1,6 @@
 namespace IxvaZa.Navigation
 {
     using System.Collections.Generic;
-    using KiloWatt.AStar;
 
     /// <summary>
     /// Directed link between two nav nodes, with matching A* arcs, and the stored path for Jump

@@ -4,7 +4,6 @@ using System.Linq;
 
 namespace IxvaZa.Navigation
 {
-    using KiloWatt.AStar;
     using Microsoft.Xna.Framework;
     using IxvaZa.Collision;
 

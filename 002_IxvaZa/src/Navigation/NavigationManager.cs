@@ -5,15 +5,14 @@ using System.Linq;
 namespace IxvaZa.Navigation
 {
     using System.IO;
-    using KiloWatt.AStar;
     using Microsoft.Xna.Framework.Graphics;
     using IxvaZa.Collision;
     using IxvaZa.Debug;
     using IxvaZa.Entities;
     using IxvaZa.Graphics;
     using IxvaZa.Map;
+    using Manager = IxvaZa.Map.Manager;
     using Microsoft.Xna.Framework;
-    using KiloWatt.Collision;
 
     /// <summary>
     /// One navigation graph per instance, with its own node list, node IDs and A* graph.

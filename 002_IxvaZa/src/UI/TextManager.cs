@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using IxvaZa.Core;
 using System.Diagnostics;
 
 namespace IxvaZa.UI

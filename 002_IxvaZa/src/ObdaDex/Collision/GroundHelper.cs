@@ -1,11 +1,8 @@
 #region
 
-using KiloWatt.Base;
 using Microsoft.Xna.Framework;
 using IxvaZa.Collision;
 using IxvaZa.Control;
-using IxvaZa.Level;
-using IxvaZa.Level.Objects;
 using IxvaZa.Maths;
 using IxvaZa.Utility;
 

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using IxvaZa.Entities;
-using KiloWatt.Collision;
 using System.IO;
 
 namespace ObdaDex.Map

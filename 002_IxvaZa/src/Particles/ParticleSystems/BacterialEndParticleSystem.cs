@@ -1,6 +1,5 @@
 namespace IxvaZa.Particles.ParticleSystems
 {
-    using KiloWatt.Base.Particles;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.Graphics;

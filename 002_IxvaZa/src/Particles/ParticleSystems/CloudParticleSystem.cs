@@ -12,6 +12,9 @@ namespace IxvaZa.Particles.ParticleSystems
 			: base(game, content)
 		{
             this.Tex = Tex;
+			// The base constructor applied the settings before Tex was stored, so they are
+			// applied again for the texture name.
+			InitializeSettings (settings);
 		}
 
         protected override void InitializeSettings (ParticleSettings settings)

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using KiloWatt.Base;
 using Microsoft.Xna.Framework;
 
 namespace IxvaZa.UI.Nodes

@@ -1,0 +1,10 @@
+namespace IxvaZa.Map
+{
+    /// <summary>
+    /// How a tile of a level scheme joins its neighbours (LevelSchemeTileInfo).
+    /// </summary>
+    public enum ConnectType
+    {
+        None
+    }
+}

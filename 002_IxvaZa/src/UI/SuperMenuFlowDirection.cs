@@ -1,0 +1,10 @@
+namespace IxvaZa.UI
+{
+    /// <summary>
+    /// The way SuperMenu stacks its items.
+    /// </summary>
+    public enum SuperMenuFlowDirection
+    {
+        Down,
+    }
+}
