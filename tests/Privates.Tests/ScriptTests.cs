@@ -58,13 +58,15 @@ namespace Privates.Tests
             Assert.Equal(2, waiting.Calls);
 
             script.Update();
-            Assert.Equal(1, script.NodeIndex);
+            Assert.Equal(2, script.NodeIndex);
             Assert.Equal(1, proceed.Calls);
 
-            for (int i = 0; i < 3 && script.ScriptState == ScriptState.Running; i++)
-            {
-                script.Update();
-            }
+            // Continue waits for the script's timer, which the timer manager advances each frame.
+            script.Update();
+            Assert.Equal(0, failing.Calls);
+            IxvaZa.Utility.TimerManager.Instance.Update(new Microsoft.Xna.Framework.GameTime(
+                System.TimeSpan.Zero, System.TimeSpan.Zero, System.TimeSpan.Zero, System.TimeSpan.FromMilliseconds(16)));
+            script.Update();
             Assert.Equal(ScriptState.Stopped, script.ScriptState);
             Assert.Equal(1, failing.Calls);
             Assert.Equal(0, never.Calls);
