@@ -10,6 +10,14 @@ namespace Privates
         AntiFungal,
         AntiViral,
         HPVEye,
-        Cough
+        Cough,
+        Herpes,
+        Yeast,
+        TelvetroBlaster,
+        Caulk,
+        Acid,
+        Bullet,
+        Normal,
+        None
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using IxvaZa.Input;
 using IxvaZa.Graphics;
 using IxvaZa.Utility;
 using IxvaZa.Maths;
@@ -9,7 +8,6 @@ using IxvaZa.Entities;
 using Microsoft.Xna.Framework.Graphics;
 using IxvaZa.Audio;
 using IxvaZa.Assets;
-using KiloWatt.Base.Collections;
 
 namespace Privates
 {

@@ -8,7 +8,6 @@ using IxvaZa.Entities;
 using IxvaZa.Collision;
 using IxvaZa.Utility;
 using IxvaZa.Graphics;
-using KiloWatt.Base.Mathematics;
 using KiloWatt.Base.Physics;
 using IxvaZa.Navigation;
 using IxvaZa.Audio;
@@ -330,9 +329,9 @@ namespace Privates
                         continue;
 
                 // Celestia Stimtulate Dialogue
-                if (Private.MaxBaddieDist(j, j.AmmoWeakType) < toolDistance / 2)
+                if (Private.MaxBaddieDist(j, (AmmoType)j.AmmoWeakType) < toolDistance / 2)
                 {
-                    if (Private.MaxBaddieDist(j, j.AmmoWeakType) > toolDistance / 3)
+                    if (Private.MaxBaddieDist(j, (AmmoType)j.AmmoWeakType) > toolDistance / 3)
                         CelestiaDistanceList.Add(new Dist(j, toolDistance));
                     continue;
                 }
@@ -1124,9 +1123,9 @@ namespace Privates
 
             // Scans every slot up to MaxParticles and relies on Active to skip unused ones.
             // Contact only counts while fully visible and not teleporting.
-            for (int i = 0; i < IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleSystemOrder.Smoke].settings.MaxParticles; i++)
+            for (int i = 0; i < IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Smoke].settings.MaxParticles; i++)
             {
-                var particle = IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleSystemOrder.Smoke].Get(i);
+                var particle = IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Smoke].Get(i);
 
                 if (particle.Active && !TeleportTimer.Running && Instance.Alpha >= 1)
                 {
@@ -1160,7 +1159,7 @@ namespace Privates
                         AIDirector.Instance.SetMusic(AGXNodes.Musics.Trippy, "Trippy", 1);
                         // The puff is switched off on contact, so each particle hurts the captain
                         // only once.
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleSystemOrder.Smoke].Disable(i);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Smoke].Disable(i);
                         // Hit(false) honours invincibility and drives the damage flash, but the
                         // Health reduction after it always applies.
                         Hit(false);

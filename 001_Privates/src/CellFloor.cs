@@ -10,7 +10,7 @@ using IxvaZa.Entities;
 using System.IO;
 using IxvaZa.Assets;
 using IxvaZa.Utility;
-using IxvaZa.Entities.Components;
+using Systems = IxvaZa.Graphics.Manager.ParticleTypes;
 
 namespace Privates
 {

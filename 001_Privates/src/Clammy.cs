@@ -9,7 +9,7 @@ using IxvaZa.Maths;
 using IxvaZa.Audio;
 
 using Microsoft.Xna.Framework.Graphics;
-using IxvaZa.Input;
+using ParticleSystems = IxvaZa.Graphics.Manager.ParticleTypes;
 
 namespace Privates
 {
@@ -679,7 +679,7 @@ namespace Privates
             Inst.DrawMulti = true;
 
             Clammy Clam = new Clammy(Inst);
-            Clam.AmmoWeakType = AmmoType.AntiBac;
+            Clam.AmmoWeakType = (int)AmmoType.AntiBac;
             Clam.CollisionEnabled = false;
             Clam.GamePlaneAngle = MathHelper.ToRadians(180);
 

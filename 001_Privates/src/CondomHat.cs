@@ -2,9 +2,7 @@ using IxvaZa.Entities;
 using IxvaZa.Graphics;
 using IxvaZa.Collision;
 using IxvaZa.Map;
-using IxvaZa.Core;
 using IxvaZa.Maths;
-using IxvaZa.AI.Tasks;
 
 using System;
 using Microsoft.Xna.Framework;

@@ -1,10 +1,6 @@
 using IxvaZa.Entities;
 using Microsoft.Xna.Framework;
 using IxvaZa.Maths;
-using IxvaZa.Videos;
-using IxvaZa.Sound;
-using IxvaZa.Editor;
-using IxvaZa.Editor.Windows;
 using IxvaZa.Graphics;
 
 namespace Privates

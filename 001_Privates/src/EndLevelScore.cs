@@ -2,30 +2,15 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
 
 using IxvaZa;
-using IxvaZa.Entity;
 using IxvaZa.Graphics;
 using IxvaZa.Assets;
 using IxvaZa.Audio;
 using IxvaZa.Utility;
 using IxvaZa.UI;
 
-using IxvaZa.BulletCowProps;
-using IxvaZa.BulletCowProps.Composition;
-
-using Privates.Utilities;
-using Privates.Network;
-using Privates.Network.Events;
-using Privates.Property;
-using Privates.Property.Movement;
-using Privates.Property.Targeting;
-using Privates.Property.Weapon;
-using Privates.Property.Melee;
-using Privates.Factories;
-using Privates.Quadrants;
 using Privates.Frontend;
 
 

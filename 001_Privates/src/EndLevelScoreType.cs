@@ -6,10 +6,6 @@ using AGX;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
-using KiloWatt.Base;
-using KiloWatt.Base.Physics;
-using KiloWatt.Base.Physics.Models;
-using KiloWatt.Base.Physics.Objects;
 
 namespace Privates
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using IxvaZa.Characters;
 using IxvaZa.Entities;
 using IxvaZa.Graphics;
 using IxvaZa.Audio;
@@ -10,7 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using IxvaZa.Map;
 using IxvaZa.Utility;
 using AGX;
-using IxvaZa.Lua;
 
 namespace Privates
 {

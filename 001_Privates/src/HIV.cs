@@ -7,21 +7,14 @@ using Microsoft.Xna.Framework.Audio;
 using IxvaZa.Graphics;
 using IxvaZa.Utility;
 using IxvaZa.Maths;
-using KiloWatt.Base.Physics;
 using IxvaZa.Navigation;
-using IxvaZa.GameSystem;
 using IxvaZa.Entities;
-using KiloWatt.Helpers;
-using IxvaZa.Events;
 using IxvaZa.Audio;
 using IxvaZa;
-using KiloWatt.Base;
-using PrivatesHelper;
 using IxvaZa.Allocation;
 
 namespace Privates
 {
-    public enum HIVState { IntroTaunt, RunningToPath, Chasing, StompPunch, FallOver, GettingUp, Waiting, Showboating };
     /// <summary>
     /// Boss that chases the captain and stomps soldiers in reach; only antiviral hits wear down its
     /// Life, and each knockdown raises Stage.
@@ -741,7 +734,7 @@ namespace Privates
             created.IsShootable = false;
 
             AInstance.name = "HIV";
-            created.AmmoWeakType = IxvaZa.GameSystem.AmmoType.AntiViral;
+            created.AmmoWeakType = (int)AmmoType.AntiViral;
 
             created.Facing = Facing.Right;
 
@@ -964,7 +957,7 @@ namespace Privates
             created.CollisionEnabled = false;
 
             created.Instance.PlayAnim("Idle");
-            created.AmmoWeakType = IxvaZa.GameSystem.AmmoType.None;
+            created.AmmoWeakType = (int)AmmoType.None;
             created.UseSlowPathSystem = true;
             created.IsShootable = false;
 

@@ -2,13 +2,8 @@ using IxvaZa.Maths;
 using IxvaZa.Utility;
 using IxvaZa.Graphics;
 using IxvaZa.Map;
-using IxvaZa.Messaging;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using KiloWatt.Base;
-using KiloWatt.Base.Physics;
-using KiloWatt.Base.Physics.Models;
-using KiloWatt.Base.Physics.Objects;
 
 
 namespace Privates

@@ -884,7 +884,7 @@ namespace Privates
 
             instance.name = "HPV";
 
-            bombardier.AmmoWeakType = AmmoType.Normal;
+            bombardier.AmmoWeakType = (int)AmmoType.Normal;
             bombardier.Facing = Facing.Left;
             bombardier.CollisionEnabled = false;
 

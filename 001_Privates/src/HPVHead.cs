@@ -1,9 +1,7 @@
 using System;
 using IxvaZa.Entities;
 using Microsoft.Xna.Framework;
-using IxvaZa.Extended;
 using IxvaZa.Maths;
-using IxvaZa.Videos;
 using Microsoft.Xna.Framework.Graphics;
 using IxvaZa.Graphics;
 

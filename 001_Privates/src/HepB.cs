@@ -10,7 +10,6 @@ using ObdaDex;
 using IxvaZa;
 using IxvaZa.Graphics;
 using IxvaZa.Map;
-using IxvaZa.Physics;
 using IxvaZa.Maths;
 using IxvaZa.Utility;
 using IxvaZa.Audio;

@@ -4,10 +4,6 @@ using IxvaZa.Graphics;
 using IxvaZa.Map;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using KiloWatt.Base;
-using KiloWatt.Base.Physics;
-using KiloWatt.Base.Physics.Models;
-using KiloWatt.Base.Physics.Objects;
 
 namespace Privates
 {

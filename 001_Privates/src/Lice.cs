@@ -8,7 +8,6 @@ using IxvaZa.Maths;
 using IxvaZa.Graphics;
 using IxvaZa.Map;
 using IxvaZa.Utility;
-using IxvaZa.Physics;
 using IxvaZa.Audio;
 using IxvaZa.Entities;
 using Microsoft.Xna.Framework.Audio;

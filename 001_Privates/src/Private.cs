@@ -196,7 +196,7 @@ namespace Privates
                     }
                     // Off the Captain's ground and no HIV active: it fights where it stands
                     // instead of idling.
-                    if (this.ConnectedStyleToCapByGround() == WalkingGameEntity.ConnectedStyle.Not && !this.HIV.Active)
+                    if (this.ConnectedStyleToCapByGround() == WalkingGameEntity.ConnectedStyle.Not && !HIV.Active)
                     {
                         this.PrivateState = Privates.PrivateState.EngageEnemy;
                     }
@@ -212,14 +212,14 @@ namespace Privates
                 }
                 // Joins the Captain's fire only when within its own IdealRange of him. Rank 0 has
                 // a range of 8, and each rank adds 2.
-                if (this.Captain.bStartFiring && (this.Captain.Position - (Vector2)this.Position).Length() <= (float)this.IdealRange && !this.NodeOverride && !this.HIV.Active)
+                if (this.Captain.bStartFiring && (this.Captain.Position - (Vector2)this.Position).Length() <= (float)this.IdealRange && !this.NodeOverride && !HIV.Active)
                 {
                     this.SetRun(0.0f);
                     this.PrivateState = Privates.PrivateState.EngageEnemy;
                 }
                 // With HIV active, arriving within 4 units on X of the target switches to
                 // engaging, unless the private is mid-path.
-                if (this.HIV.Active&&Math.Abs(GetTargetPos().X - this.Position.X) < 4.0f&&PrivateState != Privates.PrivateState.Pathing)
+                if (HIV.Active&&Math.Abs(GetTargetPos().X - this.Position.X) < 4.0f&&PrivateState != Privates.PrivateState.Pathing)
                 {
                     this.SetRun(0.0f);
                     this.PrivateState = Privates.PrivateState.EngageEnemy;

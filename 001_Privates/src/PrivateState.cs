@@ -8,6 +8,7 @@ namespace Privates
         FollowCaptain,
         RunningToPath,
         Pathing,
-        EngageEnemy
+        EngageEnemy,
+        Wait
     }
 }

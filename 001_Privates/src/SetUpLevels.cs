@@ -5,19 +5,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IxvaZa.Map;
-using IxvaZa.EasingS;
 using IxvaZa.Graphics;
 using IxvaZa.Particles;
-using IxvaZa.Gui;
-using IxvaZa.Gui.Controls;
-using IxvaZa.Graphics.PostProcess;
 using IxvaZa.Audio;
 using System.IO;
 using Privates;
 using AGX;
 using IxvaZa.Navigation;
 using IxvaZa.Entities;
-using IxvaZa.Gui.Controls.Menus;
 
 namespace Privates
 {
@@ -509,7 +504,7 @@ namespace Privates
                 water.Active = true;
 
                 // This loops over every node every frame while the water rises.
-                foreach (NavNode n in NavigationManager.Instance().NodeList)
+                foreach (NavNode n in NavigationManager.Instance(0).NodeList)
                 {
                     if (n.Position.Y < water.myPosition.Y)
                     {

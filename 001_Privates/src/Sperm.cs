@@ -1,6 +1,5 @@
 using IxvaZa.Entities;
 using IxvaZa.Graphics;
-using IxvaZa.Draw;
 using IxvaZa.Audio;
 
 using System.Collections.Generic;
@@ -12,13 +11,9 @@ using System;
 using IxvaZa.Maths;
 using IxvaZa.Utility;
 using System.Linq;
-using IxvaZa.Scripting;
 using Microsoft.Xna.Framework.Graphics;
 using ObdaDex;
-using IxvaZa.Factories;
-using ObdaDex.AI;
 using Microsoft.Xna.Framework.Content;
-using IxvaZa.Graphics.Sprites;
 
 
 
@@ -473,7 +468,7 @@ namespace Privates
             variable.CollisionEnabled = false;
             variable.Instance.PlayAnim("Swim");
             variable.Size = 0.3f + rand.Next(40)/100.0f;
-            variable.AmmoWeakType = AmmoType.Bullet;
+            variable.AmmoWeakType = (int)AmmoType.Bullet;
             variable.bDoAccurateCollision = false;
             variable.Life = PrivatesHelper.Tweakables.SpermHealth;
             return variable;

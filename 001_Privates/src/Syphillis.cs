@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using IxvaZa;
 using IxvaZa.Audio;
 using IxvaZa.Graphics;
-using IxvaZa.Exceptions;
 using IxvaZa.Utility;
-using IxvaZa.Effects;
 using IxvaZa.Maths;
 using KiloWatt.Base.Physics;
 using KiloWatt.Base.Animation;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Audio = IxvaZa.Audio;
 
 namespace Privates
 {

@@ -2,14 +2,9 @@ using IxvaZa.Maths;
 using IxvaZa.Utility;
 using IxvaZa.Graphics;
 using IxvaZa.Map;
-using IxvaZa.Messaging;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using AGX;
-using KiloWatt.Base;
-using KiloWatt.Base.Physics;
-using KiloWatt.Base.Physics.Models;
-using KiloWatt.Base.Physics.Objects;
 
 namespace Privates
 {
@@ -29,7 +24,8 @@ namespace Privates
         HIV,
         HPV,
         Gonno,
-        Max
+        Max,
+        NUM = Max
     }
 
     public enum ScannerStage
@@ -45,6 +41,7 @@ namespace Privates
         Disappear,
         Closed,
         EnemyTargeted,
-        NoData
+        NoData,
+        ScanIn
     }
 }

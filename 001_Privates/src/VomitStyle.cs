@@ -17,6 +17,7 @@ namespace Privates
         SplatFromAir,
         FromAir,
         Straight,
-        Delay
+        Delay,
+        None
     }
 }

@@ -1,14 +1,7 @@
 using IxvaZa;
-using KiloWatt.Actor;
-using KiloWatt.Anim;
-using KiloWatt.Util;
-using KiloWatt.Draw;
-using KiloWatt.Core;
 using System.Security;
-using KiloWatt.En;
 using IxvaZa.Graphics;
 using IxvaZa.Map;
-using IxvaZa.Sprites;
 using Microsoft.Xna.Framework;
 namespace Privates
 {

@@ -11,11 +11,7 @@ using System.IO;
 using IxvaZa.Maths;
 using IxvaZa.Utility;
 
-using KiloWatt.Base;
-using KiloWatt.Base.Collision;
-using KiloWatt.Base.Utility;
 using ZcVector2 = IxvaZa.Maths.ZcVector2;
-using IxvaZa.Navigation.Exports;
 #endregion
 
 namespace Privates
@@ -35,6 +31,8 @@ namespace Privates
             Left,
             Right,
             Not,
+            Any = This,
+            None = This,
         }
 
         public float ScriptedWalkSpeed = 0.1f;

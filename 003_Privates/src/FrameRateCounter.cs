@@ -3,8 +3,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
-using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Input;
 #if XBOX360
 using Microsoft.Xna.Framework.GamerServices;

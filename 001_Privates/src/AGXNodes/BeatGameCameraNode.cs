@@ -31,6 +31,7 @@ namespace Privates.AGXNodes
         LightsOut,                 //!< Lights go out (level 5)
         Credits,                   //!< Show credits (level 5 victory)
         SwitchTextures,             //!< Switch to the egg textures.
+        ExplosionStart = Explosion, //!< Starts the explosion sequence
     }
 
 
@@ -49,6 +50,7 @@ namespace Privates.AGXNodes
         HepB,                          //!< Optionally used to spawn dead HepBs in between levels
         Syphillis,                     //!< Optionally used to spawn dead Syphils in between levels
         Gonnorea,                      //!< Optionally used to spawn dead Gonnoreas in between levels
+        All,                           //!< Used by the purge node for every type
     }
 
 

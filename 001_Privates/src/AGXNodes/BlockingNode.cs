@@ -105,7 +105,7 @@ namespace Privates.AGXNodes
                 AGXManager.Instance.CanSkip = false;
             }
 
-            // Both branches stall the script here.
+            // Both branches move the script on.
             return new NodeActionData(NodeAction.Stall);
         }
     }

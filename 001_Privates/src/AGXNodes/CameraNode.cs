@@ -1,10 +1,8 @@
 using IxvaZa.Graphics;
 using Microsoft.Xna.Framework;
 using IxvaZa.Assets;
-using IxvaZa.Input;
 using AGX;
 using System.Xml;
-using KiloWatt;
 
 namespace Privates.AGXNodes
 {

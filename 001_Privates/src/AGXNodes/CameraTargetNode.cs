@@ -1,7 +1,6 @@
 using AGX;
 using IxvaZa.Graphics;
 using IxvaZa.Entities;
-using Privates.Gameplay;
 using System.Xml;
 namespace Privates.AGXNodes
 {

@@ -4,8 +4,6 @@ using Microsoft.Xna.Framework;
 
 using AGX;
 
-using Privates.NetworkEvents;
-using Privates.Property;
 
 namespace Privates.AGXNodes
 {

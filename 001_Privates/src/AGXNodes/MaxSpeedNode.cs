@@ -1,5 +1,4 @@
 using AGX;
-using KiloWatt;
 using System;
 using System.Xml;
 using IxvaZa;

@@ -1,9 +1,7 @@
 using System.Linq;
 using AGX;
 using System.Xml;
-using ObdaDex.Entities;
 using IxvaZa.Map;
-using KiloWatt.Base.Physics;
 using ObdaDex;
 using Microsoft.Xna.Framework;
 using IxvaZa.Graphics;

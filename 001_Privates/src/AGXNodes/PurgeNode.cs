@@ -6,13 +6,10 @@ using Microsoft.Xna.Framework.Input;
 using IxvaZa.Map;
 using AGX;
 using System.Collections.Generic;
-using KiloWatt;
 using System.Xml;
 using IxvaZa;
-using IxvaZa.Animations;
 
 using IxvaZa.Utility;
-using IxvaZa.Graphics.Effects.Particles;
 namespace Privates.AGXNodes
 {
     /// <summary>

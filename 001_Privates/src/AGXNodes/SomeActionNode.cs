@@ -1,8 +1,6 @@
 using AGX;
 using System.Xml;
-using ObdaDex.Entities;
 using IxvaZa.Map;
-using KiloWatt.Base.Physics;
 using ObdaDex;
 using Microsoft.Xna.Framework;
 using IxvaZa.Graphics;
@@ -62,7 +60,7 @@ namespace Privates.AGXNodes
             {
                 return new NodeActionData(NodeAction.EndProcessing);
             }
-            return new NodeActionData(NodeAction.Continue);
+            return new NodeActionData(NodeAction.Stay);
         }
 
 

@@ -3,7 +3,6 @@ using IxvaZa.Entities;
 using IxvaZa.Graphics;
 using IxvaZa.Collision;
 using IxvaZa.Map;
-using IxvaZa.Core;
 using IxvaZa.Maths;
 using IxvaZa.Utility;
 
@@ -200,7 +199,7 @@ namespace Privates.AGXNodes
 
                     if (!(c is Gonno))
                     {
-                        Manager.Instance.AddObject(c);
+                        IxvaZa.Map.Manager.Instance.AddObject(c);
                     }
                 }
 
@@ -331,7 +330,7 @@ namespace Privates.AGXNodes
                     break;
                 case SpawnType.Syphillis:
                     entity = Syphillis.Create();
-                    (entity as Syphillis).State = SyphillisState.Hunting;
+                    (entity as Syphillis).State = Syphillis.SyphillisState.Hunting;
                     bPlaceOnFloor = true;
                     break;
                 case SpawnType.HepB:
@@ -509,7 +508,7 @@ namespace Privates.AGXNodes
 
                     if (!(c is Gonno))
                     {
-                        Manager.Instance.ObjectList.Add(c);
+                        IxvaZa.Map.Manager.Instance.ObjectList.Add(c);
                     }
                 }
 
@@ -533,7 +532,7 @@ namespace Privates.AGXNodes
                 foreach (BaseGameEntity b in Remove)
                 {
                     this.Spawned.Remove(b);
-                    Manager.Instance.Remove(b);
+                    IxvaZa.Map.Manager.Instance.Remove(b);
                 }
                 Remove.Clear();
             }

@@ -3,7 +3,6 @@ using Privates.Frontend;
 using IxvaZa.Assets;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using KiloWatt.Net.ORB;
 namespace Privates.AGXNodes
 {
     /// <summary>

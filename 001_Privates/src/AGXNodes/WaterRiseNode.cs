@@ -1,5 +1,4 @@
 using AGX;
-using Privates.Gameplay;
 
 namespace Privates.AGXNodes
 {

@@ -2,10 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using IxvaZa.Maths;
 using IxvaZa.Graphics;
-using KiloWatt.Base;
-using KiloWatt.Base.Physics;
-using KiloWatt.Base.Physics.Models;
-using KiloWatt.Base.Physics.Objects;
 
 namespace Privates.Frontend
 {

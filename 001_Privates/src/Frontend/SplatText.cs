@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using KiloWatt.Net.ORB;
 using IxvaZa.Utility;
 using IxvaZa.Entities;
 using IxvaZa.Graphics;
 using IxvaZa.Assets;
 using IxvaZa.Audio;
-using IxvaZa.Data;
 
 namespace Privates.Frontend
 {

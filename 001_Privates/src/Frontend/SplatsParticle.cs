@@ -1,7 +1,6 @@
 using IxvaZa.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using KiloWatt;
 using IxvaZa.Assets;
 namespace Privates.Frontend
 {

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using IxvaZa.Assets;
-using Microsoft.Xna.Framework.Graphics.PackedVector;
 using IxvaZa.Graphics;
 
 namespace Privates.Frontend

@@ -2,14 +2,11 @@ using IxvaZa.Entities;
 using IxvaZa.Graphics;
 using IxvaZa.Collision;
 using IxvaZa.Map;
-using IxvaZa.Core;
 using IxvaZa.Maths;
-using IxvaZa.AI.Tasks;
 
 using AGX;
 
 using Microsoft.Xna.Framework;
-using IxvaZa.Misc;
 using IxvaZa.Utility;
 
 

@@ -1,8 +1,6 @@
 using IxvaZa.Assets;
 using IxvaZa.Utility;
 using IxvaZa.Graphics;
-using IxvaZa.Interface;
-using IxvaZa.World;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

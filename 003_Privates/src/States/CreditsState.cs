@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Audio;
 using IxvaZa.Assets;
 using IxvaZa.UI;
 using IxvaZa.Graphics;
-using IxvaZa.Granny;
 using Privates.Frontend;
 using IxvaZa.Audio;
 

@@ -9,12 +9,6 @@ using IxvaZa.Control;
 using IxvaZa.Utility;
 using IxvaZa.Graphics;
 using IxvaZa.Assets;
-using IxvaZa.Sound;
-
-using BeatIt.Entities;
-using BeatIt.Collision;
-
-using KiloWattSharedMethods;
 
 namespace Privates.States
 {
@@ -33,7 +27,7 @@ namespace Privates.States
             // Leaves only once the shared title background reports that its sequence has finished.
             if (TitleBackground.Instance.Timer.FinishedTitleSequence)
                 return StateAction.Exit;
-            return StateAction.Continue;
+            return StateAction.Stay;
         }
 
         public override State OverrideGetNext()

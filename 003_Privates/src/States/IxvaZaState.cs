@@ -9,12 +9,6 @@ using IxvaZa.Control;
 using IxvaZa.Utility;
 using IxvaZa.Graphics;
 using IxvaZa.Assets;
-using IxvaZa.Sound;
-
-using BeatIt.Entities;
-using BeatIt.Collision;
-
-using KiloWattSharedMethods;
 
 namespace Privates.States
 {

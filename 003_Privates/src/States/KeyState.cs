@@ -1,10 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using IxvaZa.States;
 using IxvaZa.UI;
 using IxvaZa.Audio;
@@ -27,14 +25,14 @@ namespace Privates.States
 
         public override StateAction Enter(GameTime gameTime)
         {
-            KeyBindings[(int)KeyCategories.RunLeft] = SetUpLevels.KeyBindings[(int)KeyCategories.RunLeft];
-            KeyBindings[(int)KeyCategories.RunRight] = SetUpLevels.KeyBindings[(int)KeyCategories.RunRight];
-            KeyBindings[(int)KeyCategories.JumpForward] = SetUpLevels.KeyBindings[(int)KeyCategories.JumpForward];
-            KeyBindings[(int)KeyCategories.ChangeScannerSetting] = SetUpLevels.KeyBindings[(int)KeyCategories.ChangeScannerSetting];
-            KeyBindings[(int)KeyCategories.NextWeaponForward] = SetUpLevels.KeyBindings[(int)KeyCategories.NextWeaponForward];
-            KeyBindings[(int)KeyCategories.NextWeaponBackward] = SetUpLevels.KeyBindings[(int)KeyCategories.NextWeaponBackward];
-            KeyBindings[(int)KeyCategories.UpWeapon] = SetUpLevels.KeyBindings[(int)KeyCategories.UpWeapon];
-            KeyBindings[(int)KeyCategories.DownWeapon] = SetUpLevels.KeyBindings[(int)KeyCategories.DownWeapon];
+            KeyBindings[(int)KeyBindingAction.Left] = SetUpLevels.KeyBindings[(int)KeyBindingAction.Left];
+            KeyBindings[(int)KeyBindingAction.Right] = SetUpLevels.KeyBindings[(int)KeyBindingAction.Right];
+            KeyBindings[(int)KeyBindingAction.Jump] = SetUpLevels.KeyBindings[(int)KeyBindingAction.Jump];
+            KeyBindings[(int)KeyBindingAction.Scanner] = SetUpLevels.KeyBindings[(int)KeyBindingAction.Scanner];
+            KeyBindings[(int)KeyBindingAction.Blaster] = SetUpLevels.KeyBindings[(int)KeyBindingAction.Blaster];
+            KeyBindings[(int)KeyBindingAction.Bacterial] = SetUpLevels.KeyBindings[(int)KeyBindingAction.Bacterial];
+            KeyBindings[(int)KeyBindingAction.Viral] = SetUpLevels.KeyBindings[(int)KeyBindingAction.Viral];
+            KeyBindings[(int)KeyBindingAction.Fungal] = SetUpLevels.KeyBindings[(int)KeyBindingAction.Fungal];
 
             PrivatesGame.blurAmount = 1 + BlurTimer.Delta * 32.0f;
             PrivatesGame.SetBlurEffectParameters(1.0f / IxvaZa.Graphics.Manager.ScreenWidth,
@@ -70,28 +68,28 @@ namespace Privates.States
 
             MainMenu.DefaultFont = IxvaZa.Assets.Manager.Instance.GetFont("MainMenuFont6");
 
-            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Run Left", SetUpLevels.KeyBindings[(int)KeyCategories.RunLeft], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
+            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Run Left", SetUpLevels.KeyBindings[(int)KeyBindingAction.Left], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
                             Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.Black, 0));
 
-            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Run Right", SetUpLevels.KeyBindings[(int)KeyCategories.RunRight], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
+            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Run Right", SetUpLevels.KeyBindings[(int)KeyBindingAction.Right], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
                             Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.Black, 0));
 
-            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Jump", SetUpLevels.KeyBindings[(int)KeyCategories.JumpForward], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
+            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Jump", SetUpLevels.KeyBindings[(int)KeyBindingAction.Jump], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
                             Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.Black, 0));
 
-            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Scanner", SetUpLevels.KeyBindings[(int)KeyCategories.ChangeScannerSetting], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
+            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Scanner", SetUpLevels.KeyBindings[(int)KeyBindingAction.Scanner], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
                             Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.Black, 0));
             
-            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Blaster", SetUpLevels.KeyBindings[(int)KeyCategories.NextWeaponForward], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
+            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Blaster", SetUpLevels.KeyBindings[(int)KeyBindingAction.Blaster], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
                             Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.Black, 0));
 
-            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Anti-Bacterial", SetUpLevels.KeyBindings[(int)KeyCategories.NextWeaponBackward], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
+            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Anti-Bacterial", SetUpLevels.KeyBindings[(int)KeyBindingAction.Bacterial], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
                             Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.Black, 0));
 
-            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Anti-Viral", SetUpLevels.KeyBindings[(int)KeyCategories.UpWeapon], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
+            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Anti-Viral", SetUpLevels.KeyBindings[(int)KeyBindingAction.Viral], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
                             Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.Black, 0));
 
-            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Anti-Fungal", SetUpLevels.KeyBindings[(int)KeyCategories.DownWeapon], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
+            MainMenu.Add(new SuperMenuKeyOptionItem(MainMenu, "Anti-Fungal", SetUpLevels.KeyBindings[(int)KeyBindingAction.Fungal], new Microsoft.Xna.Framework.Graphics.Color(148, 17, 77),
                             Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.Black, 0));
             
 
@@ -117,14 +115,14 @@ namespace Privates.States
                 }
             }
 
-            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.Jump, SetUpLevels.KeyBindings[(int)KeyCategories.JumpForward]);
-            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.Left, SetUpLevels.KeyBindings[(int)KeyCategories.RunLeft]);
-            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.Right, SetUpLevels.KeyBindings[(int)KeyCategories.RunRight]);
-            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.Y, SetUpLevels.KeyBindings[(int)KeyCategories.ChangeScannerSetting]);
-            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.B, SetUpLevels.KeyBindings[(int)KeyCategories.UpWeapon]);
-            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.BumperLeft, SetUpLevels.KeyBindings[(int)KeyCategories.DownWeapon]);
-            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.A, SetUpLevels.KeyBindings[(int)KeyCategories.NextWeaponForward]);
-            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.BumperRight, SetUpLevels.KeyBindings[(int)KeyCategories.NextWeaponBackward]);
+            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.Jump, SetUpLevels.KeyBindings[(int)KeyBindingAction.Jump]);
+            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.Left, SetUpLevels.KeyBindings[(int)KeyBindingAction.Left]);
+            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.Right, SetUpLevels.KeyBindings[(int)KeyBindingAction.Right]);
+            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.Y, SetUpLevels.KeyBindings[(int)KeyBindingAction.Scanner]);
+            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.B, SetUpLevels.KeyBindings[(int)KeyBindingAction.Viral]);
+            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.BumperLeft, SetUpLevels.KeyBindings[(int)KeyBindingAction.Fungal]);
+            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.A, SetUpLevels.KeyBindings[(int)KeyBindingAction.Blaster]);
+            IxvaZa.Control.Manager.Get().SetSystem(0, IxvaZa.Control.ControlSystemButtons.BumperRight, SetUpLevels.KeyBindings[(int)KeyBindingAction.Bacterial]);
         }
 
         public static void LoadKeys()
@@ -327,14 +325,14 @@ namespace Privates.States
 
         private void SetKeysToPrevious()
         {
-            SetUpLevels.KeyBindings[(int)KeyCategories.JumpForward] = KeyBindings[(int)KeyCategories.JumpForward];
-            SetUpLevels.KeyBindings[(int)KeyCategories.RunLeft] = KeyBindings[(int)KeyCategories.RunLeft];
-            SetUpLevels.KeyBindings[(int)KeyCategories.RunRight] = KeyBindings[(int)KeyCategories.RunRight];
-            SetUpLevels.KeyBindings[(int)KeyCategories.ChangeScannerSetting] = KeyBindings[(int)KeyCategories.ChangeScannerSetting];
-            SetUpLevels.KeyBindings[(int)KeyCategories.NextWeaponForward] = KeyBindings[(int)KeyCategories.NextWeaponForward];
-            SetUpLevels.KeyBindings[(int)KeyCategories.NextWeaponBackward] = KeyBindings[(int)KeyCategories.NextWeaponBackward];
-            SetUpLevels.KeyBindings[(int)KeyCategories.UpWeapon] = KeyBindings[(int)KeyCategories.UpWeapon];
-            SetUpLevels.KeyBindings[(int)KeyCategories.DownWeapon] = KeyBindings[(int)KeyCategories.DownWeapon];
+            SetUpLevels.KeyBindings[(int)KeyBindingAction.Jump] = KeyBindings[(int)KeyBindingAction.Jump];
+            SetUpLevels.KeyBindings[(int)KeyBindingAction.Left] = KeyBindings[(int)KeyBindingAction.Left];
+            SetUpLevels.KeyBindings[(int)KeyBindingAction.Right] = KeyBindings[(int)KeyBindingAction.Right];
+            SetUpLevels.KeyBindings[(int)KeyBindingAction.Scanner] = KeyBindings[(int)KeyBindingAction.Scanner];
+            SetUpLevels.KeyBindings[(int)KeyBindingAction.Blaster] = KeyBindings[(int)KeyBindingAction.Blaster];
+            SetUpLevels.KeyBindings[(int)KeyBindingAction.Bacterial] = KeyBindings[(int)KeyBindingAction.Bacterial];
+            SetUpLevels.KeyBindings[(int)KeyBindingAction.Viral] = KeyBindings[(int)KeyBindingAction.Viral];
+            SetUpLevels.KeyBindings[(int)KeyBindingAction.Fungal] = KeyBindings[(int)KeyBindingAction.Fungal];
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using PrivatesScripts;
 using Microsoft.Xna.Framework;
 using IxvaZa.States;
 using Microsoft.Xna.Framework.Graphics;
@@ -8,12 +7,8 @@ using IxvaZa.Graphics;
 using Microsoft.Xna.Framework.Input;
 using IxvaZa.Assets;
 using IxvaZa.UI;
-using IxvaZa.Levels;
-using IxvaZa.Input;
 using IxvaZa.Utility;
 using IxvaZa.Audio;
-using Privates.Utility;
-using Privates.Levels;
 
 namespace Privates.States
 {
