@@ -109,7 +109,8 @@ namespace Privates
 
         /// <summary>
         /// A testoptions.txt is a set saved by the options screen and not yet confirmed; it is tried
-        /// first. The main menu turns it into gameoptions.txt once the game has started with it.
+        /// first. The main menu's Present pass turns it into gameoptions.txt once the game has run
+        /// with it; with neither file the defaults stand.
         /// </summary>
         static void LoadOptions()
         {
@@ -183,6 +184,8 @@ namespace Privates
             SayNode.DoSubtitles = GameOptions.Subtitles;
 
             IxvaZa.Graphics.Manager.Instance.Init(this);
+            // The 3-D primitive batch: the captain hands it his lights from his first update on.
+            IxvaZa.Graphics.Manager.Instance.InitBackground(GraphicsDevice);
 
             // The bloom goes first, so the splats and the pause menu are drawn over it.
             Bloom = new BloomComponent(this);

@@ -11,10 +11,10 @@ namespace IxvaZa.States
         PreDraw = Enter,
         During,
         In = During,
-        RenderingTargets = During,
+        Present = During,
         Exit,
         Leaving = Exit,
         Exiting = Exit,
-        Present = Exit
+        RenderingTargets = Exit
     }
 }

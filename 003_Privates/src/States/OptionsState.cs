@@ -1,9 +1,7 @@
 using System;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using IxvaZa.States;
 using Microsoft.Xna.Framework.Graphics;
-using IxvaZa.Graphics;
 using Microsoft.Xna.Framework.Input;
 using IxvaZa.Assets;
 using IxvaZa.UI;
