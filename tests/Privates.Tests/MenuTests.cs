@@ -15,6 +15,11 @@ namespace Privates.Tests
     /// </summary>
     public class MenuTests
     {
+        public MenuTests()
+        {
+            Fresh.Engine();
+        }
+
         private static readonly SpriteFont Font = new ContentManager(null).Load<SpriteFont>("MainMenuFont5");
         private static readonly Color Purple = new Color(148, 17, 77);
 

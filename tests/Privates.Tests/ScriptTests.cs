@@ -10,6 +10,11 @@ namespace Privates.Tests
     /// </summary>
     public class ScriptTests
     {
+        public ScriptTests()
+        {
+            Fresh.Engine();
+        }
+
         /// <summary>
         /// Returns the given results in turn, then the last one for ever.
         /// </summary>
@@ -111,8 +116,6 @@ namespace Privates.Tests
         public void RunScriptStartsOnlyRegisteredScripts()
         {
             AGXManager manager = AGXManager.Instance;
-            AGXManager.ScriptMap.Clear();
-            manager.RunningScripts.Clear();
             Listener listener = new Listener();
             manager.TriggerListeners.Add(listener);
             try
@@ -135,8 +138,6 @@ namespace Privates.Tests
             finally
             {
                 manager.TriggerListeners.Remove(listener);
-                manager.RunningScripts.Clear();
-                AGXManager.ScriptMap.Clear();
             }
         }
 

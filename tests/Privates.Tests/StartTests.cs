@@ -39,7 +39,7 @@ namespace Privates.Tests
 
             // What a new process starts with: no input, the title sequence not yet run, no menu
             // music, the default keys (Program.Main), no level script running.
-            ConsoleInput.Reset();
+            Fresh.Engine();
             TitleBackground.Instance.Timer.TimerList.Clear();
             TitleBackground.Instance.Timer.FinishedTitleSequence = false;
             TitleBackground.Instance.Timer.bDoMusic = true;
@@ -49,8 +49,6 @@ namespace Privates.Tests
             new Keys[] { Keys.A, Keys.D, Keys.W, Keys.Space, Keys.D1, Keys.D2, Keys.D3, Keys.D4 }.CopyTo(SetUpLevels.KeyBindings, 0);
             SetUpLevels.Level = -1;
             PrivatesHelper.Captain = null;
-            AGX.AGXManager.Instance.RunningScripts.Clear();
-            AGX.AGXManager.Instance.ToAddRunningScripts.Clear();
         }
 
         public void Dispose()
