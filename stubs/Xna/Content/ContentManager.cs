@@ -137,7 +137,7 @@ namespace Microsoft.Xna.Framework.Content
             string meshName = assetName.Substring(assetName.LastIndexOfAny(new[] { '/', '\\' }) + 1);
             ModelMesh mesh = new ModelMesh(meshName, root, new BoundingSphere(Vector3.Zero, 0f), vertexBuffer,
                 indexBuffer, parts);
-            return new Model(new ModelBoneCollection(bones, root), new ModelMeshCollection(new[] { mesh }));
+            return new Model(new ModelBoneCollection(bones), new ModelMeshCollection(new[] { mesh }));
         }
     }
 }

@@ -48,10 +48,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public void End()
         {
         }
-
-        public void CommitChanges()
-        {
-        }
     }
 
     /// <summary>

@@ -16,7 +16,6 @@ namespace Microsoft.Xna.Framework.Graphics
                 new DisplayMode(1024, 768),
                 new DisplayMode(1280, 720),
             });
-            CurrentDisplayMode = new DisplayMode(1280, 720);
         }
 
         public static GraphicsAdapter DefaultAdapter
@@ -25,8 +24,6 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public DisplayModeCollection SupportedDisplayModes { get; private set; }
-
-        public DisplayMode CurrentDisplayMode { get; private set; }
     }
 
     public struct DisplayMode

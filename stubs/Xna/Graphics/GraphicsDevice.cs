@@ -71,10 +71,6 @@ namespace Microsoft.Xna.Framework.Graphics
         {
         }
 
-        public void DrawPrimitives(PrimitiveType primitiveType, int startVertex, int primitiveCount)
-        {
-        }
-
         public void DrawIndexedPrimitives(PrimitiveType primitiveType, int baseVertex, int minVertexIndex,
             int numVertices, int startIndex, int primitiveCount)
         {
@@ -82,11 +78,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void DrawUserPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset,
             int primitiveCount) where T : struct
-        {
-        }
-
-        public void DrawUserIndexedPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset,
-            int numVertices, short[] indexData, int indexOffset, int primitiveCount) where T : struct
         {
         }
     }

@@ -11,14 +11,11 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             Bones = bones;
             Meshes = meshes;
-            Root = bones[0];
         }
 
         public ModelBoneCollection Bones { get; private set; }
 
         public ModelMeshCollection Meshes { get; private set; }
-
-        public ModelBone Root { get; private set; }
 
         public object Tag { get; set; }
 
@@ -36,14 +33,6 @@ namespace Microsoft.Xna.Framework.Graphics
                     : bone.Transform * destinationBoneTransforms[bone.Parent.Index];
             }
         }
-
-        public void CopyBoneTransformsTo(Matrix[] destinationBoneTransforms)
-        {
-            for (int i = 0; i < Bones.Count; i++)
-            {
-                destinationBoneTransforms[i] = Bones[i].Transform;
-            }
-        }
     }
 
     public sealed class ModelBone
@@ -53,12 +42,7 @@ namespace Microsoft.Xna.Framework.Graphics
             Name = name;
             Index = index;
             Parent = parent;
-            Children = new ModelBoneCollection(new List<ModelBone>(), null);
             Transform = Matrix.Identity;
-            if (parent != null)
-            {
-                parent.Children.Add(this);
-            }
         }
 
         public string Name { get; private set; }
@@ -67,53 +51,14 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public ModelBone Parent { get; private set; }
 
-        public ModelBoneCollection Children { get; private set; }
-
         public Matrix Transform { get; set; }
     }
 
     public sealed class ModelBoneCollection : ReadOnlyCollection<ModelBone>
     {
-        private readonly ModelBone root;
-
-        /// <summary>
-        /// A model's bones (root given), or a bone's children (root null).
-        /// </summary>
-        internal ModelBoneCollection(IList<ModelBone> bones, ModelBone root)
+        internal ModelBoneCollection(IList<ModelBone> bones)
             : base(bones)
         {
-            this.root = root;
-        }
-
-        /// <summary>
-        /// A placeholder model has no real skeleton, so a model bone asked for by a name it lacks
-        /// comes into being as a child of the root. Among a bone's children an unknown name is
-        /// missing, as in 3.1.
-        /// </summary>
-        public ModelBone this[string boneName]
-        {
-            get
-            {
-                foreach (ModelBone bone in this)
-                {
-                    if (bone.Name == boneName)
-                    {
-                        return bone;
-                    }
-                }
-                if (root == null)
-                {
-                    throw new KeyNotFoundException(boneName);
-                }
-                ModelBone added = new ModelBone(boneName, Count, root);
-                Items.Add(added);
-                return added;
-            }
-        }
-
-        internal void Add(ModelBone bone)
-        {
-            Items.Add(bone);
         }
     }
 
@@ -176,21 +121,6 @@ namespace Microsoft.Xna.Framework.Graphics
         internal ModelMeshCollection(IList<ModelMesh> meshes)
             : base(meshes)
         {
-        }
-
-        public ModelMesh this[string meshName]
-        {
-            get
-            {
-                foreach (ModelMesh mesh in this)
-                {
-                    if (mesh.Name == meshName)
-                    {
-                        return mesh;
-                    }
-                }
-                throw new KeyNotFoundException(meshName);
-            }
         }
     }
 

@@ -11,7 +11,6 @@ namespace Microsoft.Xna.Framework.Graphics
             BlendFunction = BlendFunction.Add;
             CullMode = CullMode.CullCounterClockwiseFace;
             DepthBufferEnable = true;
-            DepthBufferWriteEnable = true;
             FillMode = FillMode.Solid;
         }
 
@@ -26,8 +25,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public CullMode CullMode { get; set; }
 
         public bool DepthBufferEnable { get; set; }
-
-        public bool DepthBufferWriteEnable { get; set; }
 
         public FillMode FillMode { get; set; }
 

@@ -7,14 +7,7 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         private const int CharacterWidth = 10;
 
-        internal SpriteFont()
-        {
-            LineSpacing = 20;
-        }
-
-        public int LineSpacing { get; set; }
-
-        public float Spacing { get; set; }
+        private const int LineSpacing = 20;
 
         /// <summary>
         /// The widest line's characters side by side, by one line spacing per line; lines end at
@@ -32,8 +25,7 @@ namespace Microsoft.Xna.Framework.Graphics
             {
                 widest = Math.Max(widest, line.Length);
             }
-            float width = widest * CharacterWidth + Math.Max(widest - 1, 0) * Spacing;
-            return new Vector2(width, lines.Length * LineSpacing);
+            return new Vector2(widest * CharacterWidth, lines.Length * LineSpacing);
         }
     }
 }

@@ -15,11 +15,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public float MaxDepth { get; set; }
 
-        public float AspectRatio
-        {
-            get { return Height == 0 ? 0f : (float)Width / Height; }
-        }
-
         public Vector3 Project(Vector3 source, Matrix projection, Matrix view, Matrix world)
         {
             Matrix matrix = world * view * projection;
