@@ -189,7 +189,7 @@ namespace PrivatesScripts
                 new MusicNode(Musics.Horror, 1));
             // The checkpoint follows the rise, so a restart keeps the water where it was.
             Add("Water_trigger",
-                new WaterRiseNode(0.03f),
+                new WaterRiseNode(0.015f),
                 new CheckpointNode(),
                 new SetInvisiBarrier(-635, 115),
                 new SayNode(Speaking.FirstAlivePrivate, "The water's rising! Get to high ground!"));
