@@ -17,7 +17,7 @@ namespace Privates
     /// </summary>
     public class HPV:BaseBaddieEntity
     {
-        public HPVState HPVState = HPVState.Moving;
+        public HPVState HPVState = HPVState.Sitting;
 
         public static Vector3 MinScale = new Vector3(1, 1, 1);
         public static Vector3 MaxScale = new Vector3(3, 3, 3);

@@ -1,13 +1,12 @@
 namespace IxvaZa.Graphics
 {
     /// <summary>
-    /// What the camera does each update; saved as an int with the camera state.
+    /// What the camera does each update; saved as an int with the camera state. The script nodes
+    /// call following the game "Game", a pan to a camera point "Preferred", and a pan of the
+    /// offset while following "GameCamPanOnly".
     /// </summary>
     public enum CameraMode
     {
-        Game,
-        Preferred,
-        GameCamPanOnly,
         Terminator,
         Browser,
         FreeCam,
@@ -17,5 +16,8 @@ namespace IxvaZa.Graphics
         MoveToPoint,
         MoveToPointAndFollow,
         Intro,
+        Game = FollowTarget,
+        Preferred = MoveToPoint,
+        GameCamPanOnly = MoveToPointAndFollow,
     }
 }
