@@ -2,113 +2,19 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Privates.States;
 using Xunit;
 
 namespace Privates.Tests
 {
     /// <summary>
-    /// The program as a user meets it: PrivatesGame runs frame by frame, keys come in through the
-    /// console, and the screen is the console line of the text drawn. Each test plays in a fresh
-    /// working folder that holds a copy of Content.
+    /// Start-up, the quick starts, the options and key files, Exit and the credits over a level.
     /// </summary>
-    public class StartTests : IDisposable
+    public class StartTests : Play
     {
         private const string MainMenu = "Play | Options | Exit";
-        private const string Down = "\u001b[B";
-        private const string Up = "\u001b[A";
-        private const string Right = "\u001b[C";
-        private const string Escape = "\u001b";
-
-        /// <summary>
-        /// The key that picks a menu item.
-        /// </summary>
-        private const string Confirm = "1";
-
-        private readonly string oldDirectory = Environment.CurrentDirectory;
-        private readonly string directory = Path.Combine(Path.GetTempPath(), "privates-start-" + Guid.NewGuid().ToString("N"));
-
-        public StartTests()
-        {
-            CopyDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content"), Path.Combine(directory, "Content"));
-            Environment.CurrentDirectory = directory;
-
-            // What a new process starts with: no input, the title sequence not yet run, no menu
-            // music, the default keys (Program.Main), no level script running.
-            Fresh.Engine();
-            TitleBackground.Instance.Timer.TimerList.Clear();
-            TitleBackground.Instance.Timer.FinishedTitleSequence = false;
-            TitleBackground.Instance.Timer.bDoMusic = true;
-            MainMenuState.MusicStartTimer.Reset();
-            MainMenuState.menu1 = null;
-            MainMenuState.menu3 = null;
-            new Keys[] { Keys.A, Keys.D, Keys.W, Keys.Space, Keys.D1, Keys.D2, Keys.D3, Keys.D4 }.CopyTo(SetUpLevels.KeyBindings, 0);
-            SetUpLevels.Level = -1;
-            PrivatesHelper.Captain = null;
-        }
-
-        public void Dispose()
-        {
-            Environment.CurrentDirectory = oldDirectory;
-            Directory.Delete(directory, true);
-        }
-
-        private static void CopyDirectory(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string folder in Directory.GetDirectories(from))
-                CopyDirectory(folder, Path.Combine(to, Path.GetFileName(folder)));
-        }
-
-        private static PrivatesGame Start(QuickStart quickStart)
-        {
-            PrivatesGame.QuickStart = quickStart;
-            return new PrivatesGame();
-        }
-
-        /// <summary>
-        /// Runs frames until the screen shows a line that starts with the text, for at most the
-        /// given seconds of game time.
-        /// </summary>
-        private static bool RunUntil(PrivatesGame game, string text, double seconds)
-        {
-            for (int frame = 0; frame < seconds * 60; frame++)
-            {
-                game.Tick();
-                if (ConsoleScreen.LastLine.StartsWith(text))
-                    return true;
-            }
-            return false;
-        }
-
-        private static void Run(PrivatesGame game, double seconds)
-        {
-            for (int frame = 0; frame < seconds * 60; frame++)
-                game.Tick();
-        }
-
-        /// <summary>
-        /// Types the keys and runs the frames they take (each is held 6 frames, then let go for
-        /// one), and half a second more.
-        /// </summary>
-        private static void Type(PrivatesGame game, string keys)
-        {
-            ConsoleInput.Feed(keys);
-            int count = keys.Replace(Down, "v").Replace(Up, "^").Replace(Right, ">").Length;
-            for (int frame = 0; frame < count * 7 + 30; frame++)
-                game.Tick();
-        }
-
-        private static string Times(string key, int count)
-        {
-            return string.Concat(Enumerable.Repeat(key, count));
-        }
 
         [Fact]
         public void StartUpPlaysTheTitleSequenceThenReachesTheMainMenu()

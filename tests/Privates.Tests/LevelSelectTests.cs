@@ -1,0 +1,96 @@
+using System.ComponentModel;
+using System.IO;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+namespace Privates.Tests
+{
+    /// <summary>
+    /// Level select over Content/leveldata.dat: a level opens when the one before it is finished,
+    /// and shows its high score. The menu's third and fourth places hold the fourth and third
+    /// maps, whose level indexes (and so high-score slots) are 3 and 2.
+    /// </summary>
+    public class LevelSelectTests : Play
+    {
+        /// <summary>
+        /// Starts in level select and waits until the menu takes keys: it shows the first level's
+        /// high score (or Back alone) and lets 100 ms pass.
+        /// </summary>
+        private static PrivatesGame StartLevelSelect(string screen)
+        {
+            PrivatesGame game = Start(QuickStart.StartLevelSelect);
+            Assert.True(RunUntil(game, screen, 2));
+            Run(game, 0.1);
+            return game;
+        }
+
+        /// <summary>
+        /// Writes Content/leveldata.dat: the first `open` places open, and the five high scores.
+        /// </summary>
+        private static void WriteLevelData(int open, params int[] highScores)
+        {
+            using (BinaryWriter writer = new BinaryWriter(File.Create("Content/leveldata.dat")))
+            {
+                for (int slot = 0; slot < 5; slot++)
+                {
+                    writer.Write(slot < open);
+                    writer.Write(highScores[slot]);
+                }
+            }
+        }
+
+        [Fact]
+        public void OnlyAnOpenLevelStartsAndItsHighScoreShows()
+        {
+            WriteLevelData(1, 1234567, 0, 0, 0, 0);
+            PrivatesGame game = StartLevelSelect("Back | hiscore: | 1,234,567");
+
+            Type(game, Down + Confirm);
+            Run(game, 1);
+            Assert.Equal("Back", ConsoleScreen.LastLine);
+            Assert.Equal(-1, SetUpLevels.Level);
+
+            Type(game, Up + Confirm);
+            Assert.True(RunUntil(game, () => SetUpLevels.Level == 0, 2));
+        }
+
+        [Fact]
+        public void TheThirdAndFourthPlacesShowAndPlayTheFourthAndThirdLevels()
+        {
+            WriteLevelData(5, 1000, 2000, 3000, 4000, 5000);
+            PrivatesGame game = StartLevelSelect("Back | hiscore: | 1,000");
+            foreach (string highScore in new[] { "2,000", "4,000", "3,000", "5,000" })
+            {
+                Type(game, Down);
+                Assert.StartsWith("Back | hiscore: | " + highScore, ConsoleScreen.LastLine);
+            }
+
+            Type(game, Up + Up + Confirm);
+            Assert.True(RunUntil(game, () => SetUpLevels.Level == 3, 2));
+        }
+
+        [Fact]
+        public void FinishingTheLevelAtAPlaceOpensTheNextPlaceAndTheHighScoreOnlyRises()
+        {
+            for (int place = 0; place < 4; place++)
+            {
+                NewProcess();
+                WriteLevelData(place + 1, 5000, 5000, 5000, 5000, 5000);
+                PrivatesGame game = StartLevelSelect("Back | hiscore: | 5,000");
+                Type(game, Times(Down, place) + Confirm);
+                Assert.True(RunUntil(game, () => PrivatesHelper.Captain != null, 2));
+
+                // What the level's end does once the tally is counted (LevelEndNode); the level
+                // then restarts the program in level select, and there is no Privates.exe here.
+                int score = place % 2 == 0 ? 4000 : 6000;
+                EndLevelScore.Instance.Score[0] = score;
+                SetUpLevels.bComplete = true;
+                Assert.IsType<Win32Exception>(Record.Exception(() => Run(game, 1)));
+
+                SetUpLevels.LoadLevelData();
+                Assert.True(SetUpLevels.LevelUnlocked[place + 1], "place " + place);
+                Assert.Equal(System.Math.Max(score, 5000), SetUpLevels.HighScore[SetUpLevels.Level]);
+            }
+        }
+    }
+}

@@ -1,0 +1,310 @@
+using System;
+using System.IO;
+using System.Linq;
+using AGX;
+using IxvaZa.Map;
+using IxvaZa.Maths;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using ObdaDex.Map;
+using Xunit;
+
+namespace Privates.Tests
+{
+    /// <summary>
+    /// The five shipped levels as the program plays them from `Privates.exe "Content/levels/..."`:
+    /// each loads from its map, its scripts take it to its end (LevelEndNode sets bComplete, and
+    /// the next level is unlocked), and a death goes back to the last checkpoint. Also the map
+    /// reader on a small map file. The level writes temp.blah and Content/leveldata.dat in the
+    /// working folder Play gives each test.
+    /// </summary>
+    public class LevelTests : Play
+    {
+        PrivatesGame game;
+
+        /// <summary>
+        /// Starts play on the map and enters the level, with the level's statics as a new process
+        /// has them: every level the program plays runs in a process of its own.
+        /// </summary>
+        void Enter(string map)
+        {
+            SetUpLevels.water = null;
+            SetUpLevels.HerpesList.Clear();
+            Egg.EggCount = 0;
+            AIDirector.Instance.CurrentAttackers.Clear();
+            AIDirector.Instance.CurrentNonSplineAttackers.Clear();
+            IxvaZa.Graphics.Manager.Instance.ParticleSystems.Clear();
+            game = StartOn(map);
+        }
+
+        void Run(int frames)
+        {
+            for (int i = 0; i < frames; i++)
+                game.Tick();
+        }
+
+        bool RunUntil(Func<bool> done, int maxFrames)
+        {
+            return RunUntil(game, done, maxFrames / 60.0);
+        }
+
+        /// <summary>
+        /// Whether the script runs or has been started this frame.
+        /// </summary>
+        static bool Running(string script)
+        {
+            return AGXManager.Instance.RunningScripts.Exists(s => s.Name == script)
+                || AGXManager.Instance.ToAddRunningScripts.Exists(s => s.Name == script);
+        }
+
+        /// <summary>
+        /// Every trigger box of the map runs a script the level has.
+        /// </summary>
+        static void AssertTriggersHaveScripts()
+        {
+            Assert.NotEmpty(Manager.Instance.TriggerBoxes);
+            foreach (TriggerBox box in Manager.Instance.TriggerBoxes)
+                Assert.True(AGXManager.ScriptMap.ContainsKey(box.ScriptName), box.ScriptName);
+        }
+
+        /// <summary>
+        /// Lifts the captain off the ground and drops him at x from just above y, into whatever
+        /// trigger box is there.
+        /// </summary>
+        static void DropCaptainAt(float x, float y)
+        {
+            Captain captain = Captain.Get();
+            captain.GroundAnchor.Anchored = false;
+            captain.GroundAnchor.ConnectedGround = null;
+            captain.Position = new ZcVector2(x, y);
+        }
+
+        [Fact]
+        public void TheFirstLevelEndsWhenItsHpvDies()
+        {
+            Enter("Untitled Map.zcl");
+            Assert.Equal(0, SetUpLevels.Level);
+            AssertTriggersHaveScripts();
+            Assert.True(RunUntil(() => !Running("Intro"), 1500));
+
+            DropCaptainAt(1068, -312);
+            HPV hpv = SetUpLevels.HPV;
+            // It leaves its seat once the arena's script has the camera on it.
+            Assert.True(RunUntil(() => hpv.IsShootable, 1500));
+            while (!hpv.Killed)
+                hpv.Shot(new Vector3(hpv.Position.X, hpv.Position.Y, 0), AmmoType.AntiViral);
+
+            Assert.True(RunUntil(() => SetUpLevels.bComplete, 2400));
+            Assert.True(SetUpLevels.LevelUnlocked[1]);
+            Assert.True(SetUpLevels.HighScore[0] >= 50000);
+            Assert.Equal(25, new FileInfo("Content/leveldata.dat").Length);
+        }
+
+        [Fact]
+        public void WalkingToTheExitEndsTheSecondLevel()
+        {
+            Enter("Untitled Map 2.zcl");
+            Assert.Equal(1, SetUpLevels.Level);
+            AssertTriggersHaveScripts();
+
+            ConsoleInput.Feed(new string('d', 700));
+            Assert.True(RunUntil(() => SetUpLevels.bComplete, 6000));
+            Assert.True(Captain.Get().Position.X > 390);
+            Assert.True(SetUpLevels.LevelUnlocked[2]);
+            Assert.True(SetUpLevels.HighScore[1] > 0);
+        }
+
+        [Fact]
+        public void TheThirdLevelEndsWhenGonnoDies()
+        {
+            Enter("Untitled Map 3.zcl");
+            Assert.Equal(2, SetUpLevels.Level);
+            AssertTriggersHaveScripts();
+            Assert.True(RunUntil(() => !Running("Intro"), 1500));
+
+            DropCaptainAt(290, -690);
+            Gonno gonno = SetUpLevels.Gonno;
+            // Gonno rises and swallows the squad.
+            Assert.True(RunUntil(() => gonno.AmbientCue != null, 1500));
+            Assert.Empty(PrivatesHelper.Privates);
+            while (!gonno.Killed)
+            {
+                gonno.Shot(new Vector3(gonno.Position.X, gonno.Position.Y, 0), AmmoType.AntiBac);
+                Run(7);
+            }
+
+            Assert.True(RunUntil(() => SetUpLevels.bComplete, 2400));
+            Assert.Equal(3, PrivatesHelper.Privates.Count);
+            Assert.True(SetUpLevels.LevelUnlocked[4]);
+        }
+
+        [Fact]
+        public void OutrunningTheHivAndTheWaterEndsTheFourthLevel()
+        {
+            Enter("Untitled Map 4.zcl");
+            Assert.Equal(3, SetUpLevels.Level);
+            AssertTriggersHaveScripts();
+
+            ConsoleInput.Feed(new string('d', 1000));
+            Assert.True(RunUntil(() => SetUpLevels.HIV.HIVState != HIVState.Waiting, 2000));
+            Assert.True(RunUntil(() => SetUpLevels.water.RiseSpeed > 0, 3000));
+            Assert.True(RunUntil(() => SetUpLevels.bComplete, 6000));
+            Assert.False(SetUpLevels.HIV.DoAttack);
+            Assert.Equal(0, SetUpLevels.water.RiseSpeed);
+            Assert.True(SetUpLevels.LevelUnlocked[3]);
+        }
+
+        [Fact]
+        public void TheLastLevelBlowsTheEggThenRunsTheCreditsAndEnds()
+        {
+            Enter("Untitled Map 5.zcl");
+            Assert.Equal(4, SetUpLevels.Level);
+            AssertTriggersHaveScripts();
+            // The map's enemies come in one a frame.
+            Run(10);
+            Assert.Equal(3, Egg.EggCount);
+
+            // Up to the bomb site, where the opening's barrier stops the captain.
+            ConsoleInput.Feed(new string('d', 300));
+            Assert.True(RunUntil(() => Running("plant_bomb"), 3000), "captain at " + Captain.Get().Position.X + ", egg at " + SetUpLevels.Egg.Position.X);
+            Assert.True(SetUpLevels.Egg.CurrentAttackDelta >= 1);
+            Assert.True(RunUntil(() => !Running("plant_bomb"), 2000));
+            Assert.True(SetUpLevels.levels.ExplosionTimer.Expired);
+
+            ConsoleInput.Reset();
+            // The blaster breaks the lice eggs; the last one runs Ending_scene.
+            foreach (Egg egg in Manager.Instance.ObjectList.OfType<Egg>().ToList())
+            {
+                while (!egg.Killed)
+                {
+                    egg.Shot(new Vector3(egg.Position.X, egg.Position.Y, 0), AmmoType.Blaster);
+                    Run(3);
+                }
+            }
+            Assert.Equal(0, Egg.EggCount);
+            Assert.True(RunUntil(() => Running("Ending_scene") && !SetUpLevels.DoneCredits, 600));
+            Run(60);
+            ConsoleInput.Feed("\u001b");
+            Assert.True(RunUntil(() => SetUpLevels.DoneCredits, 600));
+            Assert.True(RunUntil(() => SetUpLevels.bComplete, 2400));
+        }
+
+        [Fact]
+        public void ADeathGoesBackToTheCheckpoint()
+        {
+            Enter("Untitled Map 2.zcl");
+            Assert.True(RunUntil(() => !Running("Intro"), 1500));
+            Captain before = Captain.Get();
+            float checkpointX = before.Position.X;
+            int objects = Manager.Instance.ObjectList.Count;
+
+            ConsoleInput.Feed(new string('d', 30));
+            Run(200);
+            Assert.True(before.Position.X > checkpointX + 20, "walked from " + checkpointX + " to " + before.Position.X);
+            before.Unprotected = true;
+            before.Health = 0;
+            before.Hit(true);
+            Assert.True(RunUntil(() => before.DoneDeadMessage, 300));
+
+            ConsoleInput.Reset();
+            ConsoleInput.Feed("\n");
+            Assert.True(RunUntil(() => Captain.Get() != before, 30));
+            Run(10);
+            Assert.False(Captain.Get().Dead);
+            Assert.InRange(Captain.Get().Position.X, checkpointX - 2, checkpointX + 2);
+            Assert.Equal(objects, Manager.Instance.ObjectList.Count);
+        }
+
+        static byte[] SmallMap()
+        {
+            MemoryStream stream = new MemoryStream();
+            using (BinaryWriter writer = new BinaryWriter(stream))
+            {
+                writer.Write(0.5f);                 // light level
+                writer.Write(0f);                   // background alpha
+                writer.Write(5);                    // records
+                writer.Write("StartPoint");
+                writer.Write(0);
+                writer.Write(10f);
+                writer.Write(-4f);
+                writer.Write("TriggerBox");
+                writer.Write(20f);
+                writer.Write(30f);
+                writer.Write((int)TriggerType.Entry);
+                writer.Write((int)TriggerCount.Repeat);
+                writer.Write((int)TriggerCommand.Run);
+                writer.Write("LevelEnd");
+                writer.Write(true);
+                writer.Write(1);
+                writer.Write(100f);
+                writer.Write(-40f);
+                writer.Write("SpawnBox");
+                writer.Write(8f);
+                writer.Write(6f);
+                writer.Write("Ambush_box");
+                writer.Write(2);
+                writer.Write(50f);
+                writer.Write(-5f);
+                writer.Write("CameraPoint");
+                writer.Write(3);
+                writer.Write(1f);
+                writer.Write(-2f);
+                writer.Write(3f);
+                writer.Write(0f);
+                writer.Write(0f);
+                writer.Write(-1f);
+                writer.Write("Cam");
+                writer.Write("Spline");
+                writer.Write("Egg_spline");
+                writer.Write(0f);
+                writer.Write(false);
+                writer.Write(2);
+                writer.Write(0f);
+                writer.Write(-1f);
+                writer.Write(20f);
+                writer.Write(-1f);
+                writer.Write(4);
+                writer.Write(0f);
+                writer.Write(-1f);
+            }
+            return stream.ToArray();
+        }
+
+        static string WriteMap(byte[] bytes)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "privates-map-" + Guid.NewGuid().ToString("N") + ".zcl");
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        [Fact]
+        public void TheMapReaderTurnsRecordsIntoTheLevelsNamedThings()
+        {
+            // Level 3 has no generated background, which would need the game's content.
+            Manager.Instance.Level = 3;
+            Manager.Instance.LoadMap(WriteMap(SmallMap()));
+
+            Assert.Equal(0.5f, Manager.Instance.LightLevel);
+            Assert.Equal(new Vector2(10, 4), Manager.Instance.StartPos);
+            TriggerBox box = Assert.Single(Manager.Instance.TriggerBoxes);
+            Assert.Equal(new Vector4(100, 40, 20, 30), new Vector4(box.X, box.Y, box.Width, box.Height));
+            Assert.Equal(TriggerCount.Repeat, box.TriggerCount);
+            Assert.Equal("LevelEnd", box.ScriptName);
+            Assert.True(box.Enabled);
+            Assert.Equal(new Vector2(50, 5), new Vector2(Manager.Instance.SpawnBoxes["Ambush_box"].X, Manager.Instance.SpawnBoxes["Ambush_box"].Y));
+            Assert.Equal(new Vector3(1, 2, 3), IxvaZa.Graphics.Camera.Instance.CameraTargetMap["Cam"].Position);
+            Assert.Equal(new Vector3(20, 1, 0), Manager.Instance.Splines["Egg_spline"].GetPoint(1));
+        }
+
+        [Fact]
+        public void ACutShortMapIsRefused()
+        {
+            byte[] bytes = SmallMap();
+            byte[] cut = new byte[bytes.Length - 6];
+            Array.Copy(bytes, cut, cut.Length);
+
+            Manager.Instance.Level = 3;
+            Assert.Throws<EndOfStreamException>(() => Manager.Instance.LoadMap(WriteMap(cut)));
+        }
+    }
+}

@@ -1,0 +1,102 @@
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using AGX;
+using IxvaZa.Graphics;
+using IxvaZa.Maths;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Privates.Tests
+{
+    /// <summary>
+    /// Play on the second map, once the intro cutscene and its script are over: the captain's
+    /// moves and weapons, the scanner, and the pause menu.
+    /// </summary>
+    public class PlayTests : Play
+    {
+        private const string Space = " ";
+
+        private static PrivatesGame StartPlay()
+        {
+            PrivatesGame game = StartOn("Untitled Map 2.zcl");
+            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.StartsWith(":score") && AGXManager.Instance.RunningScripts.Count == 0, 20));
+            return game;
+        }
+
+        [Fact]
+        public void DRunsWJumpsAClickFiresAndTheNumberKeysSwitchWeapons()
+        {
+            PrivatesGame game = StartPlay();
+            Captain captain = Captain.Get();
+            float x = captain.Position.X;
+            Type(game, "ddddd");
+            Assert.True(captain.Position.X > x + 3);
+
+            float y = captain.Position.Y;
+            ConsoleInput.Feed("w");
+            Assert.True(RunUntil(game, () => captain.Position.Y > y + 3 && !captain.GroundAnchor.Anchored, 1));
+            Assert.True(RunUntil(game, () => captain.GroundAnchor.Anchored, 2));
+
+            // A click to the right of the captain, held, then let go.
+            ConsoleInput.Feed("\u001b[<0;70;10M");
+            Assert.True(RunUntil(game, () => captain.bStartFiring, 1));
+            ConsoleInput.Feed("\u001b[<0;70;10m");
+            Assert.True(RunUntil(game, () => !captain.bStartFiring, 1));
+
+            foreach (var key in new[] { ("2", AmmoType.AntiBac), ("3", AmmoType.AntiViral), ("4", AmmoType.AntiFungal), ("1", AmmoType.Blaster) })
+            {
+                Type(game, key.Item1);
+                Assert.Equal(key.Item2, captain.AmmoType);
+            }
+        }
+
+        [Fact]
+        public void SpaceScansTheEnemiesOnScreenAndEachOneBrowsedIsUnlocked()
+        {
+            PrivatesGame game = StartPlay();
+            // The sperm that swims at the start goes to the middle of the screen, and the map's
+            // hepatitis B, further on, beside it.
+            Vector3 middle = Camera.Instance.Position;
+            IxvaZa.Map.Manager.Instance.ObjectList.OfType<Sperm>().First().Position = new ZcVector2(middle.X, middle.Y);
+            IxvaZa.Map.Manager.Instance.ObjectList.OfType<HepB>().First().Position = new ZcVector2(middle.X + 15, middle.Y);
+
+            ConsoleInput.Feed(Space);
+            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.Contains("Name: |"), 2));
+            Assert.Contains("Name: | SPERM", ConsoleScreen.LastLine);
+            float clock = InGameScore.Instance.GameClock;
+            Assert.True(AttainmentManager.AttainmentList[(int)Attainments.Sperm].Unlocked);
+
+            // Its text shown, the scanner takes Left and Right.
+            Run(game, 1);
+            Type(game, Right);
+            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.Contains("Name: | HEPATITIS B"), 2));
+            Assert.Equal(clock, InGameScore.Instance.GameClock);
+            byte[] unlocked = new byte[(int)Attainments.Max];
+            unlocked[(int)Attainments.Sperm] = 1;
+            unlocked[(int)Attainments.HepB] = 1;
+            Assert.Equal(unlocked, File.ReadAllBytes("attainments.dat"));
+        }
+
+        [Fact]
+        public void EscapePausesContinueResumesAndExitGoesBackToLevelSelect()
+        {
+            PrivatesGame game = StartPlay();
+            Type(game, Escape);
+            Assert.EndsWith("| Continue | Exit", ConsoleScreen.LastLine);
+            float clock = InGameScore.Instance.GameClock;
+            Run(game, 1);
+            Assert.Equal(clock, InGameScore.Instance.GameClock);
+
+            Type(game, Confirm);
+            Assert.DoesNotContain("Continue", ConsoleScreen.LastLine);
+            Assert.True(InGameScore.Instance.GameClock > clock);
+
+            // Exit starts the program again with "levelselect"; there is no Privates.exe here.
+            Type(game, Escape + Down);
+            Assert.IsType<Win32Exception>(Record.Exception(() => Type(game, Confirm)));
+        }
+    }
+}
