@@ -11,13 +11,13 @@ namespace Privates
         AntiViral,
         HPVEye,
         Cough,
-        Herpes,
-        Yeast,
-        TelvetroBlaster,
         Caulk,
         Acid,
         Bullet,
         Normal,
-        None
+        None,
+        TelvetroBlaster = Blaster,
+        Herpes = AntiViral,
+        Yeast = AntiFungal
     }
 }

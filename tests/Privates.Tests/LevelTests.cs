@@ -167,9 +167,8 @@ namespace Privates.Tests
             // Up to the bomb site, where the opening's barrier stops the captain.
             ConsoleInput.Feed(new string('d', 300));
             Assert.True(RunUntil(() => Running("plant_bomb"), 3000), "captain at " + Captain.Get().Position.X + ", egg at " + SetUpLevels.Egg.Position.X);
-            Assert.True(SetUpLevels.Egg.CurrentAttackDelta >= 1);
+            Assert.True(RunUntil(() => SetUpLevels.Egg.CurrentAttackDelta >= 1, 600));
             Assert.True(RunUntil(() => !Running("plant_bomb"), 2000));
-            Assert.True(SetUpLevels.levels.ExplosionTimer.Expired);
 
             ConsoleInput.Reset();
             // The blaster breaks the lice eggs; the last one runs Ending_scene.

@@ -44,8 +44,8 @@ namespace IxvaZa.Graphics
         /// <summary>
         /// Index of each system in ParticleSystems, in the order Init adds them. Where callers
         /// name one system two ways, both names have the same value: the antiviral rounds are
-        /// also the Fire that burns cancerous cells, and the floating cells are the Lifeforce a
-        /// burnt cell gives off.
+        /// also the Fire that burns cancerous cells, the HPV's barrel fire is the Flames, and the
+        /// floating cells are the Lifeforce a burnt cell gives off.
         /// </summary>
         public enum ParticleTypes
         {
@@ -53,8 +53,7 @@ namespace IxvaZa.Graphics
             Explosion = 1,
             BlasterHit = 2,
             BlasterMuzzle = 3,
-            AntiViral_Fire = 4,
-            Fire = AntiViral_Fire,
+            Fire = 4,
             AntiFungal = 5,
             AntiBacterial = 6,
             AntiViral_Hit = 7,
@@ -70,6 +69,7 @@ namespace IxvaZa.Graphics
             HerpesPop = 17,
             BacterialFalloff = 18,
             Flames = 19,
+            AntiViral_Fire = Flames,
             VirusCloud = 20,
             Flames2 = 21,
             BacterialEnd = 22,

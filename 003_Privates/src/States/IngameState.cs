@@ -778,7 +778,7 @@ namespace Privates.States
         {
             if (soldier.bStartFiring == false)
                 return;
-            if (soldier.AmmoType != AmmoType.AntiViral)
+            if (soldier.AmmoType != AmmoType.AntiBac)
                 return;
 
             foreach (Vector3 vDir in soldier.AntiViralPoints)
@@ -956,7 +956,7 @@ namespace Privates.States
         {
             int iEmiiter = 0;
 
-            if (AmmoType == AmmoType.AntiViral)
+            if (AmmoType == AmmoType.AntiBac)
                 return;
 
             if (AmmoType == AmmoType.TelvetroBlaster)
