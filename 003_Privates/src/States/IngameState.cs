@@ -771,7 +771,7 @@ namespace Privates.States
         }
 
         /// <summary>
-        /// Antiviral shots are a set of points, not particles. Every shootable entity whose X/Y
+        /// The anti-bacterial beam's shots are a set of points, not particles. Every shootable entity whose X/Y
         /// bounds contain a point is hit, so one point can hit several overlapping entities.
         /// </summary>
         public void DoAntiViralCollision(GameTime time, BaseSoldier soldier)
@@ -948,7 +948,7 @@ namespace Privates.States
             }
         }
         /// <summary>
-        /// Each listed ammo type maps to its own particle system index. Antiviral and blaster
+        /// Each listed ammo type maps to its own particle system index. The beam and the blaster
         /// return here because they are resolved by point checks elsewhere, not as flying
         /// particles.
         /// </summary>
