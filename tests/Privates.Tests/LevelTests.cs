@@ -95,8 +95,8 @@ namespace Privates.Tests
                 hpv.Shot(new Vector3(hpv.Position.X, hpv.Position.Y, 0), AmmoType.AntiViral);
 
             Assert.True(RunUntil(() => SetUpLevels.bComplete, 2400));
-            Assert.True(SetUpLevels.LevelUnlocked[1]);
-            Assert.True(SetUpLevels.HighScore[0] >= 50000);
+            Assert.True(SetUpLevels.LevelUnlocked[1], "unlock");
+            Assert.True(SetUpLevels.HighScore[0] >= 50000, "score " + SetUpLevels.HighScore[0] + " clock " + InGameScore.Instance.GameClock);
             Assert.Equal(25, new FileInfo("Content/leveldata.dat").Length);
         }
 
