@@ -197,6 +197,8 @@ namespace Privates
 
             if (QuickStart == QuickStart.StartInGame)
             {
+                // The level's end saves the progress over the file, so it is read first.
+                SetUpLevels.LoadLevelData();
                 States.AddState(new IngameState(this, Map));
             }
             else if (QuickStart == QuickStart.StartMainMenu || QuickStart == QuickStart.StartLevelSelect)

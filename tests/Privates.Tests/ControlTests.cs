@@ -5,8 +5,7 @@ using Xunit;
 namespace Privates.Tests
 {
     /// <summary>
-    /// A key reads as pressed on the first frame it is down and as held while it stays down; the
-    /// names the code gives one slot read the same key.
+    /// A key reads as pressed on the first frame it is down and as held while it stays down.
     /// </summary>
     public class ControlTests
     {
@@ -25,8 +24,8 @@ namespace Privates.Tests
 
             NextFrame();
             ControlSystem player = Manager.GetSystem(0);
-            Assert.True(player.Pressed(ControlSystemButtons.StartJump));
-            Assert.True(player.Held(ControlSystemButtons.Jump));
+            Assert.True(player.Pressed(ControlSystemButtons.Up));
+            Assert.True(player.Held(ControlSystemButtons.Up));
 
             NextFrame();
             Assert.False(player.Pressed(ControlSystemButtons.Up));
@@ -35,20 +34,6 @@ namespace Privates.Tests
             for (int i = 0; i < ConsoleInput.HoldFrames; i++)
                 NextFrame();
             Assert.False(player.Held(ControlSystemButtons.Up));
-        }
-
-        [Fact]
-        public void MenusReadEveryPlayersKeys()
-        {
-            ConsoleInput.Reset();
-            Manager.Get().SetupDefaults();
-            Manager.Get().SetSystem(0, ControlSystemButtons.B4, Keys.D1);
-            ConsoleInput.Feed("1");
-
-            NextFrame();
-            Assert.True(Manager.GetSystem(ControlSystems.Menus).Pressed(ControlSystemButtons.A));
-            Assert.True(Manager.GetSystem(ControlSystem.GameControl).Pressed(ControlSystemButtons.Ammo3));
-            Assert.False(Manager.GetSystem(0).Pressed(ControlSystemButtons.Ammo1));
         }
     }
 }

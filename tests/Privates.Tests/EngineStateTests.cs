@@ -7,7 +7,7 @@ namespace Privates.Tests
 {
     /// <summary>
     /// The state machine moves a state Enter, During, Exit and on to the next state only when the
-    /// stage returns Continue (or a name equal to it), and stays otherwise.
+    /// stage returns Continue, and stays otherwise.
     /// </summary>
     public class EngineStateTests
     {
@@ -44,18 +44,18 @@ namespace Privates.Tests
             List<string> log = new List<string>();
             StateMachine machine = new StateMachine(false);
             machine.AddState(new ScriptedState("A", log,
-                StateAction.None, StateAction.Continue,
-                StateAction.Remain, StateAction.Stay, StateAction.Next,
-                StateAction.Nothing, StateAction.Exit));
+                StateAction.Stay, StateAction.Continue,
+                StateAction.Stay, StateAction.Continue,
+                StateAction.Stay, StateAction.Continue));
             machine.AddState(new ScriptedState("B", log));
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < 7; i++)
                 machine.Update(new GameTime());
 
             Assert.Equal(new[]
             {
                 "A.Enter", "A.Enter",
-                "A.During", "A.During", "A.During",
+                "A.During", "A.During",
                 "A.Exit", "A.Exit",
                 "B.Enter"
             }, log);

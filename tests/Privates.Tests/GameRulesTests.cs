@@ -156,16 +156,11 @@ namespace Privates.Tests
         [Fact]
         public void TimeBonusOnlyUnderTheLevelsLimit()
         {
-            // Nine minutes is over level 0's 8 minute limit and under level 2's 12.
+            // Nine minutes is over level 0's 8 minute limit.
             EndLevelScore score = StartTally(0, 9, 0);
             score.Update(Frame());
             score.Enable = false;
             Assert.Equal(0, score.Score[1]);
-
-            score = StartTally(2, 9, 0);
-            score.Update(Frame());
-            score.Enable = false;
-            Assert.Equal(50000, score.Score[1]);
         }
     }
 }

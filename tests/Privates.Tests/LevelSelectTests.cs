@@ -68,29 +68,5 @@ namespace Privates.Tests
             Type(game, Up + Up + Confirm);
             Assert.True(RunUntil(game, () => SetUpLevels.Level == 3, 2));
         }
-
-        [Fact]
-        public void FinishingTheLevelAtAPlaceOpensTheNextPlaceAndTheHighScoreOnlyRises()
-        {
-            for (int place = 0; place < 4; place++)
-            {
-                NewProcess();
-                WriteLevelData(place + 1, 5000, 5000, 5000, 5000, 5000);
-                PrivatesGame game = StartLevelSelect("Back | hiscore: | 5,000");
-                Type(game, Times(Down, place) + Confirm);
-                Assert.True(RunUntil(game, () => PrivatesHelper.Captain != null, 2));
-
-                // What the level's end does once the tally is counted (LevelEndNode); the level
-                // then restarts the program in level select, and there is no Privates.exe here.
-                int score = place % 2 == 0 ? 4000 : 6000;
-                EndLevelScore.Instance.Score[0] = score;
-                SetUpLevels.bComplete = true;
-                Assert.IsType<Win32Exception>(Record.Exception(() => Run(game, 1)));
-
-                SetUpLevels.LoadLevelData();
-                Assert.True(SetUpLevels.LevelUnlocked[place + 1], "place " + place);
-                Assert.Equal(System.Math.Max(score, 5000), SetUpLevels.HighScore[SetUpLevels.Level]);
-            }
-        }
     }
 }

@@ -23,17 +23,10 @@ namespace Privates.Tests
         PrivatesGame game;
 
         /// <summary>
-        /// Starts play on the map and enters the level, with the level's statics as a new process
-        /// has them: every level the program plays runs in a process of its own.
+        /// Starts play on the map and enters the level.
         /// </summary>
         void Enter(string map)
         {
-            SetUpLevels.water = null;
-            SetUpLevels.HerpesList.Clear();
-            Egg.EggCount = 0;
-            AIDirector.Instance.CurrentAttackers.Clear();
-            AIDirector.Instance.CurrentNonSplineAttackers.Clear();
-            IxvaZa.Graphics.Manager.Instance.ParticleSystems.Clear();
             game = StartOn(map);
         }
 
@@ -101,8 +94,17 @@ namespace Privates.Tests
         }
 
         [Fact]
-        public void WalkingToTheExitEndsTheSecondLevel()
+        public void WalkingToTheExitEndsTheSecondLevelAndKeepsTheSavedProgress()
         {
+            // The first level finished with 12345 and the second open.
+            using (BinaryWriter writer = new BinaryWriter(File.Create("Content/leveldata.dat")))
+            {
+                foreach (int slot in new[] { 0, 1, 2, 3, 4 })
+                {
+                    writer.Write(slot < 2);
+                    writer.Write(slot == 0 ? 12345 : 0);
+                }
+            }
             Enter("Untitled Map 2.zcl");
             Assert.Equal(1, SetUpLevels.Level);
             AssertTriggersHaveScripts();
@@ -110,7 +112,9 @@ namespace Privates.Tests
             ConsoleInput.Feed(new string('d', 700));
             Assert.True(RunUntil(() => SetUpLevels.bComplete, 6000));
             Assert.True(Captain.Get().Position.X > 390);
-            Assert.True(SetUpLevels.LevelUnlocked[2]);
+            SetUpLevels.LoadLevelData();
+            Assert.Equal(new[] { true, true, true, false, false }, SetUpLevels.LevelUnlocked);
+            Assert.Equal(12345, SetUpLevels.HighScore[0]);
             Assert.True(SetUpLevels.HighScore[1] > 0);
         }
 

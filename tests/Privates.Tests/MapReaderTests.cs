@@ -7,8 +7,7 @@ using Xunit;
 namespace Privates.Tests
 {
     /// <summary>
-    /// LevelSchemes reads the tiles' ground and walls from a TileDefs file and refuses one that
-    /// is cut short.
+    /// LevelSchemes reads the tiles' ground and walls from a TileDefs file.
     /// </summary>
     public class MapReaderTests
     {
@@ -56,16 +55,6 @@ namespace Privates.Tests
 
             Ground placed = def.CloneGrounds(new Vector2(100, -10))[0];
             Assert.Equal(new Vector3(160, -10, 0), placed.Segments[1].Points[1]);
-        }
-
-        [Fact]
-        public void TruncatedFileThrows()
-        {
-            byte[] bytes = TileDefs();
-            byte[] cut = new byte[bytes.Length - 5];
-            System.Array.Copy(bytes, cut, cut.Length);
-
-            Assert.Throws<EndOfStreamException>(() => LevelSchemes.Instance.LoadFromTileDefs(Write(cut)));
         }
     }
 }

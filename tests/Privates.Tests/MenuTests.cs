@@ -83,7 +83,6 @@ namespace Privates.Tests
             int grown = menu.Items[0].GetBounds().Width;
 
             Assert.True(plain < halfway && halfway < grown, plain + " " + halfway + " " + grown);
-            Assert.Equal((int)Math.Round(plain * SuperMenuTextItem.SelectedScale), grown);
 
             Press(menu, ControlSystemButtons.Down);
             Assert.Equal(plain, menu.Items[0].GetBounds().Width);

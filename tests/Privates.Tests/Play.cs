@@ -38,45 +38,13 @@ namespace Privates.Tests
         }
 
         /// <summary>
-        /// Puts back the statics as a new process has them: no input, the title sequence not yet
-        /// run, no menu music, the default keys (Program.Main), no level script running, no level,
-        /// level data or attainments loaded, nothing paused.
+        /// Puts back the statics as a new process has them, with the default keys Program.Main
+        /// sets when there is no keys.dat.
         /// </summary>
         protected static void NewProcess()
         {
             Fresh.Engine();
-            // The end credits block skipping (and so the pause menu) for the rest of the process.
-            AGX.AGXManager.Instance.BlockSkip = false;
-            AGX.AGXManager.Instance.SkipDebounce = false;
-            TitleBackground.Instance.Timer.TimerList.Clear();
-            TitleBackground.Instance.Timer.FinishedTitleSequence = false;
-            TitleBackground.Instance.Timer.bDoMusic = true;
-            MainMenuState.MusicStartTimer.Reset();
-            MainMenuState.menu1 = null;
-            MainMenuState.menu3 = null;
             new Keys[] { Keys.A, Keys.D, Keys.W, Keys.Space, Keys.D1, Keys.D2, Keys.D3, Keys.D4 }.CopyTo(SetUpLevels.KeyBindings, 0);
-            SetUpLevels.Level = -1;
-            SetUpLevels.bComplete = false;
-            SetUpLevels.ForcePause = false;
-            SetUpLevels.ForceUnpause = false;
-            SetUpLevels.water = null;
-            SetUpLevels.HerpesList.Clear();
-            Egg.EggCount = 0;
-            AIDirector.Instance.CurrentAttackers.Clear();
-            AIDirector.Instance.CurrentNonSplineAttackers.Clear();
-            Array.Clear(SetUpLevels.LevelUnlocked, 0, 5);
-            Array.Clear(SetUpLevels.HighScore, 0, 5);
-            PrivatesHelper.Captain = null;
-            InGameScore.Instance.Score = 0;
-            InGameScore.Instance.CurrentScore = 0;
-            InGameScore.Instance.GameClock = 0;
-            InGameScore.Instance.bFirstUpdate = true;
-            foreach (Attainment attainment in AttainmentManager.AttainmentList)
-                attainment.Unlocked = false;
-            AttainmentManager.Instance.UnlockDelta = 1;
-            System.Type ingame = typeof(PrivatesGame).Assembly.GetType("Privates.States.IngameState");
-            ingame.GetField("bPaused").SetValue(null, false);
-            ingame.GetField("bPauseMenu", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         }
 
         /// <summary>

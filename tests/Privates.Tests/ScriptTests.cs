@@ -51,10 +51,10 @@ namespace Privates.Tests
         [Fact]
         public void NodeResultsMoveWaitAndStopAScript()
         {
-            StepNode waiting = new StepNode(NodeAction.Wait, NodeAction.Running, NodeAction.ContinueToNextNodeImmediately);
-            StepNode proceed = new StepNode(NodeAction.Stall);
-            StepNode failing = new StepNode(NodeAction.LogicError);
-            StepNode never = new StepNode(NodeAction.Next);
+            StepNode waiting = new StepNode(NodeAction.Stay, NodeAction.Stay, NodeAction.ContinueNow);
+            StepNode proceed = new StepNode(NodeAction.Continue);
+            StepNode failing = new StepNode(NodeAction.Stop);
+            StepNode never = new StepNode(NodeAction.Continue);
             Script script = MakeScript(waiting, proceed, failing, never);
 
             script.Update();
@@ -80,7 +80,7 @@ namespace Privates.Tests
         [Fact]
         public void ScriptEndsAfterItsLastNode()
         {
-            Script script = MakeScript(new StepNode(NodeAction.ContinueNow), new StepNode(NodeAction.ContinueToNextNodeImmediately));
+            Script script = MakeScript(new StepNode(NodeAction.ContinueNow), new StepNode(NodeAction.ContinueNow));
             script.Update();
             Assert.Equal(ScriptState.Stopped, script.ScriptState);
         }
@@ -88,17 +88,17 @@ namespace Privates.Tests
         [Fact]
         public void CompositeWaitsForAllOrAny()
         {
-            StepNode quick = new StepNode(NodeAction.Next);
-            StepNode slow = new StepNode(NodeAction.Waiting, NodeAction.Waiting, NodeAction.Finished);
+            StepNode quick = new StepNode(NodeAction.Continue);
+            StepNode slow = new StepNode(NodeAction.Stay, NodeAction.Stay, NodeAction.Continue);
             CompositeNode all = new CompositeNode(CompositeNodeType.WaitForAll, new List<BaseNode> { quick, slow });
             Assert.Equal(NodeAction.Stay, all.Process().NodeAction);
             Assert.Equal(NodeAction.Stay, all.Process().NodeAction);
             Assert.Equal(NodeAction.ContinueNow, all.Process().NodeAction);
 
-            StepNode slow2 = new StepNode(NodeAction.Complete);
-            CompositeNode any = new CompositeNode(CompositeNodeType.WaitForAny, new List<BaseNode> { slow2, new StepNode(NodeAction.Proceed) });
+            StepNode slow2 = new StepNode(NodeAction.Stay);
+            CompositeNode any = new CompositeNode(CompositeNodeType.WaitForAny, new List<BaseNode> { slow2, new StepNode(NodeAction.Continue) });
             Assert.Equal(NodeAction.ContinueNow, any.Process().NodeAction);
-            CompositeNode none = new CompositeNode(CompositeNodeType.WaitForAny, new List<BaseNode> { new StepNode(NodeAction.Wait) });
+            CompositeNode none = new CompositeNode(CompositeNodeType.WaitForAny, new List<BaseNode> { new StepNode(NodeAction.Stay) });
             Assert.Equal(NodeAction.Stay, none.Process().NodeAction);
         }
 
@@ -120,9 +120,9 @@ namespace Privates.Tests
             manager.TriggerListeners.Add(listener);
             try
             {
-                StepNode second = new StepNode(NodeAction.Wait);
+                StepNode second = new StepNode(NodeAction.Stay);
                 manager.AddScript("second", MakeScript(second));
-                manager.AddScript("first", MakeScript(new RunScriptNode("second"), new StepNode(NodeAction.Wait)));
+                manager.AddScript("first", MakeScript(new RunScriptNode("second"), new StepNode(NodeAction.Stay)));
 
                 manager.RunScript("missing");
                 manager.RunScript("first");

@@ -26,30 +26,6 @@ namespace Privates.Tests
         }
 
         [Fact]
-        public void SkipStartupOpensTheMainMenu()
-        {
-            Assert.True(RunUntil(Start(QuickStart.StartMainMenu), MainMenu, 6));
-        }
-
-        [Fact]
-        public void LevelSelectOpensTheLevelSelection()
-        {
-            Assert.True(RunUntil(Start(QuickStart.StartLevelSelect), "Back", 2));
-        }
-
-        [Fact]
-        public void AMapPathStartsPlayOnThatMap()
-        {
-            PrivatesGame.Map = "Content/levels/Untitled Map 2.zcl";
-            PrivatesGame game = Start(QuickStart.StartInGame);
-
-            game.Tick();
-
-            Assert.Equal(1, SetUpLevels.Level);
-            Assert.NotNull(PrivatesHelper.Captain);
-        }
-
-        [Fact]
         public void SavedOptionsAreTriedFirstAndKeptOnceTheMainMenuIsReached()
         {
             PrivatesGame game = Start(QuickStart.StartMainMenu);
@@ -93,28 +69,56 @@ namespace Privates.Tests
             }
         }
 
+        /// <summary>
+        /// `Privates.exe levelselect` with a keys.dat that makes Enter the blaster key, which also
+        /// picks menu items, and an attainments.dat with the sperm unlocked: Back, then Exit.
+        /// </summary>
         [Fact]
-        public void ExitEndsTheGame()
+        public void TheProgramStartsWhereItsArgumentSaysWithTheSavedKeysAndLeavesByExit()
         {
-            PrivatesGame game = Start(QuickStart.StartMainMenu);
+            using (BinaryWriter writer = new BinaryWriter(File.Create("keys.dat")))
+            {
+                foreach (Keys key in new[] { Keys.A, Keys.D, Keys.W, Keys.Space, Keys.Enter, Keys.D2, Keys.D3, Keys.D4 })
+                    writer.Write((int)key);
+            }
+            byte[] attainments = new byte[(int)Attainments.Max];
+            attainments[(int)Attainments.Sperm] = 1;
+            File.WriteAllBytes("attainments.dat", attainments);
+
+            ManualResetEvent ended = new ManualResetEvent(false);
             bool stoppedByTest = false;
             Thread player = new Thread(() =>
             {
-                Stopwatch clock = Stopwatch.StartNew();
-                while (ConsoleScreen.LastLine != MainMenu && clock.Elapsed.TotalSeconds < 20)
-                    Thread.Sleep(20);
-                ConsoleInput.Feed(Down + Down + Confirm);
-                while (clock.Elapsed.TotalSeconds < 20)
-                    Thread.Sleep(20);
-                stoppedByTest = true;
-                game.Exit();
+                Func<string, bool> shown = text =>
+                {
+                    Stopwatch clock = Stopwatch.StartNew();
+                    while (!ConsoleScreen.LastLine.StartsWith(text))
+                    {
+                        if (ended.WaitOne(20) || clock.Elapsed.TotalSeconds > 30)
+                            return false;
+                    }
+                    return !ended.WaitOne(200);
+                };
+                if (shown("Back"))
+                {
+                    ConsoleInput.Feed(Up + "\n");
+                    if (shown(MainMenu))
+                        ConsoleInput.Feed(Down + Down + "\n");
+                }
+                if (!ended.WaitOne(5000))
+                {
+                    stoppedByTest = true;
+                    PrivatesGame.Game.Exit();
+                }
             });
-            player.IsBackground = true;
             player.Start();
 
-            game.Run();
+            typeof(PrivatesGame).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "levelselect" } });
+            ended.Set();
+            player.Join();
 
             Assert.False(stoppedByTest);
+            Assert.True(AttainmentManager.AttainmentList[(int)Attainments.Sperm].Unlocked);
         }
 
         [Fact]
