@@ -6,6 +6,8 @@ using AGX;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
+using KiloWatt.Base;
+using KiloWatt.Base.Physics;
 
 namespace Privates
 {

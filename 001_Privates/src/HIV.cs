@@ -7,10 +7,12 @@ using Microsoft.Xna.Framework.Audio;
 using IxvaZa.Graphics;
 using IxvaZa.Utility;
 using IxvaZa.Maths;
+using KiloWatt.Base.Physics;
 using IxvaZa.Navigation;
 using IxvaZa.Entities;
 using IxvaZa.Audio;
 using IxvaZa;
+using KiloWatt.Base;
 using IxvaZa.Allocation;
 
 namespace Privates

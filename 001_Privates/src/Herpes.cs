@@ -71,7 +71,7 @@ namespace Privates
         {
             BubblesStartCount = points.Count;
             int Count = 0;
-            Shader = IxvaZa.Assets.Manager.Instance.GetShader("velvety", true);
+            Shader = Manager.Instance.GetShader("velvety", true);
             Shader.CurrentTechnique = Shader.Techniques["Textured"];
             if (LightModules != null)
             {
@@ -145,7 +145,7 @@ namespace Privates
         /// </summary>
         public Herpes()
         {
-            Shader = IxvaZa.Assets.Manager.Instance.GetShader("velvety", true);
+            Shader = Manager.Instance.GetShader("velvety", true);
             Shader.CurrentTechnique = Shader.Techniques["Textured"];
             HerpesModel = null;
             if (LightModules != null)
@@ -213,7 +213,7 @@ namespace Privates
         {
             this.bYeast = bYeast;
             int Count = 0;
-            Shader = IxvaZa.Assets.Manager.Instance.GetShader("velvety", true);
+            Shader = Manager.Instance.GetShader("velvety", true);
             Shader.CurrentTechnique = Shader.Techniques["Textured"];
             if (LightModules != null)
             {
@@ -335,11 +335,11 @@ namespace Privates
             {
                 if (!bYeast)
                 {
-                    HerpesModel = IxvaZa.Assets.Manager.Instance.GetModelUnskinned("Characters/Herpes");
+                    HerpesModel = Manager.Instance.GetModelUnskinned("Characters/Herpes");
                 }
                 else
                 {
-                    HerpesModel = IxvaZa.Assets.Manager.Instance.GetModelUnskinned("Characters/Yeast");
+                    HerpesModel = Manager.Instance.GetModelUnskinned("Characters/Yeast");
                 }
                 foreach (ModelMesh mm in HerpesModel.Meshes)
                 {
@@ -348,11 +348,11 @@ namespace Privates
                         BasicEffect be = (BasicEffect)effect;
                         if (!bYeast)
                         {
-                            be.Texture = IxvaZa.Assets.Manager.Instance.GetTexture("Characters/HerpesTex");
+                            be.Texture = Manager.Instance.GetTexture("Characters/HerpesTex");
                         }
                         else
                         {
-                            be.Texture = IxvaZa.Assets.Manager.Instance.GetTexture("Characters/YeastTex");
+                            be.Texture = Manager.Instance.GetTexture("Characters/YeastTex");
                         }
                         be.Projection = Camera.Instance.Projection;
                         be.LightingEnabled = false;

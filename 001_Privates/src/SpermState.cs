@@ -4,6 +4,8 @@ using IxvaZa.Graphics;
 using IxvaZa.Map;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using KiloWatt.Base;
+using KiloWatt.Base.Physics;
 
 namespace Privates
 {

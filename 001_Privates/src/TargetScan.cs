@@ -5,6 +5,8 @@ using IxvaZa.Map;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using AGX;
+using KiloWatt.Base;
+using KiloWatt.Base.Physics;
 
 namespace Privates
 {

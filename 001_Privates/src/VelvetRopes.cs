@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
 using IxvaZa.Audio;
+using IxvaZa.Debug;
 using IxvaZa.Graphics;
 using IxvaZa.Utility;
 

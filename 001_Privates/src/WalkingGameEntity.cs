@@ -11,6 +11,7 @@ using System.IO;
 using IxvaZa.Maths;
 using IxvaZa.Utility;
 
+using KiloWatt.Base;
 using ZcVector2 = IxvaZa.Maths.ZcVector2;
 #endregion
 

@@ -3,9 +3,11 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Input;
 #if XBOX360
 using Microsoft.Xna.Framework.GamerServices;
 #endif
+using IxvaZa;
 
 namespace Privates
 {

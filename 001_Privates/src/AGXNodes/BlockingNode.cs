@@ -105,7 +105,7 @@ namespace Privates.AGXNodes
                 AGXManager.Instance.CanSkip = false;
             }
 
-            // Both branches move the script on.
+            // Both branches stall the script here.
             return new NodeActionData(NodeAction.Stall);
         }
     }

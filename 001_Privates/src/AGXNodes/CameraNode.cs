@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using IxvaZa.Assets;
 using AGX;
 using System.Xml;
+using KiloWatt;
 
 namespace Privates.AGXNodes
 {

@@ -1,4 +1,5 @@
 using AGX;
+using KiloWatt;
 using System;
 using System.Xml;
 using IxvaZa;

@@ -2,6 +2,7 @@ using System.Linq;
 using AGX;
 using System.Xml;
 using IxvaZa.Map;
+using KiloWatt.Base.Physics;
 using ObdaDex;
 using Microsoft.Xna.Framework;
 using IxvaZa.Graphics;

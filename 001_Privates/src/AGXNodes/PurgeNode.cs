@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Input;
 using IxvaZa.Map;
 using AGX;
 using System.Collections.Generic;
+using KiloWatt;
 using System.Xml;
 using IxvaZa;
 

@@ -1,6 +1,7 @@
 using AGX;
 using System.Xml;
 using IxvaZa.Map;
+using KiloWatt.Base.Physics;
 using ObdaDex;
 using Microsoft.Xna.Framework;
 using IxvaZa.Graphics;

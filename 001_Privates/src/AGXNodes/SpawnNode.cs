@@ -3,6 +3,7 @@ using IxvaZa.Entities;
 using IxvaZa.Graphics;
 using IxvaZa.Collision;
 using IxvaZa.Map;
+using Manager = IxvaZa.Map.Manager;
 using IxvaZa.Maths;
 using IxvaZa.Utility;
 
@@ -199,7 +200,7 @@ namespace Privates.AGXNodes
 
                     if (!(c is Gonno))
                     {
-                        IxvaZa.Map.Manager.Instance.AddObject(c);
+                        Manager.Instance.AddObject(c);
                     }
                 }
 
@@ -508,7 +509,7 @@ namespace Privates.AGXNodes
 
                     if (!(c is Gonno))
                     {
-                        IxvaZa.Map.Manager.Instance.ObjectList.Add(c);
+                        Manager.Instance.ObjectList.Add(c);
                     }
                 }
 
@@ -532,7 +533,7 @@ namespace Privates.AGXNodes
                 foreach (BaseGameEntity b in Remove)
                 {
                     this.Spawned.Remove(b);
-                    IxvaZa.Map.Manager.Instance.Remove(b);
+                    Manager.Instance.Remove(b);
                 }
                 Remove.Clear();
             }

@@ -2,6 +2,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using IxvaZa.Maths;
 using IxvaZa.Graphics;
+using KiloWatt.Base;
+using KiloWatt.Base.Physics;
 
 namespace Privates.Frontend
 {

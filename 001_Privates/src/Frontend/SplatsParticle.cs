@@ -1,6 +1,7 @@
 using IxvaZa.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using KiloWatt;
 using IxvaZa.Assets;
 namespace Privates.Frontend
 {

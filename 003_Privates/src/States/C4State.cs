@@ -1,10 +1,13 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 
 using IxvaZa;
 using IxvaZa.States;
+using IxvaZa.Control;
 using IxvaZa.Utility;
+using IxvaZa.Graphics;
 using IxvaZa.Assets;
 
 namespace Privates.States

@@ -1,4 +1,6 @@
+using IxvaZa.Assets;
 using IxvaZa.Utility;
+using IxvaZa.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

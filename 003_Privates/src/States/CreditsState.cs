@@ -2,6 +2,7 @@ using IxvaZa.States;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
+using IxvaZa.Assets;
 using IxvaZa.UI;
 using IxvaZa.Graphics;
 using Privates.Frontend;

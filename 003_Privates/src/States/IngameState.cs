@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
 using Microsoft.Xna.Framework;
@@ -8,6 +9,7 @@ using Microsoft.Xna.Framework.Input;
 using KiloWatt.Base.Physics;
 using AGX;
 using Privates.AGXNodes;
+using PrivatesDLL;
 using PrivatesScripts;
 using IxvaZa.States;
 using IxvaZa.UI;
@@ -19,6 +21,7 @@ using IxvaZa.Audio;
 using IxvaZa.Map;
 using IxvaZa.Graphics;
 using IxvaZa.Control;
+using IxvaZa.Entities;
 
 namespace Privates.States
 {

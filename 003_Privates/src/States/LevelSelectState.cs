@@ -1,9 +1,12 @@
 using System;
+using IxvaZa.Control;
 using IxvaZa.Graphics;
 using IxvaZa.States;
 using IxvaZa.UI;
+using IxvaZa.Assets;
 using IxvaZa.Utility;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Privates.Frontend;

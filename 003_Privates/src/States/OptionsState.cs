@@ -1,7 +1,10 @@
 using System;
+using System.Linq;
+using PrivatesScripts;
 using Microsoft.Xna.Framework;
 using IxvaZa.States;
 using Microsoft.Xna.Framework.Graphics;
+using IxvaZa.Graphics;
 using Microsoft.Xna.Framework.Input;
 using IxvaZa.Assets;
 using IxvaZa.UI;

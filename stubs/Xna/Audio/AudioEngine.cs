@@ -28,12 +28,5 @@ namespace Microsoft.Xna.Framework.Audio
         {
             globalVariables[name] = value;
         }
-
-        public float GetGlobalVariable(string name)
-        {
-            float value;
-            globalVariables.TryGetValue(name, out value);
-            return value;
-        }
     }
 }

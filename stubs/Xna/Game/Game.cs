@@ -22,7 +22,6 @@ namespace Microsoft.Xna.Framework
         private bool started;
         private bool contentLoaded;
         private bool exitRequested;
-        private bool runningSlowly;
 
         public Game()
         {
@@ -31,8 +30,7 @@ namespace Microsoft.Xna.Framework
             Components.Added = ComponentAdded;
             Components.Removed = ComponentRemoved;
             Content = new ContentManager(Services, "Content");
-            Window = new GameWindow(this);
-            IsFixedTimeStep = true;
+            Window = new GameWindow();
             TargetElapsedTime = TimeSpan.FromTicks(166667);
         }
 
@@ -59,11 +57,6 @@ namespace Microsoft.Xna.Framework
             get { return true; }
         }
 
-        public bool IsMouseVisible { get; set; }
-
-        // Kept only: every step is a fixed step of TargetElapsedTime.
-        public bool IsFixedTimeStep { get; set; }
-
         public TimeSpan TargetElapsedTime { get; set; }
 
         // Set by the GraphicsDeviceManager the game creates; Run asks it for the device.
@@ -83,13 +76,11 @@ namespace Microsoft.Xna.Framework
                     TimeSpan now = clock.Elapsed;
                     if (now < nextStep)
                     {
-                        runningSlowly = false;
                         Thread.Sleep(nextStep - now);
                     }
                     else if (now - nextStep > TargetElapsedTime)
                     {
                         // More than a step behind: the lost time is dropped rather than caught up.
-                        runningSlowly = true;
                         nextStep = now;
                     }
                 }
@@ -122,12 +113,9 @@ namespace Microsoft.Xna.Framework
 
             ConsoleInput.NextFrame(GraphicsDevice);
 
-            TimeSpan realNow = realClock.Elapsed;
-            gameTime.ElapsedRealTime = realNow - gameTime.TotalRealTime;
-            gameTime.TotalRealTime = realNow;
+            gameTime.TotalRealTime = realClock.Elapsed;
             gameTime.ElapsedGameTime = TargetElapsedTime;
             gameTime.TotalGameTime += TargetElapsedTime;
-            gameTime.IsRunningSlowly = runningSlowly;
 
             Update(gameTime);
             Draw(gameTime);

@@ -13,11 +13,6 @@ namespace Microsoft.Xna.Framework
             services.Add(type, provider);
         }
 
-        public void RemoveService(Type type)
-        {
-            services.Remove(type);
-        }
-
         public object GetService(Type serviceType)
         {
             object provider;

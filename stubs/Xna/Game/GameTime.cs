@@ -14,23 +14,19 @@ namespace Microsoft.Xna.Framework
         {
         }
 
+        // The elapsed real time and the running-slowly flag are taken to keep 3.1's signatures;
+        // nothing reads them.
         public GameTime(TimeSpan totalRealTime, TimeSpan elapsedRealTime, TimeSpan totalGameTime, TimeSpan elapsedGameTime, bool isRunningSlowly)
         {
             TotalRealTime = totalRealTime;
-            ElapsedRealTime = elapsedRealTime;
             TotalGameTime = totalGameTime;
             ElapsedGameTime = elapsedGameTime;
-            IsRunningSlowly = isRunningSlowly;
         }
 
         public TimeSpan TotalRealTime { get; internal set; }
 
-        public TimeSpan ElapsedRealTime { get; internal set; }
-
         public TimeSpan TotalGameTime { get; internal set; }
 
         public TimeSpan ElapsedGameTime { get; internal set; }
-
-        public bool IsRunningSlowly { get; internal set; }
     }
 }

@@ -45,12 +45,6 @@ namespace Microsoft.Xna.Framework
             }
         }
 
-        public void ToggleFullScreen()
-        {
-            IsFullScreen = !IsFullScreen;
-            ApplyChanges();
-        }
-
         // Called by Game.Run before Initialize.
         internal void CreateDevice()
         {

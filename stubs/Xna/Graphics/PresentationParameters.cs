@@ -7,7 +7,6 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             BackBufferWidth = 800;
             BackBufferHeight = 600;
-            BackBufferFormat = SurfaceFormat.Color;
             MultiSampleType = MultiSampleType.None;
             AutoDepthStencilFormat = DepthFormat.Depth24;
         }
@@ -15,8 +14,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public int BackBufferWidth { get; set; }
 
         public int BackBufferHeight { get; set; }
-
-        public SurfaceFormat BackBufferFormat { get; set; }
 
         public bool IsFullScreen { get; set; }
 

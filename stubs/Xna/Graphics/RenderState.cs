@@ -88,14 +88,11 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public VertexBuffer VertexBuffer { get; private set; }
 
-        public int OffsetInBytes { get; private set; }
-
         public int VertexStride { get; private set; }
 
         public void SetSource(VertexBuffer vertexBuffer, int offsetInBytes, int vertexStride)
         {
             VertexBuffer = vertexBuffer;
-            OffsetInBytes = offsetInBytes;
             VertexStride = vertexStride;
         }
     }

@@ -9,30 +9,13 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
+    // Nothing is drawn and nothing reads an element back, so its parts are only taken.
     public struct VertexElement
     {
         public VertexElement(short stream, short offset, VertexElementFormat elementFormat,
             VertexElementMethod elementMethod, VertexElementUsage elementUsage, byte usageIndex)
         {
-            Stream = stream;
-            Offset = offset;
-            VertexElementFormat = elementFormat;
-            VertexElementMethod = elementMethod;
-            VertexElementUsage = elementUsage;
-            UsageIndex = usageIndex;
         }
-
-        public short Stream { get; set; }
-
-        public short Offset { get; set; }
-
-        public VertexElementFormat VertexElementFormat { get; set; }
-
-        public VertexElementMethod VertexElementMethod { get; set; }
-
-        public VertexElementUsage VertexElementUsage { get; set; }
-
-        public byte UsageIndex { get; set; }
     }
 
     public struct VertexPositionTexture
@@ -45,10 +28,5 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public Vector3 Position;
         public Vector2 TextureCoordinate;
-
-        public static int SizeInBytes
-        {
-            get { return 20; }
-        }
     }
 }

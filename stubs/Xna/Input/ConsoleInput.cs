@@ -1,7 +1,7 @@
 // Stand-in for XNA Framework 3.1: the keyboard and mouse are the console. Standard input is read
 // as a stream of characters: newline (or CR) is Enter, space is Space, letters and digits their
 // keys, ESC alone Escape, ESC [ A/B/C/D (or ESC O A/B/C/D) the arrows, and the terminal's SGR
-// mouse reports (ESC [ < b ; col ; row M|m) move the mouse and press or release its buttons.
+// mouse reports (ESC [ < b ; col ; row M|m) move the mouse and press or release its left button.
 // Time is counted in frames of the game loop: each key is held for HoldFrames frames, then
 // released for one frame before the next queued key is taken; mouse reports are taken at the next
 // frame, at most one button change a frame.
@@ -28,16 +28,13 @@ namespace Microsoft.Xna.Framework.Input
             Move,
             Press,
             Release,
-            Wheel,
         }
 
         private struct MouseEvent
         {
             public MouseEventKind Kind;
-            public int Button;
             public int Column;
             public int Row;
-            public int Delta;
         }
 
         private static readonly object sync = new object();
@@ -54,8 +51,7 @@ namespace Microsoft.Xna.Framework.Input
 
         private static int mouseX;
         private static int mouseY;
-        private static int scrollWheel;
-        private static readonly ButtonState[] mouseButtons = new ButtonState[3];
+        private static ButtonState leftButton;
 
         private static bool started;
         private static bool terminal;
@@ -115,7 +111,7 @@ namespace Microsoft.Xna.Framework.Input
             }
         }
 
-        // Forgets all input: nothing queued, nothing held, the mouse at 0,0 with no button down.
+        // Forgets all input: nothing queued, nothing held, the mouse at 0,0 with its button up.
         internal static void Reset()
         {
             lock (sync)
@@ -129,8 +125,7 @@ namespace Microsoft.Xna.Framework.Input
                 gapFrames = 0;
                 mouseX = 0;
                 mouseY = 0;
-                scrollWheel = 0;
-                Array.Clear(mouseButtons, 0, mouseButtons.Length);
+                leftButton = ButtonState.Released;
             }
         }
 
@@ -177,16 +172,11 @@ namespace Microsoft.Xna.Framework.Input
                         break;
                     }
                     mouseQueue.Dequeue();
-                    if (e.Kind == MouseEventKind.Wheel)
-                    {
-                        scrollWheel += e.Delta;
-                        continue;
-                    }
                     mouseX = (e.Column - 1) * width / Columns;
                     mouseY = (e.Row - 1) * height / Rows;
                     if (isButton)
                     {
-                        mouseButtons[e.Button] = e.Kind == MouseEventKind.Press ? ButtonState.Pressed : ButtonState.Released;
+                        leftButton = e.Kind == MouseEventKind.Press ? ButtonState.Pressed : ButtonState.Released;
                         buttonChanged = true;
                     }
                 }
@@ -205,7 +195,7 @@ namespace Microsoft.Xna.Framework.Input
         {
             lock (sync)
             {
-                return new MouseState(mouseX, mouseY, scrollWheel, mouseButtons[0], mouseButtons[1], mouseButtons[2]);
+                return new MouseState(mouseX, mouseY, leftButton);
             }
         }
 
@@ -384,29 +374,25 @@ namespace Microsoft.Xna.Framework.Input
             return final + 1;
         }
 
-        // b & 3: 0 left, 1 middle, 2 right; b & 32: motion; b & 64: the wheel (b & 1 set: down).
+        // b & 3: 0 left, 1 middle, 2 right, 3 none; b & 32: motion; b & 64: the wheel. The game
+        // reads only the position and the left button, so the wheel is skipped and the other
+        // buttons only move the mouse.
         private static void MouseReport(int b, int column, int row, bool press)
         {
+            if ((b & 64) != 0)
+            {
+                return;
+            }
             MouseEvent e = new MouseEvent();
             e.Column = column;
             e.Row = row;
-            if ((b & 64) != 0)
-            {
-                if (!press)
-                {
-                    return;
-                }
-                e.Kind = MouseEventKind.Wheel;
-                e.Delta = (b & 1) == 0 ? 120 : -120;
-            }
-            else if ((b & 32) != 0 || (b & 3) == 3)
+            if ((b & 32) != 0 || (b & 3) != 0)
             {
                 e.Kind = MouseEventKind.Move;
             }
             else
             {
                 e.Kind = press ? MouseEventKind.Press : MouseEventKind.Release;
-                e.Button = (b & 3) == 0 ? 0 : (b & 3) == 1 ? 1 : 2;
             }
             mouseQueue.Enqueue(e);
         }

@@ -17,11 +17,6 @@ namespace Microsoft.Xna.Framework.Input
             return pressedKeys != null && Array.IndexOf(pressedKeys, key) >= 0;
         }
 
-        public bool IsKeyUp(Keys key)
-        {
-            return !IsKeyDown(key);
-        }
-
         public Keys[] GetPressedKeys()
         {
             return pressedKeys == null ? new Keys[0] : (Keys[])pressedKeys.Clone();

@@ -5,19 +5,13 @@ namespace Microsoft.Xna.Framework.Input
     {
         private readonly int x;
         private readonly int y;
-        private readonly int scrollWheelValue;
         private readonly ButtonState leftButton;
-        private readonly ButtonState middleButton;
-        private readonly ButtonState rightButton;
 
-        internal MouseState(int x, int y, int scrollWheelValue, ButtonState leftButton, ButtonState middleButton, ButtonState rightButton)
+        internal MouseState(int x, int y, ButtonState leftButton)
         {
             this.x = x;
             this.y = y;
-            this.scrollWheelValue = scrollWheelValue;
             this.leftButton = leftButton;
-            this.middleButton = middleButton;
-            this.rightButton = rightButton;
         }
 
         public int X
@@ -30,24 +24,9 @@ namespace Microsoft.Xna.Framework.Input
             get { return y; }
         }
 
-        public int ScrollWheelValue
-        {
-            get { return scrollWheelValue; }
-        }
-
         public ButtonState LeftButton
         {
             get { return leftButton; }
-        }
-
-        public ButtonState MiddleButton
-        {
-            get { return middleButton; }
-        }
-
-        public ButtonState RightButton
-        {
-            get { return rightButton; }
         }
     }
 }

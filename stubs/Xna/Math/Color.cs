@@ -85,12 +85,6 @@ namespace Microsoft.Xna.Framework.Graphics
             set { packedValue = (packedValue & 0x00FFFFFFu) | ((uint)value << 24); }
         }
 
-        public uint PackedValue
-        {
-            get { return packedValue; }
-            set { packedValue = value; }
-        }
-
         public static Color TransparentBlack
         {
             get { return new Color(0, 0, 0, 0); }

@@ -82,17 +82,6 @@ namespace Microsoft.Xna.Framework
             }
         }
 
-        public Vector3 Down
-        {
-            get { return new Vector3(-M21, -M22, -M23); }
-            set
-            {
-                M21 = -value.X;
-                M22 = -value.Y;
-                M23 = -value.Z;
-            }
-        }
-
         public Vector3 Right
         {
             get { return new Vector3(M11, M12, M13); }
@@ -101,17 +90,6 @@ namespace Microsoft.Xna.Framework
                 M11 = value.X;
                 M12 = value.Y;
                 M13 = value.Z;
-            }
-        }
-
-        public Vector3 Left
-        {
-            get { return new Vector3(-M11, -M12, -M13); }
-            set
-            {
-                M11 = -value.X;
-                M12 = -value.Y;
-                M13 = -value.Z;
             }
         }
 
@@ -293,23 +271,6 @@ namespace Microsoft.Xna.Framework
             result.M42 = (top + bottom) / (bottom - top);
             result.M43 = zNearPlane / (zNearPlane - zFarPlane);
             return result;
-        }
-
-        public float Determinant()
-        {
-            float s0 = M11 * M22 - M21 * M12;
-            float s1 = M11 * M23 - M21 * M13;
-            float s2 = M11 * M24 - M21 * M14;
-            float s3 = M12 * M23 - M22 * M13;
-            float s4 = M12 * M24 - M22 * M14;
-            float s5 = M13 * M24 - M23 * M14;
-            float c5 = M33 * M44 - M43 * M34;
-            float c4 = M32 * M44 - M42 * M34;
-            float c3 = M32 * M43 - M42 * M33;
-            float c2 = M31 * M44 - M41 * M34;
-            float c1 = M31 * M43 - M41 * M33;
-            float c0 = M31 * M42 - M41 * M32;
-            return s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
         }
 
         public static Matrix Invert(Matrix matrix)

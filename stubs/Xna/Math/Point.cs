@@ -16,11 +16,6 @@ namespace Microsoft.Xna.Framework
             Y = y;
         }
 
-        public static Point Zero
-        {
-            get { return new Point(); }
-        }
-
         public bool Equals(Point other)
         {
             return X == other.X && Y == other.Y;

@@ -25,11 +25,6 @@ namespace Microsoft.Xna.Framework
             get { return new Quaternion(0f, 0f, 0f, 1f); }
         }
 
-        public float Length()
-        {
-            return (float)Math.Sqrt(X * X + Y * Y + Z * Z + W * W);
-        }
-
         /// <summary>
         /// Roll about Z, then pitch about X, then yaw about Y.
         /// </summary>

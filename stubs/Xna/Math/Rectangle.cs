@@ -58,12 +58,6 @@ namespace Microsoft.Xna.Framework
             Height += verticalAmount * 2;
         }
 
-        public void Offset(int offsetX, int offsetY)
-        {
-            X += offsetX;
-            Y += offsetY;
-        }
-
         public bool Contains(int x, int y)
         {
             return X <= x && x < X + Width && Y <= y && y < Y + Height;

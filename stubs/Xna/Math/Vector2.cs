@@ -27,11 +27,6 @@ namespace Microsoft.Xna.Framework
             get { return new Vector2(); }
         }
 
-        public static Vector2 One
-        {
-            get { return new Vector2(1f, 1f); }
-        }
-
         public static Vector2 UnitX
         {
             get { return new Vector2(1f, 0f); }
@@ -73,11 +68,6 @@ namespace Microsoft.Xna.Framework
             return value1.X * value2.X + value1.Y * value2.Y;
         }
 
-        public static float Distance(Vector2 value1, Vector2 value2)
-        {
-            return (value1 - value2).Length();
-        }
-
         public static float DistanceSquared(Vector2 value1, Vector2 value2)
         {
             return (value1 - value2).LengthSquared();
@@ -94,13 +84,6 @@ namespace Microsoft.Xna.Framework
         {
             float t = MathHelper.Clamp(amount, 0f, 1f);
             return Lerp(value1, value2, t * t * (3f - 2f * t));
-        }
-
-        public static Vector2 Transform(Vector2 position, Matrix matrix)
-        {
-            return new Vector2(
-                position.X * matrix.M11 + position.Y * matrix.M21 + matrix.M41,
-                position.X * matrix.M12 + position.Y * matrix.M22 + matrix.M42);
         }
 
         public bool Equals(Vector2 other)

@@ -57,36 +57,6 @@ namespace Microsoft.Xna.Framework
             get { return new Vector3(0f, 0f, 1f); }
         }
 
-        public static Vector3 Up
-        {
-            get { return new Vector3(0f, 1f, 0f); }
-        }
-
-        public static Vector3 Down
-        {
-            get { return new Vector3(0f, -1f, 0f); }
-        }
-
-        public static Vector3 Right
-        {
-            get { return new Vector3(1f, 0f, 0f); }
-        }
-
-        public static Vector3 Left
-        {
-            get { return new Vector3(-1f, 0f, 0f); }
-        }
-
-        public static Vector3 Forward
-        {
-            get { return new Vector3(0f, 0f, -1f); }
-        }
-
-        public static Vector3 Backward
-        {
-            get { return new Vector3(0f, 0f, 1f); }
-        }
-
         public float Length()
         {
             return (float)Math.Sqrt(X * X + Y * Y + Z * Z);
@@ -177,17 +147,6 @@ namespace Microsoft.Xna.Framework
             float y = position.X * matrix.M12 + position.Y * matrix.M22 + position.Z * matrix.M32 + matrix.M42;
             float z = position.X * matrix.M13 + position.Y * matrix.M23 + position.Z * matrix.M33 + matrix.M43;
             result = new Vector3(x, y, z);
-        }
-
-        /// <summary>
-        /// Transforms a direction (w = 0): the translation row is ignored.
-        /// </summary>
-        public static Vector3 TransformNormal(Vector3 normal, Matrix matrix)
-        {
-            return new Vector3(
-                normal.X * matrix.M11 + normal.Y * matrix.M21 + normal.Z * matrix.M31,
-                normal.X * matrix.M12 + normal.Y * matrix.M22 + normal.Z * matrix.M32,
-                normal.X * matrix.M13 + normal.Y * matrix.M23 + normal.Z * matrix.M33);
         }
 
         public bool Equals(Vector3 other)

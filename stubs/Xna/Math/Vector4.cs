@@ -38,11 +38,6 @@ namespace Microsoft.Xna.Framework
             get { return new Vector4(1f, 1f, 1f, 1f); }
         }
 
-        public float Length()
-        {
-            return (float)Math.Sqrt(X * X + Y * Y + Z * Z + W * W);
-        }
-
         public static Vector4 Lerp(Vector4 value1, Vector4 value2, float amount)
         {
             return new Vector4(
@@ -50,18 +45,6 @@ namespace Microsoft.Xna.Framework
                 value1.Y + (value2.Y - value1.Y) * amount,
                 value1.Z + (value2.Z - value1.Z) * amount,
                 value1.W + (value2.W - value1.W) * amount);
-        }
-
-        /// <summary>
-        /// Transforms the vector as a row vector: vector * matrix.
-        /// </summary>
-        public static Vector4 Transform(Vector4 vector, Matrix matrix)
-        {
-            return new Vector4(
-                vector.X * matrix.M11 + vector.Y * matrix.M21 + vector.Z * matrix.M31 + vector.W * matrix.M41,
-                vector.X * matrix.M12 + vector.Y * matrix.M22 + vector.Z * matrix.M32 + vector.W * matrix.M42,
-                vector.X * matrix.M13 + vector.Y * matrix.M23 + vector.Z * matrix.M33 + vector.W * matrix.M43,
-                vector.X * matrix.M14 + vector.Y * matrix.M24 + vector.Z * matrix.M34 + vector.W * matrix.M44);
         }
 
         public bool Equals(Vector4 other)
@@ -84,21 +67,6 @@ namespace Microsoft.Xna.Framework
             return string.Format(CultureInfo.CurrentCulture, "{{X:{0} Y:{1} Z:{2} W:{3}}}", X, Y, Z, W);
         }
 
-        public static Vector4 operator +(Vector4 a, Vector4 b)
-        {
-            return new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W);
-        }
-
-        public static Vector4 operator -(Vector4 a, Vector4 b)
-        {
-            return new Vector4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W);
-        }
-
-        public static Vector4 operator -(Vector4 value)
-        {
-            return new Vector4(-value.X, -value.Y, -value.Z, -value.W);
-        }
-
         public static Vector4 operator *(Vector4 a, Vector4 b)
         {
             return new Vector4(a.X * b.X, a.Y * b.Y, a.Z * b.Z, a.W * b.W);
@@ -112,12 +80,6 @@ namespace Microsoft.Xna.Framework
         public static Vector4 operator *(float scaleFactor, Vector4 value)
         {
             return value * scaleFactor;
-        }
-
-        public static Vector4 operator /(Vector4 value, float divider)
-        {
-            float inv = 1f / divider;
-            return value * inv;
         }
 
         public static bool operator ==(Vector4 a, Vector4 b)

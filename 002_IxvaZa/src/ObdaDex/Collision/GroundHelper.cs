@@ -1,5 +1,6 @@
 #region
 
+using KiloWatt.Base;
 using Microsoft.Xna.Framework;
 using IxvaZa.Collision;
 using IxvaZa.Control;

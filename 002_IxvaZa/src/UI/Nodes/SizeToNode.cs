@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using KiloWatt.Base;
 using Microsoft.Xna.Framework;
 
 namespace IxvaZa.UI.Nodes
