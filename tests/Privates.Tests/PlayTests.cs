@@ -54,6 +54,25 @@ namespace Privates.Tests
         }
 
         [Fact]
+        public void TheMouseAimsTheGunAndItsShotsHurtTheEnemyItPointsAt()
+        {
+            PrivatesGame game = StartPlay();
+            Captain captain = Captain.Get();
+            // The map's hepatitis B, asleep, behind the captain; the anti-viral hurts it.
+            HepB hepB = IxvaZa.Map.Manager.Instance.ObjectList.OfType<HepB>().First();
+            hepB.Position = new ZcVector2(captain.Position.X - 8, captain.Position.Y);
+            Type(game, "3");
+
+            // A click on the terminal cell where it is drawn, held.
+            Vector3 at = IxvaZa.Assets.Manager.Instance.GraphicsDevice.Viewport.Project(new Vector3(hepB.Position.X, hepB.Position.Y + 2, 0),
+                Camera.Instance.Projection, Camera.Instance.View, Matrix.Identity);
+            int column = (int)(at.X * 80 / IxvaZa.Graphics.Manager.BackbufferWidth) + 1;
+            int row = (int)(at.Y * 24 / IxvaZa.Graphics.Manager.BackbufferHeight) + 1;
+            ConsoleInput.Feed("\u001b[<0;" + column + ";" + row + "M");
+            Assert.True(RunUntil(game, () => hepB.Life < 10, 3), "gun " + captain.GunDir);
+        }
+
+        [Fact]
         public void SpaceScansTheEnemiesOnScreenAndEachOneBrowsedIsUnlocked()
         {
             PrivatesGame game = StartPlay();
