@@ -13,11 +13,11 @@ namespace Privates
         Cough,
         Caulk,
         Acid,
-        Bullet,
-        Normal,
         None,
         TelvetroBlaster = Blaster,
+        Bullet = Blaster,
         Herpes = AntiViral,
+        Normal = AntiViral,
         Yeast = AntiFungal
     }
 }
