@@ -157,13 +157,20 @@ def level0():
     m.baddie("Sperm", 500, -95)
     m.baddie("Sperm", 760, -220)
     m.baddie("Clammy", 980, -300)
-    # The HPV sits at the liftoff's start, rises along it, then flies between the ends of the
-    # network splines (each starts where another ends, on whole units).
-    m.spline("spline_hpv_liftoff", [(1160, -313), (1150, -302), (1135, -292)])
-    m.spline("HPV_network_1", [(1135, -292), (1118, -286), (1100, -292)])
-    m.spline("HPV_network_2", [(1100, -292), (1118, -298), (1135, -292)])
-    m.spline("HPV_network_3", [(1135, -292), (1148, -287), (1160, -292)])
-    m.spline("HPV_network_4", [(1160, -292), (1148, -297), (1135, -292)])
+    # The HPV sits at the liftoff's start and rises along it to the network's right node (1160),
+    # then flies between that node and the left one (1140): every network spline starts where
+    # another ends, on whole units. It fires where each spline ends, its infecting shot and its
+    # sweep in turn, so the infecting shots all come at the left node and the sweeps at the right
+    # one (until two cells are infected; then every shot is a sweep). Each spline swings past its
+    # end node and comes back to it, so the HPV arrives facing right at the left node, where the
+    # cells more than 20 units ahead, which its infecting shot needs, are the last two by the
+    # arena's right end (x 1157 to 1174), where the captain is penned; and facing left at the
+    # right node, whose sweep crosses the floor 23.5 below from x 1114 to 1155.
+    m.spline("spline_hpv_liftoff", [(1160, -313), (1161, -302), (1160, -292)])
+    m.spline("HPV_network_1", [(1160, -292), (1145, -284), (1128, -288), (1140, -292)])
+    m.spline("HPV_network_2", [(1160, -292), (1146, -299), (1130, -297), (1140, -292)])
+    m.spline("HPV_network_3", [(1140, -292), (1158, -284), (1172, -288), (1160, -292)])
+    m.spline("HPV_network_4", [(1140, -292), (1156, -299), (1170, -297), (1160, -292)])
     return m
 
 
@@ -182,8 +189,11 @@ def level1():
     m.trigger("Ambush_trigger", 240, 10, 10, 30)
     m.trigger("LevelEnd", 395, 10, 10, 30)
     m.spawn_box("Ambush_box", 270, 24, 40, 10)
+    # The midway script drops a hepatitis B here, hunting, after the checkpoint: one placed on
+    # the map would wait for a jump spline (a checkpoint does not keep its hunting state either),
+    # and one that has travelled a map spline adds each later leap's points to it.
+    m.spawn_box("HepB_box", 280, 30, 10, 4)
     m.baddie("Sperm", 60, 8)
-    m.baddie("HepB", 100, 2)
     m.baddie("Syphillis", 320, 22)
     m.baddie("Clammy", 360, 30)
     return m

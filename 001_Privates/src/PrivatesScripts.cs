@@ -127,10 +127,14 @@ namespace PrivatesScripts
             Add("Intro", Opening(-15, 415, Musics.Normal,
                 new SayNode(Speaking.Captain, "Move out, privates. Watch for anything that swims."),
                 new SayNode(Speaking.FirstAlivePrivate, "Right behind you, sir!")));
+            // The hepatitis B comes hunting (SpawnNode sets its state), and after the checkpoint:
+            // a checkpoint does not keep that state, so a retry from here drops a new one instead
+            // of bringing back one that would stand where it was saved.
             Add("Midway_trigger",
                 new CheckpointNode(),
                 new SetInvisiBarrier(-15, 415),
-                new SayNode(Speaking.SecondAlivePrivate, "Halfway there, sir."));
+                new SayNode(Speaking.SecondAlivePrivate, "Halfway there, sir."),
+                new SpawnNode(SpawnType.HepB, 1, "HepB_box"));
             Add("Ambush_trigger",
                 new SayNode(Speaking.ThirdAlivePrivate, "Incoming, dead ahead!"),
                 new MusicNode(Musics.Action, 1),

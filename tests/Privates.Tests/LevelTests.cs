@@ -101,6 +101,33 @@ namespace Privates.Tests
         }
 
         [Fact]
+        public void TheHpvKillsACaptainPennedAtItsArenasEndAndEnterRetriesFromItsCheckpoint()
+        {
+            Enter("Untitled Map.zcl");
+            Assert.True(RunUntil(() => !Running("Intro"), 1500));
+
+            DropCaptainAt(1068, -312);
+            HPV hpv = SetUpLevels.HPV;
+            Assert.True(RunUntil(() => hpv.IsShootable, 1500));
+            // Right to the arena's barrier, onto the last cell: the HPV's infecting shots can
+            // only reach the last two, so its second one infects this cell at the latest, and a
+            // cell it has infected hurts the captain standing on it.
+            ConsoleInput.Feed(new string('d', 150));
+            Captain before = Captain.Get();
+            Assert.True(RunUntil(() => before.DoneDeadMessage, 6000), "captain at " + before.Position.X + " with " + before.Health);
+            Assert.True(before.Position.X > 1160);
+
+            ConsoleInput.Reset();
+            ConsoleInput.Feed("\n");
+            Assert.True(RunUntil(() => Captain.Get() != before, 30));
+            Run(10);
+            Assert.False(Captain.Get().Dead);
+            Assert.InRange(Captain.Get().Position.X, 1066, 1070);
+            Assert.NotSame(hpv, SetUpLevels.HPV);
+            Assert.True(RunUntil(() => SetUpLevels.HPV.IsShootable, 1500));
+        }
+
+        [Fact]
         public void WalkingToTheExitEndsTheSecondLevel()
         {
             Enter("Untitled Map 2.zcl");

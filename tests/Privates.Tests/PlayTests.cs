@@ -58,10 +58,10 @@ namespace Privates.Tests
         {
             PrivatesGame game = StartPlay();
             // The sperm that swims at the start goes to the middle of the screen, and the map's
-            // hepatitis B, further on, beside it.
+            // syphilis, further on, beside it.
             Vector3 middle = Camera.Instance.Position;
             IxvaZa.Map.Manager.Instance.ObjectList.OfType<Sperm>().First().Position = new ZcVector2(middle.X, middle.Y);
-            IxvaZa.Map.Manager.Instance.ObjectList.OfType<HepB>().First().Position = new ZcVector2(middle.X + 15, middle.Y);
+            IxvaZa.Map.Manager.Instance.ObjectList.OfType<Syphillis>().First().Position = new ZcVector2(middle.X + 15, middle.Y);
 
             ConsoleInput.Feed(Space);
             Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.Contains("Name: |"), 2));
@@ -72,11 +72,11 @@ namespace Privates.Tests
             // Its text shown, the scanner takes Left and Right.
             Run(game, 1);
             Type(game, Right);
-            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.Contains("Name: | HEPATITIS B"), 2));
+            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.Contains("Name: | SYPHILIS"), 2));
             Assert.Equal(clock, InGameScore.Instance.GameClock);
             byte[] unlocked = new byte[(int)Attainments.Max];
             unlocked[(int)Attainments.Sperm] = 1;
-            unlocked[(int)Attainments.HepB] = 1;
+            unlocked[(int)Attainments.Syphilis] = 1;
             Assert.Equal(unlocked, File.ReadAllBytes("attainments.dat"));
         }
 
