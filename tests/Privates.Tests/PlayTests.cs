@@ -31,6 +31,9 @@ namespace Privates.Tests
         {
             PrivatesGame game = StartPlay();
             Captain captain = Captain.Get();
+            // The enemies leave: a captain reeling from a hit takes no keys.
+            foreach (BaseBaddieEntity enemy in IxvaZa.Map.Manager.Instance.ObjectList.OfType<BaseBaddieEntity>())
+                IxvaZa.Map.Manager.Instance.Remove(enemy);
             float x = captain.Position.X;
             Type(game, "ddddd");
             Assert.True(captain.Position.X > x + 3);
@@ -56,20 +59,21 @@ namespace Privates.Tests
         [Fact]
         public void TheMouseAimsTheGunAndItsShotsHurtTheEnemyItPointsAt()
         {
-            PrivatesGame game = StartPlay();
+            PrivatesGame game = StartOn("Untitled Map 5.zcl");
+            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.StartsWith(":score") && AGXManager.Instance.RunningScripts.Count == 0, 20));
             Captain captain = Captain.Get();
-            // The map's hepatitis B, asleep, behind the captain; the anti-viral hurts it.
-            HepB hepB = IxvaZa.Map.Manager.Instance.ObjectList.OfType<HepB>().First();
-            hepB.Position = new ZcVector2(captain.Position.X - 8, captain.Position.Y);
-            Type(game, "3");
+            // A lice egg behind the captain; the blaster hurts it.
+            Egg egg = IxvaZa.Map.Manager.Instance.ObjectList.OfType<Egg>().First();
+            egg.Position = new ZcVector2(captain.Position.X - 8, captain.Position.Y);
+            int life = egg.Life;
 
             // A click on the terminal cell where it is drawn, held.
-            Vector3 at = IxvaZa.Assets.Manager.Instance.GraphicsDevice.Viewport.Project(new Vector3(hepB.Position.X, hepB.Position.Y + 2, 0),
+            Vector3 at = IxvaZa.Assets.Manager.Instance.GraphicsDevice.Viewport.Project(new Vector3(egg.Position.X, egg.Position.Y + 2, 0),
                 Camera.Instance.Projection, Camera.Instance.View, Matrix.Identity);
             int column = (int)(at.X * 80 / IxvaZa.Graphics.Manager.BackbufferWidth) + 1;
             int row = (int)(at.Y * 24 / IxvaZa.Graphics.Manager.BackbufferHeight) + 1;
             ConsoleInput.Feed("\u001b[<0;" + column + ";" + row + "M");
-            Assert.True(RunUntil(game, () => hepB.Life < 10, 3), "gun " + captain.GunDir);
+            Assert.True(RunUntil(game, () => egg.Life < life, 3), "gun " + captain.GunDir);
         }
 
         [Fact]
@@ -77,10 +81,10 @@ namespace Privates.Tests
         {
             PrivatesGame game = StartPlay();
             // The sperm that swims at the start goes to the middle of the screen, and the map's
-            // hepatitis B, further on, beside it.
+            // syphilis, further on, beside it.
             Vector3 middle = Camera.Instance.Position;
             IxvaZa.Map.Manager.Instance.ObjectList.OfType<Sperm>().First().Position = new ZcVector2(middle.X, middle.Y);
-            IxvaZa.Map.Manager.Instance.ObjectList.OfType<HepB>().First().Position = new ZcVector2(middle.X + 15, middle.Y);
+            IxvaZa.Map.Manager.Instance.ObjectList.OfType<Syphillis>().First().Position = new ZcVector2(middle.X + 15, middle.Y);
 
             ConsoleInput.Feed(Space);
             Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.Contains("Name: |"), 2));
@@ -91,11 +95,11 @@ namespace Privates.Tests
             // Its text shown, the scanner takes Left and Right.
             Run(game, 1);
             Type(game, Right);
-            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.Contains("Name: | HEPATITIS B"), 2));
+            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.Contains("Name: | SYPHILIS"), 2));
             Assert.Equal(clock, InGameScore.Instance.GameClock);
             byte[] unlocked = new byte[(int)Attainments.Max];
             unlocked[(int)Attainments.Sperm] = 1;
-            unlocked[(int)Attainments.HepB] = 1;
+            unlocked[(int)Attainments.Syphilis] = 1;
             Assert.Equal(unlocked, File.ReadAllBytes("attainments.dat"));
         }
 
