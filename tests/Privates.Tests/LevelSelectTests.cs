@@ -1,5 +1,3 @@
-using System.ComponentModel;
-using System.IO;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
@@ -22,21 +20,6 @@ namespace Privates.Tests
             Assert.True(RunUntil(game, screen, 2));
             Run(game, 0.1);
             return game;
-        }
-
-        /// <summary>
-        /// Writes Content/leveldata.dat: the first `open` places open, and the five high scores.
-        /// </summary>
-        private static void WriteLevelData(int open, params int[] highScores)
-        {
-            using (BinaryWriter writer = new BinaryWriter(File.Create("Content/leveldata.dat")))
-            {
-                for (int slot = 0; slot < 5; slot++)
-                {
-                    writer.Write(slot < open);
-                    writer.Write(highScores[slot]);
-                }
-            }
         }
 
         [Fact]

@@ -124,14 +124,7 @@ namespace Privates.Tests
         public void WalkingToTheExitEndsTheSecondLevelAndKeepsTheSavedProgress()
         {
             // The first level finished with 12345 and the second open.
-            using (BinaryWriter writer = new BinaryWriter(File.Create("Content/leveldata.dat")))
-            {
-                foreach (int slot in new[] { 0, 1, 2, 3, 4 })
-                {
-                    writer.Write(slot < 2);
-                    writer.Write(slot == 0 ? 12345 : 0);
-                }
-            }
+            WriteLevelData(2, 12345, 0, 0, 0, 0);
             Enter("Untitled Map 2.zcl");
             Assert.Equal(1, SetUpLevels.Level);
             AssertTriggersHaveScripts();

@@ -56,6 +56,21 @@ namespace Privates.Tests
             Directory.Delete(directory, true);
         }
 
+        /// <summary>
+        /// Writes Content/leveldata.dat: the first `open` places open, and the five high scores.
+        /// </summary>
+        protected static void WriteLevelData(int open, params int[] highScores)
+        {
+            using (BinaryWriter writer = new BinaryWriter(File.Create("Content/leveldata.dat")))
+            {
+                for (int slot = 0; slot < 5; slot++)
+                {
+                    writer.Write(slot < open);
+                    writer.Write(highScores[slot]);
+                }
+            }
+        }
+
         private static void CopyDirectory(string from, string to)
         {
             Directory.CreateDirectory(to);
