@@ -121,17 +121,22 @@ namespace Privates.AGXNodes
         }        
 
         /// <summary>
-        /// Only the target name and type are written; PanTimeMilli is read back but never written,
-        /// and a null Camera throws on Camera.Name.
+        /// The target name (when there is one), the type and PanTimeMilli are written.
         /// </summary>
         public override string Xml
         {
             get
             {
                 string s = base.Xml;
-                s += "<Camera>";
-                s += Camera.Name;
-                s += "</Camera>";
+                if (Camera != null)
+                {
+                    s += "<Camera>";
+                    s += Camera.Name;
+                    s += "</Camera>";
+                }
+                s += "<PanTimeMilli>";
+                s += PanTimeMilli.ToString();
+                s += "</PanTimeMilli>";
                 s += "<Type>";
                 s += CameraNodeType.ToString();
                 s += "</Type>";
