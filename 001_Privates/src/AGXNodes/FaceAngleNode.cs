@@ -66,7 +66,9 @@ namespace Privates.AGXNodes
                     return new NodeActionData(NodeAction.ContinueToNextNodeImmediately);
             }
 
-            // For HPV, HIV or None, entity is still null here, so these lines throw.
+            // For HPV, HIV or None, entity is still null here, so this node is skipped.
+            if (entity == null)
+                return new NodeActionData(NodeAction.ContinueToNextNodeImmediately);
             entity.UseScriptAngle = true;
             entity.ScriptAngle = AngleDegrees;
             // Clears NoIdle so the character can play its idle animation while it faces the script
