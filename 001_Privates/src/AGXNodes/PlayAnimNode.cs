@@ -68,7 +68,7 @@ namespace Privates.AGXNodes
                     if (index >= PrivatesHelper.Privates.Count) {
                         index = PrivatesHelper.Privates.Count - 1;
                     }
-                    soldier = PrivatesHelper.Privates[index];
+                    soldier = index >= 0 ? PrivatesHelper.Privates[index] : null;
                     // A missing soldier skips this step instead of blocking the script.
                     if (soldier == null) {
                         return new NodeActionData(NodeAction.Proceed);
@@ -76,6 +76,9 @@ namespace Privates.AGXNodes
                 }
 
                 ent = soldier;
+                if (ent == null) {
+                    return new NodeActionData(NodeAction.Proceed);
+                }
             }
             else {
                 ent = this.Entity;
