@@ -94,7 +94,7 @@ namespace Privates.AGXNodes
                 // Reached only when the private list is empty: Count - 1 gives -1.
                 if (Index < 0 || Index >= PrivatesHelper.Privates.Count)
                 {
-                    return new AGX.NodeActionData(AGX.NodeAction.LogicError);
+                    return new AGX.NodeActionData(AGX.NodeAction.Finished);
                 }
                 bs = PrivatesHelper.Privates[Index];
 
@@ -104,7 +104,11 @@ namespace Privates.AGXNodes
                 }
             }
 
-            // If no case above matched, bs stays null and this throws on bs.BlockAI.
+            // If no case above matched, bs stays null and there is no one to block.
+            if (bs == null)
+            {
+                return new AGX.NodeActionData(AGX.NodeAction.Finished);
+            }
             if (Blocking)
             {
                 if (bs is Captain)
