@@ -116,6 +116,8 @@ namespace Privates.AGXNodes
                 Soldier.bFiring = false;
                 Soldier.FiringPose = false;
             }
+            else
+                return;
 
             // For XRelativeToCap the target becomes WalkX plus the captain's X, e.g. WalkX 50 with
             // the captain at 300 gives 350.
@@ -129,6 +131,8 @@ namespace Privates.AGXNodes
             Soldier.UseScriptAngle = false;
             // Kept true only while this loop runs and cleared again afterwards.
             Soldier.QuickWalk = true;
+            int Stalled = 0;
+            float Closest = Math.Abs(Soldier.Position.X - Soldier.ScriptedXPosition);
             while (Math.Abs(Soldier.Position.X - Soldier.ScriptedXPosition) >= 0.2f)
             {
                 // A soldier not on the ground is placed at the target and stepped 2000 times so it
@@ -144,6 +148,16 @@ namespace Privates.AGXNodes
                 {
                         Soldier.ScriptedWalk = true;
                         Soldier.Update(new Microsoft.Xna.Framework.GameTime(new TimeSpan(16), new TimeSpan(16), new TimeSpan(16), new TimeSpan(16), true));
+                        // A grounded soldier that gets no closer for as many steps as the settle
+                        // budget above is treated as blocked, and the walk ends where it stands.
+                        float Distance = Math.Abs(Soldier.Position.X - Soldier.ScriptedXPosition);
+                        if (Distance < Closest)
+                        {
+                            Closest = Distance;
+                            Stalled = 0;
+                        }
+                        else if (++Stalled >= 2000)
+                            break;
                     }
                 }
             Soldier.QuickWalk = false;
@@ -195,6 +209,8 @@ namespace Privates.AGXNodes
                 Soldier.bFiring = false;
                 Soldier.FiringPose = false;
             }
+            else
+                return new NodeActionData(NodeAction.Move);
             // Target is fixed on the first pass only, so XRelative is measured from the starting X
             // and not re-applied each frame.
             if(!Processed)
