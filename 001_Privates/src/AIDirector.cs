@@ -450,6 +450,9 @@ namespace Privates {
                 // The rope is named from data and registered in the static rope list.
                 VelvetRopes.VelvetRopeList.Add(ent as VelvetRopes);
             }
+
+            if (ent == null)
+                return false;
             
             ent.Position = Pos;
             IxvaZa.Map.Manager.Instance.AddObject(ent);
@@ -505,6 +508,8 @@ namespace Privates {
                     To = AudioManager.Instance.GetCategory(name);
 
                 bAction = true;
+                MusicBlendTimer.MillisecondsUntilExpire = Seconds * 1000.0f;
+                MusicBlendTimer.Start();
 
                 if(name != "None") {
                     // The "musics" cue starts once and is reused. Later picks only change

@@ -84,6 +84,8 @@ namespace Privates.Tests
             HPV hpv = SetUpLevels.HPV;
             // It leaves its seat once the arena's script has the camera on it.
             Assert.True(RunUntil(() => hpv.IsShootable, 1500));
+            // The arena's script blends the action music in over two seconds; then it leads.
+            Assert.True(RunUntil(() => AIDirector.Instance.From.Name == "Action", 900));
             while (!hpv.Killed)
                 hpv.Shot(new Vector3(hpv.Position.X, hpv.Position.Y, 0), AmmoType.AntiViral);
 
