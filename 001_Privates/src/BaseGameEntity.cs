@@ -180,7 +180,7 @@ namespace Privates
             Position.Y = CurrentPos.Y;
 
             Vector3 Deviation = NextPos - CurrentPos;
-            Deviation.Normalize();
+            if (Deviation != Vector3.Zero) Deviation.Normalize();
             Deviation *= SplineDeviation;
 
             // The heading's X and Y are swapped, scaled by SplineDeviation and added to the
