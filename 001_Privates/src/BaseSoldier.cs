@@ -711,7 +711,7 @@ namespace Privates
             {
                 if (!GroundAnchor.Anchored && !ExplosionLanding)
                 {
-                    if (this.Velocity.Y > 0)
+                    if (this.Velocity.Y < 0)
                         fireString = "JumpUp";
                     else
                         fireString = "Fall";
