@@ -796,16 +796,15 @@ namespace Privates
                     // The camera stops 9 units short of the nearest active rope, while the captain
                     // is stopped 4 units short, so the rope stays on screen.
                     Camera.Instance.MaxX = (lowest) - 9;
+                    bool velvetBlocked = false;
                     if (Position.X > lowest - 4 && JumpVelX > 0)
                     {
                         if (!bVelvetDebounce)
                             if (SetUpLevels.bAllowChatter)
                                 Audio.AudioManager.Instance.PlaySound("cantGetPast");
                         JumpVelX = 0;
-                        bVelvetDebounce = true;
+                        velvetBlocked = true;
                     }
-                    else
-                        bVelvetDebounce = false;
                     lowest = this.GetLowestXActiveVelvet(true);
                     Camera.Instance.MinX = (lowest) + 9;
                     if (Position.X < lowest + 4 && JumpVelX < 0)
@@ -814,10 +813,9 @@ namespace Privates
                             if (SetUpLevels.bAllowChatter)
                                 Audio.AudioManager.Instance.PlaySound("cantGetPast");
                         JumpVelX = 0;
-                        bVelvetDebounce = true;
+                        velvetBlocked = true;
                     }
-                    else
-                        bVelvetDebounce = false;
+                    bVelvetDebounce = velvetBlocked;
 
                     if (JumpVelX > 0 && MaxX > Position.X ||
                        JumpVelX < 0 && MinX < Position.X)
@@ -889,15 +887,14 @@ namespace Privates
 
                             float lowest = this.GetLowestXActiveVelvet(false);
                             Camera.Instance.MaxX = (lowest) - 9;
+                            bool velvetBlocked = false;
                             if (Position.X > lowest - 4 && dir > 0)
                             {
                                 if (!bVelvetDebounce)
                                     Audio.AudioManager.Instance.PlaySound("cantGetPast");
                                 dir = 0;
-                                bVelvetDebounce = true;
+                                velvetBlocked = true;
                             }
-                            else
-                                bVelvetDebounce = false;
                             lowest = this.GetLowestXActiveVelvet(true);
                             Camera.Instance.MinX = (lowest) + 9;
                             if (Position.X < lowest + 4 && dir < 0)
@@ -905,10 +902,9 @@ namespace Privates
                                 if (!bVelvetDebounce)
                                     Audio.AudioManager.Instance.PlaySound("cantGetPast");
                                 dir = 0;
-                                bVelvetDebounce = true;
+                                velvetBlocked = true;
                             }
-                            else
-                                bVelvetDebounce = false;
+                            bVelvetDebounce = velvetBlocked;
 
                         }
                     }
