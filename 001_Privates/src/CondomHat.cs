@@ -88,6 +88,7 @@ namespace Privates
             // AttackSpeedDelta is a fraction of the path per call, so a path of length 50 gives
             // 1/50*0.2 = 0.004 and takes 250 calls to finish.
             this.AttackSpeedDelta = 1.0f / len * 0.2f;
+            this.CurrentAttackDelta = 0;
             this.Attacking = true;
         }
 
@@ -124,7 +125,7 @@ namespace Privates
 				dist.Normalize();
 
 				// Atan2(x, -y) plus a quarter turn gives the heading in the game plane; for
-				// movement straight along +X it is Pi.
+				// movement straight along +X it is 0.
 				this.GamePlaneAngle = (float)Math.Atan2(dist.X, -dist.Y) + (float)Math.PI / 2.0f;
 			}
 
