@@ -580,7 +580,10 @@ namespace Privates
 				AudioManager.Instance.PlaySound("Gon_splat");
                 // AmbientCue is only set when SwallowPrivates ends, so a kill before then would
                 // reach this with it still null.
-                AmbientCue.Stop(Microsoft.Xna.Framework.Audio.AudioStopOptions.Immediate);
+                if (AmbientCue != null)
+                {
+                    AmbientCue.Stop(Microsoft.Xna.Framework.Audio.AudioStopOptions.Immediate);
+                }
 
                 InGameScore.Instance.AddScore(6 * 10000);
                 InGameScore.Instance.ScoreFloatyList.Add(new InGameScore.ScoreFloaty(60000, poshit + new Vector3(offset, Depth), Color.Yellow));
