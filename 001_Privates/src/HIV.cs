@@ -346,9 +346,10 @@ namespace Privates
             if (DoAttack == false)
                 return;
 
-            // Any soldier mid-teleport puts the boss into Waiting, which no case in the Update
-            // switch handles, so chasing stops until something else sets the state.
-            if (soldier.TeleportTimer.Running)
+            // Unless the boss is down, rising or showboating, any soldier mid-teleport puts it into
+            // Waiting, which no case in the Update switch handles, so chasing stops until something
+            // else sets the state.
+            if (soldier.TeleportTimer.Running && this.HIVState != HIVState.FallOver && this.HIVState != HIVState.GettingUp && this.HIVState != HIVState.Showboating)
                 this.HIVState = HIVState.Waiting;
 
             if (this.HIVState == HIVState.FallOver || this.HIVState == HIVState.GettingUp || this.HIVState == HIVState.Showboating)
