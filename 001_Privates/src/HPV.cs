@@ -546,6 +546,7 @@ namespace Privates
                 {
                     this.MoveTimer.Start();
                     HPVState = HPVState.Moving;
+                    Privates.Captain.Get().DangerCount--;
                 }
                 else
                     ShootTimer.Start();
@@ -593,12 +594,17 @@ namespace Privates
                     IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.VirusCloud].AddParticle(AddPos, Vector3.Zero);
                 }
 
-                // Resetting the timer here stops firing; the state change is left to the next
-                // frame.
+                // Resetting the timer here stops firing and returns the boss to Moving.
                 if (CaptainDied)
                 {
                     this.ShootTimer.Reset();
                     fireCue.Pause();
+                    this.ShootDelay.Reset();
+                    this.TargetCell = null;
+                    this.MoveTimer.Start();
+                    HPVState = HPVState.Moving;
+                    Privates.Captain.Get().DangerCount--;
+                    return;
                 }
 
                 TargetCell.Cancerize();
@@ -611,6 +617,7 @@ namespace Privates
                     this.TargetCell = null;
                     this.MoveTimer.Start();
                     HPVState = HPVState.Moving;
+                    Privates.Captain.Get().DangerCount--;
 
                     if (fireCue != null)
                     {
@@ -694,14 +701,14 @@ namespace Privates
             Vector3 ZeroedPos = new Vector3(this.Position.X, this.Position.Y, 0);
             // Rounds up from .5 on the fractional part so the position matches spline endpoints
             // placed on whole units.
-            if (ZeroedPos.X - (int)ZeroedPos.X >= 0.5f)
-                ZeroedPos.X = (int)ZeroedPos.X+1;
+            if (ZeroedPos.X - (float)Math.Floor(ZeroedPos.X) >= 0.5f)
+                ZeroedPos.X = (float)Math.Floor(ZeroedPos.X)+1;
             else
-                ZeroedPos.X = (int)ZeroedPos.X;
-            if(ZeroedPos.Y - (int)ZeroedPos.Y >= 0.5f)
-                ZeroedPos.Y = (int)ZeroedPos.Y+1;
+                ZeroedPos.X = (float)Math.Floor(ZeroedPos.X);
+            if(ZeroedPos.Y - (float)Math.Floor(ZeroedPos.Y) >= 0.5f)
+                ZeroedPos.Y = (float)Math.Floor(ZeroedPos.Y)+1;
             else
-                ZeroedPos.Y = (int)ZeroedPos.Y;
+                ZeroedPos.Y = (float)Math.Floor(ZeroedPos.Y);
 
             foreach (PositionalSpline spline in SplineList)
             {

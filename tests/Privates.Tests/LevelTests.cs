@@ -95,6 +95,32 @@ namespace Privates.Tests
             Assert.Equal(25, new FileInfo("Content/leveldata.dat").Length);
         }
 
+        /// <summary>
+        /// The HPV's infecting beam fires rightwards from x 1140 and can only aim at the bottom
+        /// cells of the last two columns. With those already infected it finds no cell and gives
+        /// the shot up, which still ends the danger its shot raised, so the privates copy the
+        /// captain's jumps again.
+        /// </summary>
+        [Fact]
+        public void TheHpvEndsTheDangerOfAShotItGivesUpForWantOfACell()
+        {
+            Enter("Untitled Map.zcl");
+            Assert.True(RunUntil(() => !Running("Intro"), 1500));
+
+            DropCaptainAt(1068, -312);
+            HPV hpv = SetUpLevels.HPV;
+            Assert.True(RunUntil(() => hpv.IsShootable, 1500));
+            SetUpLevels.floor.CellArray[11, 0].Cancerize();
+            SetUpLevels.floor.CellArray[12, 0].Cancerize();
+            // An infecting shot, then a sweep.
+            for (int shot = 0; shot < 2; shot++)
+            {
+                Assert.True(RunUntil(() => hpv.HPVState == HPVState.Firing, 1200));
+                Assert.True(RunUntil(() => hpv.HPVState == HPVState.Moving, 600));
+                Assert.Equal(0, Captain.Get().DangerCount);
+            }
+        }
+
         [Fact]
         public void TheHpvKillsACaptainPennedAtItsArenasEndAndEnterRetriesFromItsCheckpoint()
         {
