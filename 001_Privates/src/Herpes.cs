@@ -641,6 +641,7 @@ namespace Privates
                 hb.Lives = stream.ReadInt32();
                 hb.LocalPosition = new Vector3(stream.ReadSingle(), stream.ReadSingle(), stream.ReadSingle());
                 hb.Offset = stream.ReadSingle();
+                hb.bYeast = bYeast;
                 hb.Scale = new Vector3(stream.ReadSingle(), stream.ReadSingle(), stream.ReadSingle());
 
                 Bubbles.Add(hb);
