@@ -110,11 +110,11 @@ namespace Privates
 				return;
 
 			// A lice left anchored for more than 6 seconds is killed through the normal Shot path
-			// so that it gets the same death handling. IsShootable is cleared first, so that call
-			// returns before the score and effects block.
-			if ( GroundAnchor.TimeSinceAnchored > 6000 )
+			// so that it gets the same death handling. IsShootable is set first, so that call
+			// reaches the death handling.
+			if ( GroundAnchor.TimeSinceAnchored > 6000 && State != LiceState.Dying )
 			{
-				IsShootable = false;
+				IsShootable = true;
 				Life = 0;
 				Shot( new Vector3( 0, 0, 0 ), AmmoType.Blaster );
 			}

@@ -77,6 +77,24 @@ namespace Privates.Tests
         }
 
         [Fact]
+        public void ALiceOffTheGroundForSixSecondsDiesAndFadesAway()
+        {
+            PrivatesGame game = StartOn("Untitled Map 5.zcl");
+            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.StartsWith(":score") && AGXManager.Instance.RunningScripts.Count == 0, 20));
+            // A lice below the captain's floor, where it falls and never lands, out of the
+            // squad's reach.
+            Lice lice = Lice.Create();
+            lice.State = LiceState.Hunting;
+            lice.Position = new ZcVector2(Captain.Get().Position.X, Captain.Get().Position.Y - 100);
+            lice.OnSpawnGroup(null);
+            IxvaZa.Map.Manager.Instance.AddObject(lice);
+
+            Assert.True(RunUntil(game, () => lice.Killed, 10), "state " + lice.State + " in the air " + lice.GroundAnchor.TimeSinceAnchored);
+            Assert.Equal(LiceState.Dying, lice.State);
+            Assert.True(RunUntil(game, () => !IxvaZa.Map.Manager.Instance.ObjectList.Contains(lice), 15));
+        }
+
+        [Fact]
         public void SpaceScansTheEnemiesOnScreenAndEachOneBrowsedIsUnlocked()
         {
             PrivatesGame game = StartPlay();
