@@ -775,6 +775,7 @@ namespace Privates
             AGXManager.Instance.TriggerListeners.Add(levels);
 
             bComplete = false;
+            StartRise = false;
 
             // Map names are matched by Contains, and "Untitled Map 3.zcl" does not contain
             // "Untitled Map.zcl", so each check matches only its own map.
