@@ -31,6 +31,7 @@ namespace Privates
         private int myHeight = 128;
         private int myWidth = 128;
         Effect effect;
+        VertexDeclaration vertexDeclaration;
         public Vector3 Position
         {
             get { return basePosition; }
@@ -281,9 +282,8 @@ namespace Privates
             ib = new IndexBuffer(base.Game.GraphicsDevice, typeof(short),
                 (myWidth-1)*(myHeight-1)*6, BufferUsage.WriteOnly);
             ib.SetData<short>(ibData);
-            // Sets the declaration once on the shared device; Draw does not set it again, so other
-            // drawing can replace it.
-            base.Game.GraphicsDevice.VertexDeclaration = new VertexDeclaration(base.Game.GraphicsDevice, VertexMultitextured.VertexElements);
+            // Creates the declaration once; Draw sets it on the shared device before drawing.
+            vertexDeclaration = new VertexDeclaration(base.Game.GraphicsDevice, VertexMultitextured.VertexElements);
             base.LoadContent();
         }
         /// <summary>
@@ -416,17 +416,16 @@ namespace Privates
             return Red;
         }
         /// <summary>
-        /// Centre of the grid using Position, which is separate from the myPosition used to place
-        /// the mesh.
+        /// Centre of the grid using myPosition, the position used to place the mesh.
         /// </summary>
         public Vector3 CentrePosition
         {
             get
             {
-                Vector3 TempVect = Position;
+                Vector3 TempVect = myPosition;
                 // Integer division, so an odd width drops the half.
-                TempVect.X += Width / 2;
-                TempVect.Z += Height / 2;
+                TempVect.X += Height / 2;
+                TempVect.Z += Width / 2;
                 return TempVect;
             }
         }
@@ -501,9 +500,12 @@ namespace Privates
                 lights.Add(new FrameLight(new Vector3(0,0,0), DirectionalNormal, DirectionalCol, 2, DirectionalIntensity));
             }
             LastFrame = lights;
+            base.Game.GraphicsDevice.VertexDeclaration = vertexDeclaration;
             base.Game.GraphicsDevice.Vertices[0].SetSource(vb, 0, VertexMultitextured.SizeInBytes);
             base.Game.GraphicsDevice.Indices = ib;
-            // Slots past the current light count keep last frame's values.
+            // Slots past the current light count are given a black colour.
+            for (int i = System.Math.Min(lights.Count, 12); i < pointLights.Count; ++i)
+                pointLights[i].Color = Vector3.Zero;
             for (int i = 0; i < System.Math.Min(lights.Count, 12); ++i)
             {
                 pointLights[i].Position = lights[i].Position;
