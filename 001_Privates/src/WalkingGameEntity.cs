@@ -531,6 +531,8 @@ namespace Privates
                 // 1.4 boost.
                 if (ScriptedXPosition > Position.X)
                     Amount = 1.0f - (((Position.X - JumpFromX) / (ScriptedXPosition - JumpFromX)));
+                else if (Position.X == ScriptedXPosition)
+                    Amount = 0.0f;
                 else
                     Amount = -(1.0f - (((JumpFromX - Position.X) / (JumpFromX - ScriptedXPosition))));
 
