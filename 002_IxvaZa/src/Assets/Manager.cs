@@ -81,7 +81,7 @@ namespace IxvaZa.Assets
         /// </summary>
         public Model GetModelUnique(string name)
         {
-            Model model = _manager.Load<Model>(name);
+            Model model = new ContentManager(_manager.ServiceProvider, _manager.RootDirectory).Load<Model>(name);
             foreach (ModelMesh mesh in model.Meshes)
             {
                 foreach (ModelMeshPart meshPart in mesh.MeshParts)
