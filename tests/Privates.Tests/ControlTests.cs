@@ -35,5 +35,24 @@ namespace Privates.Tests
                 NextFrame();
             Assert.False(player.Held(ControlSystemButtons.Up));
         }
+
+        /// <summary>
+        /// Player three's Left is the left arrow, so Enter is not Left on the combined system 4.
+        /// </summary>
+        [Fact]
+        public void EnterIsNotLeftTheLeftArrowIsForPlayerThree()
+        {
+            ConsoleInput.Reset();
+            Manager.Get().SetupDefaults();
+            ConsoleInput.Feed("\n");
+
+            NextFrame();
+            Assert.False(Manager.GetSystem(4).Pressed(ControlSystemButtons.Left));
+
+            ConsoleInput.Reset();
+            ConsoleInput.Feed("\u001b[D");
+            NextFrame();
+            Assert.True(Manager.GetSystem(2).Pressed(ControlSystemButtons.Left));
+        }
     }
 }

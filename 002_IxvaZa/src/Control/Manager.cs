@@ -70,7 +70,7 @@ namespace IxvaZa.Control
             sys = new ControlSystem();
             sys.KeyButtons[(int)ControlSystemButtons.Up] = Keys.Up;
             sys.KeyButtons[(int)ControlSystemButtons.Down] = Keys.Down;
-            sys.KeyButtons[(int)ControlSystemButtons.Left] = Keys.Enter;
+            sys.KeyButtons[(int)ControlSystemButtons.Left] = Keys.Left;
             sys.KeyButtons[(int)ControlSystemButtons.Right] = Keys.Right;
             sys.KeyButtons[(int)ControlSystemButtons.Minus] = Keys.Enter;
             sys.KeyButtons[(int)ControlSystemButtons.Comma] = Keys.Space;
