@@ -314,7 +314,7 @@ namespace IxvaZa.Graphics
 
 
                     byte[] arrayOfVertices = new byte[stride * vertexCount];
-                    mesh.VertexBuffer.GetData<byte>(arrayOfVertices);
+                    mesh.VertexBuffer.GetData<byte>(part.StreamOffset + part.BaseVertex * stride, arrayOfVertices, 0, arrayOfVertices.Length, 1);
 
                     for (int i = 0; i < arrayOfVertices.Length; i += stride)
                     {

@@ -23,6 +23,15 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             BufferBytes.Read(bytes, data);
         }
+
+        public void GetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount, int vertexStride) where T : struct
+        {
+            T[] read = new T[elementCount];
+            byte[] from = new byte[bytes.Length - offsetInBytes];
+            Array.Copy(bytes, offsetInBytes, from, 0, from.Length);
+            BufferBytes.Read(from, read);
+            Array.Copy(read, 0, data, startIndex, elementCount);
+        }
     }
 
     public class IndexBuffer : GraphicsResource
