@@ -97,8 +97,8 @@ namespace IxvaZa.Graphics
             }
             else
             {
-                basicEffect.Parameters["bBlendTex"].SetValue(true);
-                basicEffect.Parameters["texBlend"].SetValue(1f);
+                basicEffect.Parameters["bBlendTex"].SetValue(false);
+                basicEffect.Parameters["texBlend"].SetValue(0f);
                 basicEffect.Parameters["AltTex"].SetValue(AltTex);
             }
 
@@ -215,8 +215,6 @@ namespace IxvaZa.Graphics
                 }
                 foreach (FrameLight light in IxvaZa.Map.Manager.Instance.LightsForFrame)
                 {
-                    if(light.Type == 1)//Directional Light
-                    Lights.Add(light);
                     Lights.Add(light);
                 }
                 this.basicEffect.LightEnabled = true;
@@ -349,7 +347,22 @@ namespace IxvaZa.Graphics
             // buffer is drawn before the next triangle starts.
             if (newPrimitive && positionInBuffer + numVertsPerPrimitive >= this.vertices.Length)
             {
-                Flush();
+                if (primitiveType == PrimitiveType.TriangleStrip && positionInBuffer >= 2)
+                {
+                    // Carry the last two strip vertices over, keeping the winding parity.
+                    VertexPositionNormalTextureColor a = vertices[positionInBuffer - 2];
+                    VertexPositionNormalTextureColor b = vertices[positionInBuffer - 1];
+                    bool odd = (positionInBuffer % 2) == 1;
+                    Flush();
+                    vertices[positionInBuffer++] = a;
+                    if (odd)
+                        vertices[positionInBuffer++] = a;
+                    vertices[positionInBuffer++] = b;
+                }
+                else
+                {
+                    Flush();
+                }
             }
 
             vertices[positionInBuffer].Position = vertex;
