@@ -179,7 +179,7 @@ namespace IxvaZa.Graphics
 
 		/// <summary>
 		/// Bakes the world matrix from the current Scale, Rotation and Position; Update calls this
-		/// only once, so Draw keeps that matrix afterwards.
+		/// once, and again each tick for an instance following a bone, and Draw uses the last one.
 		/// </summary>
 		public void Setup()
 		{
@@ -608,9 +608,9 @@ namespace IxvaZa.Graphics
 						break;
 				}
 
-				// With none set the count is -1, and the upload loop below does nothing.
+				// With none set the count is 0, and the upload loop below does nothing.
 				if (SceneLights[0] == - 1)
-					level = - 1;
+					level = 0;
 
 				NumStaticLights = level;
 
@@ -664,6 +664,8 @@ namespace IxvaZa.Graphics
 				Scale.Z *= 2.4f;
 				Scale.X *= 2.4f;
 				Scale.Z *= 2.4f;
+
+				Setup();
 			}
 		}
 
@@ -692,7 +694,7 @@ namespace IxvaZa.Graphics
 					var stride = part.VertexStride;
 					var vertexCount = part.NumVertices;
 					var vertexData = new byte[stride * vertexCount];
-					mesh.VertexBuffer.GetData(vertexData);
+					mesh.VertexBuffer.GetData(part.StreamOffset + part.BaseVertex * stride, vertexData, 0, vertexData.Length, 1);
 
 					for (var i = 0; i < vertexData.Length; i += stride) {
 						var x = BitConverter.ToSingle(vertexData, i);
