@@ -20,7 +20,7 @@ namespace IxvaZa.Graphics
             this.Normal = Norm;
             this.Color = Col;
         }    
-        public static int SizeInBytes = 54;
+        public static int SizeInBytes = 36;
         /// <summary>
         /// Offsets are in bytes: position at 0, texture coordinates at 12, normal at 20, color at
         /// 32. Changing a field's order or type means updating these offsets and SizeInBytes
@@ -31,8 +31,7 @@ namespace IxvaZa.Graphics
     new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
     new VertexElement(0, sizeof(float) * 3, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0),
     new VertexElement(0, sizeof(float) * 5, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal, 0),
-    new VertexElement(0, sizeof(float) * 8, VertexElementFormat.Color, VertexElementMethod.Default, VertexElementUsage.Color, 0),
-    new VertexElement(0, sizeof(float) * 2, VertexElementFormat.Rg32, VertexElementMethod.Default, VertexElementUsage.Color, 0)
+    new VertexElement(0, sizeof(float) * 8, VertexElementFormat.Color, VertexElementMethod.Default, VertexElementUsage.Color, 0)
 };
     }
             
