@@ -261,6 +261,7 @@ namespace IxvaZa.Map
         {
             ForegroundBillboardList.Clear();
             StaticNonOct.Clear();
+            StaticNonOctFore.Clear();
             SpawnBoxes.Clear();
             AddList.Clear();
             AllStaticMapObjects.Clear();
