@@ -122,7 +122,7 @@ namespace IxvaZa.Maths
 
           if (SubPoints.Count == 0)
               return Interpolate(t);
-          while (t > 1f)
+          while (t >= 1f)
           {
               if (!Looped)
                   break;
