@@ -20,27 +20,26 @@ namespace IxvaZa.Navigation
             {
                 inNode.Connections.Add(this);
                 outNode.InConnections.Add(this);
-                if (this.Type == NavConnectionType.Run)
+                this.AStarArcForward = NavigationManager.Instance(instance).Graph.AddArc(this.In.AStarNode, this.Out.AStarNode, 1);
+                if (this.AStarArcForward != null)
                 {
-                    this.AStarArcForward = NavigationManager.Instance(instance).Graph.AddArc(this.In.AStarNode, this.Out.AStarNode, 1);
-                    if (this.AStarArcForward != null)
-                    {
-                        this.AStarArcForward.Connection = this;
-                    }
+                    this.AStarArcForward.Connection = this;
                 }
-                // Non-Run types never set the forward arc, so their out-node never keeps this in
-                // InConnections.
+                // Without a forward arc, the out-node does not keep this in InConnections.
                 if (this.AStarArcForward == null)
                 {
                     outNode.InConnections.Remove(this);
                 }
-                this.AStarArcBackward = NavigationManager.Instance(instance).Graph.AddArc(this.Out.AStarNode, this.In.AStarNode, 1);
-                if (this.AStarArcBackward != null)
+                if (this.Type == NavConnectionType.Run)
                 {
-                    this.AStarArcBackward.Connection = this;
+                    this.AStarArcBackward = NavigationManager.Instance(instance).Graph.AddArc(this.Out.AStarNode, this.In.AStarNode, 1);
+                    if (this.AStarArcBackward != null)
+                    {
+                        this.AStarArcBackward.Connection = this;
+                    }
                 }
-                // A connection without a backward arc is removed from its in-node again.
-                if (this.AStarArcBackward == null)
+                // A connection without a forward arc is removed from its in-node again.
+                if (this.AStarArcForward == null)
                 {
                     inNode.Connections.Remove(this);
                 }
