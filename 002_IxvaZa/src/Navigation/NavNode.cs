@@ -31,24 +31,25 @@ namespace IxvaZa.Navigation
         }
 
         /// <summary>
-        /// Static and keyed only by position, so nodes at the same spot are shared across every
-        /// navigation instance.
+        /// Static and keyed by instance and position, so nodes at the same spot are shared only
+        /// within one navigation instance.
         /// </summary>
-        static Dictionary<Vector2, NavNode> NodeMap = new Dictionary<Vector2, NavNode>();
+        static Dictionary<Tuple<int, Vector2>, NavNode> NodeMap = new Dictionary<Tuple<int, Vector2>, NavNode>();
 
         /// <summary>
-        /// Returns the existing node for a position that is already taken; its instanceID and Delta
-        /// are not updated.
+        /// Returns the instance's existing node for a position it already uses; its Delta
+        /// is not updated.
         /// </summary>
         public static NavNode Create(int instanceID, Vector2 pos, int ground, float Delta)
         {
-            if (NodeMap.ContainsKey(pos))
+            var key = Tuple.Create(instanceID, pos);
+            if (NodeMap.ContainsKey(key))
             {
-                return NodeMap[pos];
+                return NodeMap[key];
             }
 
-            NodeMap[pos] = new NavNode(instanceID, pos, ground, Delta);
-            return NodeMap[pos];
+            NodeMap[key] = new NavNode(instanceID, pos, ground, Delta);
+            return NodeMap[key];
         }
 
         private NavNode(int instanceID, Vector2 pos, int ground, float Delta)
