@@ -82,9 +82,9 @@ namespace IxvaZa.Navigation
                     {
                         if (ground.NavNodes.Count > 0)
                         {
-                            // Each ground's nodes are sorted with SortByX, which puts higher X
+                            // Each ground's nodes are sorted with SortNavNodesByX, which puts lower X
                             // first.
-                            ground.NavNodes.Sort((a, b) => SortByX(a, b));
+                            ground.NavNodes.Sort((a, b) => SortNavNodesByX(a, b));
                             foreach (var currnode in ground.NavNodes)
                             {
                                 // Nodes of other instances share these ground lists but are
@@ -227,7 +227,7 @@ namespace IxvaZa.Navigation
                             node.Position.Y = sr.ReadSingle();
                             int segID = sr.ReadInt32();
                             // When the segment ID is unknown, the rest of this node's record is
-                            // left unread, so the reads that follow start in the wrong place.
+                            // read and discarded, so the reads that follow stay in place.
                             if (GroundSegment.SegmentMap.ContainsKey(segID))
                             {
                                 node.GroundSeg = GroundSegment.SegmentMap[segID];
@@ -260,6 +260,27 @@ namespace IxvaZa.Navigation
                                 if (node.ID > maxID)
                                 {
                                     maxID = node.ID;
+                                }
+                            }
+                            else
+                            {
+                                sr.ReadSingle();
+                                int skipConnections = sr.ReadInt32();
+                                for (int j = 0; j < skipConnections; j++)
+                                {
+                                    NavConnectionType skipType = (NavConnectionType)sr.ReadInt32();
+                                    sr.ReadInt32();
+                                    sr.ReadInt32();
+                                    if (skipType == NavConnectionType.Jump)
+                                    {
+                                        int skipJumps = sr.ReadInt32();
+                                        for (int k = 0; k < skipJumps; k++)
+                                        {
+                                            sr.ReadSingle(); sr.ReadSingle(); sr.ReadSingle(); sr.ReadSingle();
+                                            sr.ReadString();
+                                            sr.ReadInt32();
+                                        }
+                                    }
                                 }
                             }
                         }
