@@ -55,7 +55,12 @@ namespace IxvaZa.States
 
         public void RemoveState(State state)
         {
+            int index = StateList.IndexOf(state);
             StateList.Remove(state);
+            if (index >= 0 && index < ActiveState)
+                ActiveState--;
+            else if (ActiveState >= StateList.Count)
+                ActiveState = -1;
         }
 
         public void SetLooped(bool bLooped)
