@@ -258,9 +258,9 @@ namespace IxvaZa.UI
                     break;
             }
             
-            // Texture is read here before the null check further down, so this line needs a
-            // texture.
-            Rectangle RectSrc = new Rectangle(0, 0, Texture.Width, Texture.Height);
+            // Texture may be null here; the source rectangle is then empty and the null check
+            // further down skips drawing.
+            Rectangle RectSrc = Texture != null ? new Rectangle(0, 0, Texture.Width, Texture.Height) : Rectangle.Empty;
 
             if (FlipX)
             {
