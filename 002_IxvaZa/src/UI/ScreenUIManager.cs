@@ -117,9 +117,11 @@ namespace IxvaZa.UI
                 return;
             }
             XmlDocument doc = new XmlDocument();
-            System.IO.StreamReader sr = new StreamReader(Path);
-            XmlReader reader = XmlReader.Create(sr.BaseStream);
-            doc.Load(reader);
+            using (System.IO.StreamReader sr = new StreamReader(Path))
+            using (XmlReader reader = XmlReader.Create(sr.BaseStream))
+            {
+                doc.Load(reader);
+            }
             // Skips the first top-level node, usually the XML declaration, and reads the children
             // of the root element.
             XmlNode uiNode = doc.FirstChild.NextSibling.FirstChild;
@@ -147,9 +149,11 @@ namespace IxvaZa.UI
                 return;
             }
             XmlDocument doc = new XmlDocument();
-            System.IO.StreamReader sr = new StreamReader(Path);
-            XmlReader reader = XmlReader.Create(sr.BaseStream);
-            doc.Load(reader);
+            using (System.IO.StreamReader sr = new StreamReader(Path))
+            using (XmlReader reader = XmlReader.Create(sr.BaseStream))
+            {
+                doc.Load(reader);
+            }
             XmlNode uiNode = doc.FirstChild.NextSibling.FirstChild;
             while (uiNode != null)
             {
