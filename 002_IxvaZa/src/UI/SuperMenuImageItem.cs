@@ -37,8 +37,8 @@ namespace IxvaZa.UI
         public Vector2 UnselectedSize;
 
         /// <summary>
-        /// Once the shared timer expires the reference is dropped and Size stays at its last
-        /// interpolated value, so the final frame before expiry decides the resting size.
+        /// Once the shared timer expires the reference is dropped and Size settles at
+        /// SelectedSize or UnselectedSize, depending on the direction of the transition.
         /// </summary>
         public override void Update(Microsoft.Xna.Framework.GameTime time)
         {
@@ -46,6 +46,7 @@ namespace IxvaZa.UI
             {
                 if (SelectTimer.Expired)
                 {
+                    Size = Selecting ? SelectedSize : UnselectedSize;
                     SelectTimer = null;
                     return;
                 }
