@@ -154,8 +154,8 @@ namespace IxvaZa.UI
                         WrappedString = WrappedString.Substring(0, WrappedString.LastIndexOf(' '));
                     }
                 }
-                strings.Add(WrappedString.Trim());
                 if ( WrappedString.Length +1 >= text.Length) break;
+                strings.Add(WrappedString.Trim());
                 // The +1 also drops the space where the line was cut; e.g. "aaa bbb ccc" cut to
                 // "aaa bbb" leaves "ccc".
                 text = text.Substring(WrappedString.Length + 1);
@@ -223,8 +223,8 @@ namespace IxvaZa.UI
                         WrappedString = WrappedString.Substring(0, WrappedString.LastIndexOf(' '));
                     }
                 }
-                strings.Add(WrappedString.Trim());
                 if (WrappedString.Length + 1 >= text.Length) break;
+                strings.Add(WrappedString.Trim());
                 text = text.Substring(WrappedString.Length + 1);
             }
 
@@ -362,7 +362,11 @@ namespace IxvaZa.UI
                 } while (count < text.Length && (LastStringSize.X < Rect.Width || text[count] != ' '));
                 // Strip end words
                 string WrappedString = text.Substring(0, count);
-                WrappedString = WrappedString.Substring(0, WrappedString.LastIndexOf(' '));
+                if (WrappedString.Contains(' '))
+                {
+                    WrappedString = WrappedString.Substring(0, WrappedString.LastIndexOf(' '));
+                }
+                if (WrappedString.Length + 1 >= text.Length) break;
                 strings.Add(WrappedString);
 
                 text = text.Substring(WrappedString.Length + 1);
