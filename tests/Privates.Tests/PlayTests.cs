@@ -77,6 +77,25 @@ namespace Privates.Tests
         }
 
         [Fact]
+        public void APrivatesBlasterHurtsTheEnemyWhileTheCaptainFiresElsewhere()
+        {
+            PrivatesGame game = StartOn("Untitled Map 5.zcl");
+            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.StartsWith(":score") && AGXManager.Instance.RunningScripts.Count == 0, 20));
+            Captain captain = Captain.Get();
+            // One lice egg, behind the captain, is left for the privates to shoot.
+            Egg egg = IxvaZa.Map.Manager.Instance.ObjectList.OfType<Egg>().First();
+            foreach (BaseBaddieEntity enemy in IxvaZa.Map.Manager.Instance.ObjectList.OfType<BaseBaddieEntity>().Where(e => e != egg).ToList())
+                IxvaZa.Map.Manager.Instance.Remove(enemy);
+            egg.Position = new ZcVector2(captain.Position.X - 8, captain.Position.Y);
+            int life = egg.Life;
+
+            // The captain fires up and to the right, away from it, and the privates join in.
+            ConsoleInput.Feed("\u001b[<0;70;10M");
+            Assert.True(RunUntil(game, () => egg.Life < life, 5), "life " + egg.Life);
+            Assert.True(captain.bStartFiring && captain.GunDir.X > 0);
+        }
+
+        [Fact]
         public void ALiceOffTheGroundForSixSecondsDiesAndFadesAway()
         {
             PrivatesGame game = StartOn("Untitled Map 5.zcl");

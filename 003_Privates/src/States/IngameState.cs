@@ -39,6 +39,7 @@ namespace Privates.States
         public Timer ScannerBlendTimer = new Timer();
         bool ClickedLast = true;
         public Timer BlasterBulletTimer = new Timer();
+        private bool bBlasterExpired;
         int use;
         int x;
         public string Map;
@@ -816,6 +817,7 @@ namespace Privates.States
         }
         public void DoBlasterCollision(GameTime time)
         {
+            bBlasterExpired = BlasterBulletTimer.Expired;
             DoBlasterCollision(time, Captain.Get());
             foreach (Private p in Captain.Get().Privates)
             {
@@ -825,7 +827,7 @@ namespace Privates.States
 
         private void DoBlasterCollision(GameTime time, BaseSoldier soldier)
         {
-            if (BlasterBulletTimer.Expired)
+            if (bBlasterExpired)
             {
                 if (soldier.AmmoType != AmmoType.TelvetroBlaster)
                     return;
