@@ -60,12 +60,16 @@ namespace Privates.Tests
 
             Type(game, Confirm + "j");
             Assert.StartsWith("Run Left  J", ConsoleScreen.LastLine);
-            Type(game, Times(Down, 8) + Confirm);
+            // A, freed by Run Left, can be bound again.
+            Type(game, Times(Down, 2) + Confirm + "a");
+            Assert.StartsWith("Run Left  J | Run Right  D | Jump  A |", ConsoleScreen.LastLine);
+            Type(game, Times(Down, 6) + Confirm);
 
             using (BinaryReader reader = new BinaryReader(File.OpenRead("keys.dat")))
             {
                 Assert.Equal((int)Keys.J, reader.ReadInt32());
                 Assert.Equal((int)Keys.D, reader.ReadInt32());
+                Assert.Equal((int)Keys.A, reader.ReadInt32());
             }
         }
 

@@ -203,7 +203,7 @@ namespace Privates.States
                     for (int i = 0; i < 8; i++)
                     {
                         KeyboardState oSate = Microsoft.Xna.Framework.Input.Keyboard.GetState();
-                        if (oSate.GetPressedKeys()[0] == KeyBindings[i] && i != MainMenu.SelectedIndex)
+                        if (oSate.GetPressedKeys()[0] == SetUpLevels.KeyBindings[i] && i != MainMenu.SelectedIndex)
                         {
                             check = false;
                             break;
