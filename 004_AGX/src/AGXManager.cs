@@ -147,7 +147,11 @@ namespace AGX
 			// Resetting restarts the shared Script object from node 0 even if it is running
 			// already.
 			ScriptMap[script].Reset();
-			ToAddRunningScripts.Add(ScriptMap[script]);
+			if (!ToAddRunningScripts.Contains(ScriptMap[script]) &&
+				(!RunningScripts.Contains(ScriptMap[script]) || ToRemoveRunningScripts.Contains(ScriptMap[script]) || RemoveList.Contains(ScriptMap[script])))
+			{
+				ToAddRunningScripts.Add(ScriptMap[script]);
+			}
 
 		}
 
