@@ -5,7 +5,7 @@ namespace AGX
 	public sealed class NodeFactory
 	{
 		/// <summary>
-		/// The type needs a public parameterless constructor, which WaitNode, RunScriptNode,
+		/// The type needs a public parameterless constructor, which RunScriptNode,
 		/// StopAllScriptsNode and CompositeNode lack.
 		/// </summary>
 		public BaseNode CreateNode(Type type)

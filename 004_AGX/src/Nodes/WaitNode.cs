@@ -49,6 +49,13 @@ namespace AGX.Nodes
 		{
 			TimeToWaitMilli = MillisecondsToWait;
 		}
+
+		/// <summary>
+		/// Used when the node is created before its values are loaded from XML.
+		/// </summary>
+		public WaitNode()
+		{
+		}
 		public IxvaZa.Utility.Timer timer = new IxvaZa.Utility.Timer();
 
 		/// <summary>
