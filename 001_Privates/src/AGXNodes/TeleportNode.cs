@@ -106,6 +106,9 @@ namespace Privates.AGXNodes
                     return new NodeActionData(NodeAction.ContinueToNextNodeImmediately);
             }
 
+            // For HPV, HIV or None there is no one to teleport, so this node is skipped.
+            if (entity == null)
+                return new NodeActionData(NodeAction.ContinueToNextNodeImmediately);
             // With IfOffscreen set, a character that is on screen is left where it is.
             if (IfOffscreen && !entity.IsOffscreen())
                 return base.Process();
