@@ -102,8 +102,9 @@ namespace Privates.AGXNodes
                     return new NodeActionData(NodeAction.EndProcessing);
             }
            
-            // If Character matches none of the three cases, ent stays null and these assignments
-            // throw.
+            // If Character matches none of the three cases there is no private to send.
+            if (ent == null)
+                return new NodeActionData(NodeAction.EndProcessing);
             ent.NodeOverride = Enabled;
             ent.PathOverride = Pos;
             ent.MaxOverrideSpeed = WalkSpeed; 
