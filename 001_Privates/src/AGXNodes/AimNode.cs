@@ -56,6 +56,8 @@ namespace Privates.AGXNodes
                 if (soldier == null)
                     return new AGX.NodeActionData(AGX.NodeAction.Next);
             }
+            if (soldier == null)
+                return new AGX.NodeActionData(AGX.NodeAction.Next);
 
             soldier.ScriptedAiming = true;
             soldier.ScriptedTargetAimAngle = Angle;
