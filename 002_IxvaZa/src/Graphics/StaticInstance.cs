@@ -307,10 +307,10 @@ namespace IxvaZa.Graphics
 					break;
 			}
 
-			var iii = 0;
+			var partIndex = 0;
 			foreach (var mesh in Model.Meshes) {
 				foreach (var part in mesh.MeshParts) {
-					var basicEffect = effects[iii];
+					var basicEffect = effects[partIndex];
 					var b = (SkinnedModelBasicEffect)basicEffect;
 					b.AmbientLightColor = Map.Manager.Instance.AmbientLight * AmbientMultiplier;
 					b.Alpha = Alpha;
@@ -331,15 +331,15 @@ namespace IxvaZa.Graphics
 
 					lastblend = blend;
 
-					if (lastLight[iii] != Lit || first == true) {
-						lastLight[iii] = Lit;
+					if (lastLight[partIndex] != Lit || first == true) {
+						lastLight[partIndex] = Lit;
 					}
 
 					if (Lit == true) {
 						// The light count is re-applied only when it differs from what this part
 						// last used; lastLightCount starts at 0, so a first frame with no lights
 						// leaves EnabledLights as the effect had it.
-						if (lastLightCount[iii] != ForFrame.Count) {
+						if (lastLightCount[partIndex] != ForFrame.Count) {
 							if (ForFrame.Count == 0)
 								b.EnabledLights = EnabledLights.None;
 							else if (ForFrame.Count == 1)
@@ -372,7 +372,7 @@ namespace IxvaZa.Graphics
 						// FindLights, so only dynamic lights are rewritten each frame.
 						var start = NumStaticLights;
 
-						lastLightCount[iii] = ForFrame.Count;
+						lastLightCount[partIndex] = ForFrame.Count;
 						for (var i = start; i < Math.Min(ForFrame.Count, 12); i++) {
 							b.PointLights[i].Position = ForFrame[i].Position;
 							b.PointLights[i].Normal = ForFrame[i].Normal;
@@ -384,7 +384,7 @@ namespace IxvaZa.Graphics
 
 					// Advanced before the try so a part whose draw throws still leaves later parts
 					// on their own effects.
-					iii++;
+					partIndex++;
 					try {
 						Assets.Manager.Instance.GraphicsDevice.Indices = mesh.IndexBuffer;
 						Assets.Manager.Instance.GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
@@ -519,7 +519,7 @@ namespace IxvaZa.Graphics
 
 			var initlights = 0;
 
-			var iii = 0;
+			var lightIndex = 0;
 
 			foreach (var l in Map.Manager.Instance.SceneLights) {
 				var done = false;
@@ -580,13 +580,13 @@ namespace IxvaZa.Graphics
 							A[k].Initialised = true;
 							// Index into the scene light list, shifted alongside its slot by
 							// MoveDown.
-							indices[k] = iii;
+							indices[k] = lightIndex;
 							done = true; // Done
 						}
 					}
 				}
 
-				iii++;
+				lightIndex++;
 			}
 
 			{
@@ -650,15 +650,15 @@ namespace IxvaZa.Graphics
 			Drawn = false;
 
 			if (ConnectedEntity != null) {
-				var xxx = ConnectedEntity.CalculateTransform(BoneIndex);
+				var boneTransform = ConnectedEntity.CalculateTransform(BoneIndex);
 				Vector3 pos;
 				Quaternion rot;
 				Vector3 scale;
-				xxx.Decompose(out pos, out rot, out scale);
+				boneTransform.Decompose(out pos, out rot, out scale);
 
-				Position = xxx.Translation;
+				Position = boneTransform.Translation;
 				// Moves from the bone's origin by OffsetAlongBone along the bone's Up axis.
-				Position += xxx.Up * OffsetAlongBone;
+				Position += boneTransform.Up * OffsetAlongBone;
 
 				Scale = Vector3.One * 8f;
 				Scale.Z *= 2.4f;
