@@ -58,7 +58,7 @@ namespace IxvaZa.Graphics
         /// <summary>
         /// The ten highest-scoring lights found by FindLights, strongest first.
         /// </summary>
-        FrameLight[] A = new FrameLight[10];
+        FrameLight[] bestLights = new FrameLight[10];
         public bool Blended;
 
         public Vector3 LastRoot = Vector3.Zero;
@@ -637,18 +637,18 @@ namespace IxvaZa.Graphics
             SceneLights[7] = -1;
             SceneLights[8] = -1;
             SceneLights[9] = -1;
-            // FrameLight is a value type here, so A holds copies and clearing Initialised leaves
+            // FrameLight is a value type here, so bestLights holds copies and clearing Initialised leaves
             // the map's lights untouched.
-            A[0].Initialised = false;
-            A[1].Initialised = false;
-            A[2].Initialised = false;
-            A[3].Initialised = false;
-            A[4].Initialised = false;
-            A[5].Initialised = false;
-            A[6].Initialised = false;
-            A[7].Initialised = false;
-            A[8].Initialised = false;
-            A[9].Initialised = false;
+            bestLights[0].Initialised = false;
+            bestLights[1].Initialised = false;
+            bestLights[2].Initialised = false;
+            bestLights[3].Initialised = false;
+            bestLights[4].Initialised = false;
+            bestLights[5].Initialised = false;
+            bestLights[6].Initialised = false;
+            bestLights[7].Initialised = false;
+            bestLights[8].Initialised = false;
+            bestLights[9].Initialised = false;
 
             int numLights = 0;
             int index = 0;
@@ -666,8 +666,8 @@ namespace IxvaZa.Graphics
                         {
                                 // A slot that has never been filled takes the light outright. A
                                 // filled slot is displaced only by a light with a strictly higher
-                                // score, so A stays sorted from strongest to weakest.
-                                bool bAdd = !A[i].Initialised;
+                                // score, so bestLights stays sorted from strongest to weakest.
+                                bool bAdd = !bestLights[i].Initialised;
                                 if (!bAdd)
                                 {
                                     // The score is the average colour channel scaled by one minus
@@ -676,13 +676,13 @@ namespace IxvaZa.Graphics
                                     // 0) / 3 = 0.25. Beyond its intensity the factor goes
                                     // negative.
                                     float Factor1 = (light.Position - CentrePosition).Length() / (light.Intensity);
-                                    float Factor2 = (A[i].Position - CentrePosition).Length() / (A[i].Intensity);
+                                    float Factor2 = (bestLights[i].Position - CentrePosition).Length() / (bestLights[i].Intensity);
 
                                     Factor1 = 1.0f - Factor1;
                                     Factor2 = 1.0f - Factor2;
 
                                     Vector3 Col1 = (light.Color) * Factor1;
-                                    Vector3 Col2 = (A[i].Color) * Factor2;
+                                    Vector3 Col2 = (bestLights[i].Color) * Factor2;
 
                                     float fCol1 = GetColourScore(Col1);
                                     float fCol2 = GetColourScore(Col2);
@@ -695,9 +695,9 @@ namespace IxvaZa.Graphics
                                     numLights++;
                                     // The shift must run before the new light is written, or the
                                     // old occupant of slot i would be lost.
-                                    MoveDown(A, i, ref indices);
-                                    A[i] = light;
-                                    A[i].Initialised = true;
+                                    MoveDown(bestLights, i, ref indices);
+                                    bestLights[i] = light;
+                                    bestLights[i].Initialised = true;
 
                                     // indices stores the light's position in the map's SceneLights
                                     // enumeration, not the light itself.

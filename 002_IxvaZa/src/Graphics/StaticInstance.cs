@@ -19,7 +19,7 @@ namespace IxvaZa.Graphics
 		/// <summary>
 		/// Six working slots for FindLights, kept in order with the best-scoring light in slot 0.
 		/// </summary>
-		private readonly FrameLight[] A = new FrameLight[6];
+		private readonly FrameLight[] bestLights = new FrameLight[6];
 		public float Alpha = 1f;
 		public float AmbientMultiplier = 1f;
 		public bool bAltFrame;
@@ -510,12 +510,12 @@ namespace IxvaZa.Graphics
 			SceneLights[4] = - 1;
 			SceneLights[5] = - 1;
 
-			A[0].Initialised = false;
-			A[1].Initialised = false;
-			A[2].Initialised = false;
-			A[3].Initialised = false;
-			A[4].Initialised = false;
-			A[5].Initialised = false;
+			bestLights[0].Initialised = false;
+			bestLights[1].Initialised = false;
+			bestLights[2].Initialised = false;
+			bestLights[3].Initialised = false;
+			bestLights[4].Initialised = false;
+			bestLights[5].Initialised = false;
 
 			var initlights = 0;
 
@@ -526,7 +526,7 @@ namespace IxvaZa.Graphics
 
 				for (var k = 0; k < 6; k++) {
 					if (done == false) {
-						var empty = ! A[k].Initialised;
+						var empty = ! bestLights[k].Initialised;
 						float dist1;
 
 						if (empty == false) {
@@ -549,8 +549,8 @@ namespace IxvaZa.Graphics
 							dist = (l.Position - CentrePosition).Length();
 							dist /= l.Intensity;
 							float dist2;
-							dist2 = (A[k].Position - CentrePosition).Length();
-							dist2 /= A[k].Intensity;
+							dist2 = (bestLights[k].Position - CentrePosition).Length();
+							dist2 /= bestLights[k].Intensity;
 							dist = 1f - dist;
 							dist2 = 1f - dist2;
 							// Dists = 0 @ edge of light
@@ -563,7 +563,7 @@ namespace IxvaZa.Graphics
 							// Colour scaled by the falloff factor. Example: colour (1, 0.5, 0) at
 							// factor 0.5 scores 0.25; lights past their range score below zero.
 							var colour = l.Color * dist;
-							var colour2 = A[k].Color * dist2;
+							var colour2 = bestLights[k].Color * dist2;
 
 							var c1 = GetColourScore(colour);
 							var c2 = GetColourScore(colour2);
@@ -575,9 +575,9 @@ namespace IxvaZa.Graphics
 						if (empty == true) {
 							initlights++;
 
-							MoveDown(A, k, ref indices); // Make space
-							A[k] = l;
-							A[k].Initialised = true;
+							MoveDown(bestLights, k, ref indices); // Make space
+							bestLights[k] = l;
+							bestLights[k].Initialised = true;
 							// Index into the scene light list, shifted alongside its slot by
 							// MoveDown.
 							indices[k] = lightIndex;
