@@ -481,7 +481,7 @@ namespace IxvaZa.Graphics
             NextAnim = "";
         }
 
-        public void PlayAnimPlayAnimNoBlendEx(string Name)
+        public void PlayAnimNoBlendEx(string Name)
         {
             if (LastName == Name)
                 return;
@@ -560,7 +560,7 @@ namespace IxvaZa.Graphics
 
             if (Locked || String.IsNullOrEmpty(Name))
                 return;
-            PlayAnimPlayAnimNoBlendEx(Name);
+            PlayAnimNoBlendEx(Name);
         }
 
         public void PlayAnim(string from, string to, float time, float amount)
