@@ -65,9 +65,9 @@ namespace IxvaZa.Graphics
             }
         }
 
-        public PointLight(EffectParameter lightStuctParameter)
+        public PointLight(EffectParameter lightStructParameter)
         {
-            CacheEffectParams(lightStuctParameter);
+            CacheEffectParams(lightStructParameter);
         }
 
         public int Type
@@ -100,13 +100,13 @@ namespace IxvaZa.Graphics
         /// The member names must match the shader's light struct exactly; Intensity maps onto the
         /// member named LightRadius.
         /// </summary>
-        void CacheEffectParams(EffectParameter lightStuctParameter)
+        void CacheEffectParams(EffectParameter lightStructParameter)
         {
-            positionParam = lightStuctParameter.StructureMembers["position"];
-            colorParam = lightStuctParameter.StructureMembers["color"];
-            normalParam = lightStuctParameter.StructureMembers["normal"];
-            typeParam = lightStuctParameter.StructureMembers["type"];
-            intensityParam = lightStuctParameter.StructureMembers["LightRadius"];
+            positionParam = lightStructParameter.StructureMembers["position"];
+            colorParam = lightStructParameter.StructureMembers["color"];
+            normalParam = lightStructParameter.StructureMembers["normal"];
+            typeParam = lightStructParameter.StructureMembers["type"];
+            intensityParam = lightStructParameter.StructureMembers["LightRadius"];
         }
     }
 }

@@ -899,7 +899,7 @@ namespace IxvaZa.Map
                     float scalez = reader.ReadSingle();
                     float specularintensity = reader.ReadSingle();
                     float specularpower = reader.ReadSingle();
-                    float ambientmulitplier = reader.ReadSingle();
+                    float ambientMultiplier = reader.ReadSingle();
                     bool lit = reader.ReadBoolean();
                     int id = reader.ReadInt32();
                     Vector3 pos = new Vector3(reader.ReadSingle(),reader.ReadSingle(),0);
@@ -947,7 +947,7 @@ namespace IxvaZa.Map
                     
                     obj.SpecularPower = specularpower;
                     obj.SpecularIntensity = specularintensity;
-                    obj.AmbientMultiplier = ambientmulitplier;
+                    obj.AmbientMultiplier = ambientMultiplier;
                     obj.Fog = false;
                     obj.ID = id;
 
