@@ -862,7 +862,7 @@ namespace IxvaZa.Graphics
 
             dd.nolighting = false;
 
-            int startesAt = 0;
+            int firstLight = 0;
             foreach (FrameLight flight in Map.Manager.Instance.LightsForFrame)
             {
                 Vector3 distance = (Position) - flight.Position;
@@ -896,7 +896,7 @@ namespace IxvaZa.Graphics
                     dd.lightAmbient = Map.Manager.Instance.AmbientLight + (Map.Manager.Instance.CharacterAmbientBonus);
                     {
                         {
-                            for (int k = startesAt; k < Math.Min(ForFrame.Count, 6); k++)
+                            for (int k = firstLight; k < Math.Min(ForFrame.Count, 6); k++)
                             {
                                 PointLightSpec spec;
                                 spec.Position = ForFrame[k].Position;
