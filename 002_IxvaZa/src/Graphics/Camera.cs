@@ -96,10 +96,10 @@ namespace IxvaZa.Graphics
 					PrefPosition.X = MathHelper.Lerp(Follow.Position.X, Follow2.Position.X, 0.5f);
 					// Vertical spread is weighted more than horizontal. Players 10 apart in X and
 					// 4 apart in Y give (8 + 5.2) / 2 = 6.6, which becomes a target zoom of 8.58.
-					float num = Math.Abs(Follow.Position.X - Follow2.Position.X) * 0.8f;
-					float num2 = Math.Abs(Follow.Position.Y - Follow2.Position.Y) * 1.3f;
-					float num3 = (num + num2) / 2f;
-					TargetTwoFollowZoom.Z = num3 * 1.3f;
+					float spreadX = Math.Abs(Follow.Position.X - Follow2.Position.X) * 0.8f;
+					float spreadY = Math.Abs(Follow.Position.Y - Follow2.Position.Y) * 1.3f;
+					float spread = (spreadX + spreadY) / 2f;
+					TargetTwoFollowZoom.Z = spread * 1.3f;
 				}
 				if (TargetTwoFollowZoom.Z != TwoFollowZoom.Z)
 				{
@@ -183,24 +183,24 @@ namespace IxvaZa.Graphics
 			{
 				PrefPosition.Y = MinY;
 			}
-			Vector3 zero = Vector3.Zero;
+			Vector3 followStep = Vector3.Zero;
 			// The step toward PrefPosition is a fixed fraction of the gap: after normalizing and
 			// multiplying by the length, X moves gap/50 and Y moves gap/40 per update. A gap of
 			// (10, 10) moves the camera by (0.2, 0.25).
-			Vector2 vector2 = new Vector2(Position.X, Position.Y) - PrefPosition;
-			vector2 = -vector2;
-			float num4 = vector2.Length();
-			if (num4 > 0f)
+			Vector2 toPreferred = new Vector2(Position.X, Position.Y) - PrefPosition;
+			toPreferred = -toPreferred;
+			float gap = toPreferred.Length();
+			if (gap > 0f)
 			{
-				vector2.Normalize();
-				vector2.X *= num4 / 50f;
-				vector2.Y *= num4 / 40f;
-				zero.X = vector2.X;
-				zero.Y = vector2.Y;
+				toPreferred.Normalize();
+				toPreferred.X *= gap / 50f;
+				toPreferred.Y *= gap / 40f;
+				followStep.X = toPreferred.X;
+				followStep.Y = toPreferred.Y;
 			}
-			Vector3 position = Position;
-			position.Z = 0f;
-			position.Y += 0.9f;
+			Vector3 lookAt = Position;
+			lookAt.Z = 0f;
+			lookAt.Y += 0.9f;
 			// Identity marks a projection that is not yet built. It is created once from the
 			// backbuffer aspect ratio and not rebuilt if the size changes later.
 			if (Projection == Matrix.Identity)
@@ -209,7 +209,7 @@ namespace IxvaZa.Graphics
 			}
 			if (Mode == CameraMode.FollowTarget || Mode == CameraMode.MoveToPointAndFollow)
 			{
-				Position += zero;
+				Position += followStep;
 			}
 			// ViewChanged stays true while rumbling even if the camera has not moved, so consumers
 			// redraw the shake.
@@ -224,7 +224,7 @@ namespace IxvaZa.Graphics
 				// The camera sits at Position plus the pan, rumble and two-player zoom offsets and
 				// looks at the flattened point, so zooming pulls the eye back along Z without
 				// moving the aim.
-				View = Matrix.CreateLookAt(Position + RumbleOffset + GameCameraPanOffset + TwoFollowZoom, position + RumbleOffset, Vector3.UnitY);
+				View = Matrix.CreateLookAt(Position + RumbleOffset + GameCameraPanOffset + TwoFollowZoom, lookAt + RumbleOffset, Vector3.UnitY);
 				FreeCamNormal = View.Forward;
 				BoundingFrustum = new BoundingFrustum(View * Projection);
 				ViewChanged = true;
@@ -232,7 +232,7 @@ namespace IxvaZa.Graphics
 			if (Mode == CameraMode.FollowTarget)
 			{
 				LastFollowPos = Position;
-				LastFollowNorm = position - Position;
+				LastFollowNorm = lookAt - Position;
 				LastFollowNorm.Normalize();
 				LastNorm = LastFollowNorm;
 			}
@@ -242,14 +242,14 @@ namespace IxvaZa.Graphics
 				// The return point keeps drifting with the follow step so the handoff lines up.
 				if (Target == null)
 				{
-					float delta2 = CameraPanTimer.Delta;
-					Vector3 vector3 = position - Position;
-					PanPosition = Vector3.SmoothStep(PanStartPosition, new Vector3(PrefPositionStart, 12.5f), delta2);
-					PanNormal = Vector3.SmoothStep(PanStartNormal, vector3, delta2);
-					PrefPositionStart += new Vector2(zero.X, zero.Y);
+					float panDelta = CameraPanTimer.Delta;
+					Vector3 returnNormal = lookAt - Position;
+					PanPosition = Vector3.SmoothStep(PanStartPosition, new Vector3(PrefPositionStart, 12.5f), panDelta);
+					PanNormal = Vector3.SmoothStep(PanStartNormal, returnNormal, panDelta);
+					PrefPositionStart += new Vector2(followStep.X, followStep.Y);
 					// At the end of the return pan the mode switches back, and the early return
 					// skips recording LastMode, LastTarget and LastPosition for this update.
-					if (delta2 >= 1f)
+					if (panDelta >= 1f)
 					{
 						Mode = CameraMode.FollowTarget;
 						return;
@@ -271,13 +271,13 @@ namespace IxvaZa.Graphics
 				// scaled by 10 degrees per unit of stick per update.
 				ThumbstickAngle.X -= MathHelper.ToRadians(IxvaZa.Control.Manager.GetSystem(0).RightThumbYEx() * 1000f * 0.01f);
 				ThumbstickAngle.Y += MathHelper.ToRadians(IxvaZa.Control.Manager.GetSystem(0).RightThumbXEx() * 1000f * 0.01f);
-				Vector3 vector4 = Vector3.Normalize(new Vector3((float)Math.Sin(0.0 - (double)ThumbstickAngle.Y), (float)Math.Sin(ThumbstickAngle.X), (float)Math.Cos(0.0 - (double)ThumbstickAngle.Y)));
-				Vector3 vector5 = Vector3.Normalize(new Vector3((float)Math.Cos(ThumbstickAngle.Y), 0f, (float)Math.Sin(ThumbstickAngle.Y)));
-				float num5 = IxvaZa.Control.Manager.GetSystem(0).LeftThumbXEx() / 3f;
-				float num6 = IxvaZa.Control.Manager.GetSystem(0).LeftThumbYEx() / 3f;
-				Position -= vector5 * num5;
-				Position += vector4 * num6;
-				View = Matrix.CreateLookAt(Position, Position + vector4, Vector3.UnitY);
+				Vector3 forward = Vector3.Normalize(new Vector3((float)Math.Sin(0.0 - (double)ThumbstickAngle.Y), (float)Math.Sin(ThumbstickAngle.X), (float)Math.Cos(0.0 - (double)ThumbstickAngle.Y)));
+				Vector3 left = Vector3.Normalize(new Vector3((float)Math.Cos(ThumbstickAngle.Y), 0f, (float)Math.Sin(ThumbstickAngle.Y)));
+				float strafe = IxvaZa.Control.Manager.GetSystem(0).LeftThumbXEx() / 3f;
+				float advance = IxvaZa.Control.Manager.GetSystem(0).LeftThumbYEx() / 3f;
+				Position -= left * strafe;
+				Position += forward * advance;
+				View = Matrix.CreateLookAt(Position, Position + forward, Vector3.UnitY);
 				BoundingFrustum = new BoundingFrustum(View * Projection);
 				ViewChanged = true;
 				if (IxvaZa.Control.Manager.GetSystem(0).PressedEx(ControlSystemButtons.RB))
@@ -290,7 +290,7 @@ namespace IxvaZa.Graphics
 						TextWriter textWriter2 = textWriter;
 						textWriter2.Write(Position.X.ToString() + "," + Position.Y.ToString() + "," + Position.Z.ToString() + " ");
 						TextWriter textWriter3 = textWriter;
-						textWriter3.Write(vector4.X.ToString() + "," + vector4.Y.ToString() + "," + vector4.Z);
+						textWriter3.Write(forward.X.ToString() + "," + forward.Y.ToString() + "," + forward.Z);
 					}
 				}
 			}
