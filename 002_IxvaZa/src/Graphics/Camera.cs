@@ -287,10 +287,8 @@ namespace IxvaZa.Graphics
 					// current culture's ToString.
 					using (TextWriter textWriter = new StreamWriter(".\\cameraExport.txt"))
 					{
-						TextWriter textWriter2 = textWriter;
-						textWriter2.Write(Position.X.ToString() + "," + Position.Y.ToString() + "," + Position.Z.ToString() + " ");
-						TextWriter textWriter3 = textWriter;
-						textWriter3.Write(forward.X.ToString() + "," + forward.Y.ToString() + "," + forward.Z);
+						textWriter.Write(Position.X.ToString() + "," + Position.Y.ToString() + "," + Position.Z.ToString() + " ");
+						textWriter.Write(forward.X.ToString() + "," + forward.Y.ToString() + "," + forward.Z);
 					}
 				}
 			}
