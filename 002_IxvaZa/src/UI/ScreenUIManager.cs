@@ -81,15 +81,15 @@ namespace IxvaZa.UI
         /// </summary>
         public static void LoadAllAnims(String Path)
         {
-            String[] dirs = Directory.GetFiles(Path);
-            foreach (String str in dirs)
+            String[] files = Directory.GetFiles(Path);
+            foreach (String file in files)
             {
-                LoadAnim(str);
+                LoadAnim(file);
             }
-            String[] dirs2 = Directory.GetDirectories(Path);
-            foreach (String str2 in dirs2)
+            String[] subdirectories = Directory.GetDirectories(Path);
+            foreach (String subdirectory in subdirectories)
             {
-                LoadAllAnims(str2);
+                LoadAllAnims(subdirectory);
             }
         }
 
