@@ -94,9 +94,9 @@ namespace IxvaZa.Navigation
                 return ConnectionMap[new KeyValuePair<int, int>(inNode.ID, outNode.ID)];
             }
 
-            NavConnection temp = new NavConnection(instance, Type, inNode, outNode);
-            ConnectionMap[new KeyValuePair<int, int>(inNode.ID, outNode.ID)] = temp;
-            return temp;
+            NavConnection connection = new NavConnection(instance, Type, inNode, outNode);
+            ConnectionMap[new KeyValuePair<int, int>(inNode.ID, outNode.ID)] = connection;
+            return connection;
         }
 
         public static NavConnection Create(NavConnectionType Type, int inNode, int outNode)
@@ -106,9 +106,9 @@ namespace IxvaZa.Navigation
                 return ConnectionMap[new KeyValuePair<int, int>(inNode, outNode)];
             }
 
-            NavConnection temp = new NavConnection(Type, inNode, outNode);
-            ConnectionMap[new KeyValuePair<int, int>(inNode, outNode)] = temp;
-            return temp;
+            NavConnection connection = new NavConnection(Type, inNode, outNode);
+            ConnectionMap[new KeyValuePair<int, int>(inNode, outNode)] = connection;
+            return connection;
         }
 
         public void FindStoreNodes()
