@@ -1227,8 +1227,8 @@ namespace IxvaZa.Map
                     // other's end point. For example, if w1 starts at (100,0) and w2 ends at
                     // (100.4,0), w2 becomes w1's Left neighbour and w1 becomes w2's Right
                     // neighbour.
-                    Vector3 but = w1.Segments[0].Points[0] - w2.Segments[w2.Segments.Count - 1].Points[1];
-                    if (but.Length() < 1f)
+                    Vector3 gap = w1.Segments[0].Points[0] - w2.Segments[w2.Segments.Count - 1].Points[1];
+                    if (gap.Length() < 1f)
                     {
                         w1.Left = w2;
                         w2.Right = w1;
