@@ -253,7 +253,7 @@ public class BaseEntity
         position = Assets.Manager.Instance.GraphicsDevice.Viewport.Project(position, Camera.Instance.Projection, Camera.Instance.View, Matrix.Identity);
         // A 5-pixel margin on each side means the entity counts as offscreen only once its
         // projected point lies more than 5 pixels beyond an edge.
-        if (position.X + 5f < 0f || position.X - 5f > (float)Graphics.Manager.BackbufferWidth || position.Y - 5f < 0f || position.Y + 5f > (float)Graphics.Manager.BackbufferHeight)
+        if (position.X + 5f < 0f || position.X - 5f > Graphics.Manager.BackbufferWidth || position.Y - 5f < 0f || position.Y + 5f > Graphics.Manager.BackbufferHeight)
         {
             return true;
         }
@@ -465,7 +465,7 @@ public class BaseEntity
             // Velocity is scaled by the global multiplier, Y is negated to flip the vertical
             // direction into world space, and the result is divided by 10. For example, a Velocity
             // of (2, 5) becomes a move of (0.2, -0.5) per frame.
-            VelTrans = new Vector2((float)Velocity.X * VelocityMultiplier, (float)Velocity.Y * VelocityMultiplier);
+            VelTrans = new Vector2(Velocity.X * VelocityMultiplier, Velocity.Y * VelocityMultiplier);
             VelTrans.Y = 0f - VelTrans.Y;
             VelTrans /= 10f;
             if (!GroundAnchor.Anchored && bForceAngleZInAir)

@@ -205,7 +205,7 @@ namespace IxvaZa.Graphics
 			// backbuffer aspect ratio and not rebuilt if the size changes later.
 			if (Projection == Matrix.Identity)
 			{
-				Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(60f), (float)Manager.BackbufferWidth / (float)Manager.BackbufferHeight, 1f, 10000f);
+				Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(60f), Manager.BackbufferWidth / Manager.BackbufferHeight, 1f, 10000f);
 			}
 			if (Mode == CameraMode.FollowTarget || Mode == CameraMode.MoveToPointAndFollow)
 			{
