@@ -153,13 +153,12 @@ namespace IxvaZa.Navigation
                             sw.Write(connection.Jumps.Count);
                             foreach (var jump in connection.Jumps)
                             {
-                                NavJump j = (NavJump)jump;
-                                sw.Write(j.Pos.X);
-                                sw.Write(j.Pos.Y);
-                                sw.Write(j.Vel.X);
-                                sw.Write(j.Vel.Y);
-                                sw.Write(j.Anim);
-                                sw.Write((int)j.Facing);
+                                sw.Write(jump.Pos.X);
+                                sw.Write(jump.Pos.Y);
+                                sw.Write(jump.Vel.X);
+                                sw.Write(jump.Vel.Y);
+                                sw.Write(jump.Anim);
+                                sw.Write((int)jump.Facing);
                             }
                         }
                     }
