@@ -322,11 +322,11 @@ namespace IxvaZa.Graphics
 					if (TexAltOverrideInt == true && TexAltOverride == true) {
 						blend = TexAltOverrideVal;
 						lastblend = - 1;
-						((SkinnedModelBasicEffect)b).Parameters["bBlendTex"].SetValue(true);
+						b.Parameters["bBlendTex"].SetValue(true);
 					}
 
 					if (lastblend != blend) {
-						((SkinnedModelBasicEffect)b).Parameters["texBlend"].SetValue(blend);
+						b.Parameters["texBlend"].SetValue(blend);
 					}
 
 					lastblend = blend;
