@@ -303,7 +303,7 @@ namespace IxvaZa.Graphics
 				ForFrame.Add(i);
 				numfl++;
 
-				if (ForFrame.Count >= 12)
+				if (ForFrame.Count >= SkinnedModelBasicEffect.MaxLights)
 					break;
 			}
 
@@ -373,7 +373,7 @@ namespace IxvaZa.Graphics
 						var start = NumStaticLights;
 
 						lastLightCount[partIndex] = ForFrame.Count;
-						for (var i = start; i < Math.Min(ForFrame.Count, 12); i++) {
+						for (var i = start; i < Math.Min(ForFrame.Count, SkinnedModelBasicEffect.MaxLights); i++) {
 							b.PointLights[i].Position = ForFrame[i].Position;
 							b.PointLights[i].Normal = ForFrame[i].Normal;
 							b.PointLights[i].Color = ForFrame[i].Color;
