@@ -1264,7 +1264,7 @@ namespace IxvaZa.Map
             if (x == 0)
                 return -1000;
             int result = -1;
-            while (x + result >= 0 && map.TileArray[x + result, y] == 0)
+            while (x + result >= 0 && map.TileArray[x + result, y] == TileType.Empty)
             {
                 result--;
                 if (result < -10)
@@ -1286,7 +1286,7 @@ namespace IxvaZa.Map
             if (x == map.Width - 1)
                 return -1000;
             int result = 1;
-            while (x + result >= 0 && map.TileArray[x + result, y] == 0)
+            while (x + result >= 0 && map.TileArray[x + result, y] == TileType.Empty)
             {
                 result++;
                 if (result > 10)
