@@ -16,7 +16,7 @@ namespace IxvaZa.Collision
         List<Vector2> edges = new List<Vector2>();
 
         /// <summary>
-        /// Builds a trapezoid from the box, with the Lo.Y side narrowed to the middle two thirds;
+        /// Builds a trapezoid from the box, with the Lo.Y side narrowed to the middle third;
         /// with Center.X 10 and Lo.X 4, f is 2 and that side spans 8 to 12.
         /// </summary>
         public Polygon(AABB aabb)
