@@ -30,8 +30,8 @@ namespace IxvaZa.Collision
         /// </summary>
         public static void DrawDebug(this AABB box, Color color)
         {
-            // X and Z edges are interleaved here; lines 29 and 34 to 36 run along X, lines 30 to
-            // 33 run along Z.
+            // X and Z edges are interleaved here; the first line and the last three run along X,
+            // the four between them run along Z.
             DebugDrawer.Instance.AddLine(new Vector3(box.Lo.X, box.Lo.Y, box.Lo.Z), new Vector3(box.Hi.X, box.Lo.Y, box.Lo.Z), color);
             DebugDrawer.Instance.AddLine(new Vector3(box.Lo.X, box.Lo.Y, box.Lo.Z), new Vector3(box.Lo.X, box.Lo.Y, box.Hi.Z), color);
             DebugDrawer.Instance.AddLine(new Vector3(box.Lo.X, box.Hi.Y, box.Lo.Z), new Vector3(box.Lo.X, box.Hi.Y, box.Hi.Z), color);
