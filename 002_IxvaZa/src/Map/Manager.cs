@@ -780,7 +780,7 @@ namespace IxvaZa.Map
         }
 
         /// <summary>
-        /// Shifted 5 down in Y and fixed at Z -7.
+        /// Shifted 5 up in Y and fixed at Z -7.
         /// </summary>
         public void DoQuad(Vector2 Pos, Vector2 Size)
         {
