@@ -6,8 +6,8 @@ namespace IxvaZa.States
     public class State
     {
         //Enter, During, and Exit. use these to initialize, update and exit the state respectively. 
-        //Any of these three can return a new state to add to the stack (like a finite state machine)
-        //Or can signal the Stack to Pop() the state 
+        //Each returns a StateAction: Continue moves the StateMachine on to the next stage,
+        //None keeps this stage for the next Update.
         public virtual StateAction Enter(GameTime gameTime)
         {
             // All base stages return Continue, so a subclass only overrides the stages it uses.
@@ -25,7 +25,7 @@ namespace IxvaZa.States
         {
 
         }
-        //overriding GetNext makes it so that the next state in the stack is the return of this function if it's not null.
+        //overriding OverrideGetNext makes its return, if not null, the next state to run instead of the next state in the list.
         public virtual State OverrideGetNext()
         {
             return null;
