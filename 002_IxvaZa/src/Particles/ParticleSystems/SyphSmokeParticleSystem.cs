@@ -40,7 +40,7 @@ namespace IxvaZa.Particles.ParticleSystems
 			settings.MinColor = new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 10);
 			settings.MaxColor = new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 000);
 
-			// Rotate the particles in a random direction.
+			// The spin speed range, passed to the shader as RotateSpeed.
 			settings.MinRotateSpeed = 0;
 			// Both rotate speeds are zero, so smoke particles never spin.
 			settings.MaxRotateSpeed = 0;
