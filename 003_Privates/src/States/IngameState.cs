@@ -959,7 +959,7 @@ namespace Privates.States
         /// </summary>
         public void DoCollision(GameTime time, AmmoType AmmoType)
         {
-            int iEmiiter = 0;
+            int iEmitter = 0;
 
             if (AmmoType == AmmoType.AntiBac)
                 return;
@@ -969,26 +969,26 @@ namespace Privates.States
 
             if (AmmoType == AmmoType.Yeast)
             {
-                iEmiiter = 5;
+                iEmitter = 5;
             }
             else if (AmmoType == AmmoType.Herpes)
             {
-                iEmiiter = 4;
+                iEmitter = 4;
             }
             else if (AmmoType == AmmoType.Caulk)
             {
-                iEmiiter = 13;
+                iEmitter = 13;
             }
             else if (AmmoType == AmmoType.Acid)
             {
-                iEmiiter = 16;
+                iEmitter = 16;
             }
 
 
-            int count = IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmiiter].Count;
+            int count = IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmitter].Count;
             for (int i = 0; i < count; i++)
             {
-                IHasPosition particle = IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmiiter].Get(i);
+                IHasPosition particle = IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmitter].Get(i);
                 if (particle.Active == false)
                     continue;
                 // Finds the nearest ground or wall hit along this particle's swept box.
@@ -1035,7 +1035,7 @@ namespace Privates.States
 
                 if (hit != null)
                 {
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmiiter].Remove(i);
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmitter].Remove(i);
                     BulletHitParticle(particle, HitLoc, AmmoType);
                 }
                 else
@@ -1043,7 +1043,7 @@ namespace Privates.States
                     // A particle that hit no ground is passed to the level's own bullet handling
                     // first. Bubble and entity checks then follow even if that call disabled it.
                     if (particle.Active)
-                        SetUpLevels.DoBulletCollision(IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmiiter], i, particle, AmmoType);
+                        SetUpLevels.DoBulletCollision(IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmitter], i, particle, AmmoType);
                     {
                         Vector2 vecParticle = new Vector2(particle.Pos.X, particle.Pos.Y);
 
@@ -1070,7 +1070,7 @@ namespace Privates.States
                                         {
                                             BulletHitParticle(particle, new Vector2(particle.Pos.X, particle.Pos.Y), AmmoType.Herpes);
                                             bubble.Pop(1);
-                                            IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmiiter].Disable(i);
+                                            IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmitter].Disable(i);
                                             // Scores 5 points once the bubble's lives reach zero
                                             // or below. The yeast branch instead pays 20 only
                                             // below zero.
@@ -1103,7 +1103,7 @@ namespace Privates.States
                                         if (dis < 1f)
                                         {
                                             bubble.Pop(1);
-                                            IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmiiter].Disable(i);
+                                            IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmitter].Disable(i);
                                             BulletHitParticle(particle, new Vector2(particle.Pos.X, particle.Pos.Y), AmmoType.Yeast);
 
                                             if (bubble.Lives < 0)
@@ -1138,7 +1138,7 @@ namespace Privates.States
                             {
                                 BulletHitParticle(particle, vecParticle, AmmoType);
                                 if(p.Shot(p2, AmmoType))
-                                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmiiter].Remove(i);
+                                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[iEmitter].Remove(i);
                             }
                         }
                     }

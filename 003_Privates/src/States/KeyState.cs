@@ -202,8 +202,8 @@ namespace Privates.States
 
                     for (int i = 0; i < 8; i++)
                     {
-                        KeyboardState oSate = Microsoft.Xna.Framework.Input.Keyboard.GetState();
-                        if (oSate.GetPressedKeys()[0] == SetUpLevels.KeyBindings[i] && i != MainMenu.SelectedIndex)
+                        KeyboardState keyboardState = Microsoft.Xna.Framework.Input.Keyboard.GetState();
+                        if (keyboardState.GetPressedKeys()[0] == SetUpLevels.KeyBindings[i] && i != MainMenu.SelectedIndex)
                         {
                             check = false;
                             break;
