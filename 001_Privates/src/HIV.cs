@@ -182,9 +182,9 @@ namespace Privates
 
             // Iterates over a copy, because Attack can change soldier state while the list is
             // being walked.
-            foreach (Private fu in Captain.Get().Privates.ToArray())
+            foreach (Private priv in Captain.Get().Privates.ToArray())
             {
-                this.Attack(fu);
+                this.Attack(priv);
             }
 
             switch (HIVState)

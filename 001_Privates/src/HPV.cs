@@ -457,27 +457,27 @@ namespace Privates
 
             if (!ShootTimer.Running)
             {
-                bool gtfo = false;
+                bool needNewTarget = false;
                 TargetCell = null;
                 // Shot length is 5000 ms scaled by sizeDelta, floored at 0.8, so it is never below
                 // 4000 ms.
                 ShootTimer.MillisecondsUntilExpire = 5000 * (sizeDelta < 0.8f ? 0.8f : sizeDelta);
 
                 if (TargetCell == null)
-                    gtfo = true;
+                    needNewTarget = true;
                 else
                 {
                     if (TargetCell.Destroyed || TargetCell.Cancerous)
-                        gtfo = true;
+                        needNewTarget = true;
                 }
 
                 // Counts attempts. The search gives up after 100, and then the boss returns to
                 // Moving without firing.
-                int d = 0;
+                int attempts = 0;
 
-                if (gtfo && CellFloor.leftCount > 0)
+                if (needNewTarget && CellFloor.leftCount > 0)
                 {
-                    bool spinning = false;
+                    bool targetAccepted = false;
                     do
                     {
                         bool good = false;
@@ -514,7 +514,7 @@ namespace Privates
                         if (R < 6)
                         {
                             TargetCell = SetUpLevels.floor.CellArray[P, R];
-                            d++;
+                            attempts++;
 
                             Vector3 targetDiff = TargetCell.Centre - this.Instance.Position;
 
@@ -522,27 +522,27 @@ namespace Privates
                             // on the side given by these facing tests. Otherwise the loop retries.
                             if (targetDiff.X > 20 && this.Facing == Facing.Right)
                             {
-                                spinning = true;
+                                targetAccepted = true;
                             }
                             else if (targetDiff.X < -20 && this.Facing == Facing.Left)
                             {
-                                spinning = true;
+                                targetAccepted = true;
                             }
                             else
-                                spinning = false;
+                                targetAccepted = false;
                         }
                         else
                         {
                             TargetCell = SetUpLevels.floor.CellArray[P, 0];
                         }
 
-                        d++;
+                        attempts++;
 
-                    } while (d < 100 && (TargetCell.Destroyed || TargetCell.Cancerous ||  (!spinning)));
+                    } while (attempts < 100 && (TargetCell.Destroyed || TargetCell.Cancerous ||  (!targetAccepted)));
                 }
                 
                 // The search failed, so the shot timer is never started.
-                if (d >= 100)
+                if (attempts >= 100)
                 {
                     this.MoveTimer.Start();
                     HPVState = HPVState.Moving;
@@ -887,27 +887,27 @@ namespace Privates
             instance.DrawMulti = true;
             instance.Facing = Facing.Left;
             
-            HPV bombardier = new HPV(instance);
+            HPV hpv = new HPV(instance);
 
             instance.name = "HPV";
 
-            bombardier.AmmoWeakType = (int)AmmoType.Normal;
-            bombardier.Facing = Facing.Left;
-            bombardier.CollisionEnabled = false;
+            hpv.AmmoWeakType = (int)AmmoType.Normal;
+            hpv.Facing = Facing.Left;
+            hpv.CollisionEnabled = false;
 
             foreach (PositionalSpline spline2 in IxvaZa.Map.Manager.Instance.Splines.Values)
             {
                 if (spline2.Name.Contains("HPV_network_"))
                 {
-                    bombardier.SplineList.Add(spline2);
+                    hpv.SplineList.Add(spline2);
                 }
             }
 
-            bombardier.IsShootable = false;
-            SetUpLevels.HPV = bombardier;
-            bombardier.Position = new ZcVector2(Interp.X, Interp.Y);
+            hpv.IsShootable = false;
+            SetUpLevels.HPV = hpv;
+            hpv.Position = new ZcVector2(Interp.X, Interp.Y);
 
-            return bombardier;
+            return hpv;
         }
     }
 }

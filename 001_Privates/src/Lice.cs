@@ -319,29 +319,29 @@ namespace Privates
 			if ( NoFollowPathTimer.Running )
 				return false;
 
-			foreach ( PositionalSpline pot in IxvaZa.Map.Manager.Instance.Splines.Values )
+			foreach ( PositionalSpline spline in IxvaZa.Map.Manager.Instance.Splines.Values )
 			{
-				float dist = ( pot.GetPoint( 0 ) - new Vector3( Position, 0 ) ).Length();
-				float dist2 = ( pot.GetPoint( pot.PointCount - 1 ) - new Vector3( Position, 0 ) ).Length();
+				float dist = ( spline.GetPoint( 0 ) - new Vector3( Position, 0 ) ).Length();
+				float dist2 = ( spline.GetPoint( spline.PointCount - 1 ) - new Vector3( Position, 0 ) ).Length();
 
 				// The lice joins a spline when it is within 2 units of either end and within 1
 				// unit horizontally. It joins only if the first segment heads the way it faces,
 				// and starts from the end point when reversed.
 				if ( dist <= 2 )
 				{
-					if ( Math.Abs( pot.GetPoint( 0 ).X - Position.X ) > 1 )
+					if ( Math.Abs( spline.GetPoint( 0 ).X - Position.X ) > 1 )
 						continue;
 
-					if ( Facing == Facing.Left && pot.GetPoint( 0 ).X < pot.GetPoint( 1 ).X )
+					if ( Facing == Facing.Left && spline.GetPoint( 0 ).X < spline.GetPoint( 1 ).X )
 						return false;
 
-					if ( Facing == Facing.Right && pot.GetPoint( 0 ).X > pot.GetPoint( 1 ).X )
+					if ( Facing == Facing.Right && spline.GetPoint( 0 ).X > spline.GetPoint( 1 ).X )
 						return false;
 
 					NavPath = true;
 					ReversedPath = false;
 					Attacking = true;
-					AttackPath = pot;
+					AttackPath = spline;
 					DoGravity = false;
 					CurrentAttackDelta = 0;
 
@@ -349,19 +349,19 @@ namespace Privates
 				}
 				else if ( dist2 <= 2 )
 				{
-					if ( Math.Abs( pot.GetPoint( pot.PointCount - 1 ).X - Position.X ) > 1 )
+					if ( Math.Abs( spline.GetPoint( spline.PointCount - 1 ).X - Position.X ) > 1 )
 						continue;
 
-					if ( Facing == Facing.Left && pot.GetPoint( pot.PointCount - 1 ).X < pot.GetPoint( pot.PointCount - 2 ).X )
+					if ( Facing == Facing.Left && spline.GetPoint( spline.PointCount - 1 ).X < spline.GetPoint( spline.PointCount - 2 ).X )
 						return false;
 
-					if ( Facing == Facing.Right && pot.GetPoint( pot.PointCount - 1 ).X > pot.GetPoint( pot.PointCount - 2 ).X )
+					if ( Facing == Facing.Right && spline.GetPoint( spline.PointCount - 1 ).X > spline.GetPoint( spline.PointCount - 2 ).X )
 						return false;
 
 					NavPath = true;
 					ReversedPath = true;
 					Attacking = true;
-					AttackPath = pot;
+					AttackPath = spline;
 					CurrentAttackDelta = 0;
 					DoGravity = false;
 					return true;
@@ -541,8 +541,8 @@ namespace Privates
 				// privates plus the captain before a random pick.
 				AttackList.Clear();
 
-				foreach ( Private pee in PrivatesHelper.Privates )
-					AttackList.Add( pee );
+				foreach ( Private priv in PrivatesHelper.Privates )
+					AttackList.Add( priv );
 
 				AttackList.Add( Captain.Get() );
 

@@ -464,14 +464,14 @@ namespace Privates
         public static Sperm Create()
         {
 
-            Sperm variable = new Sperm(InstanceTemplates[0]);
-            variable.CollisionEnabled = false;
-            variable.Instance.PlayAnim("Swim");
-            variable.Size = 0.3f + rand.Next(40)/100.0f;
-            variable.AmmoWeakType = (int)AmmoType.Bullet;
-            variable.bDoAccurateCollision = false;
-            variable.Life = PrivatesHelper.Tweakables.SpermHealth;
-            return variable;
+            Sperm sperm = new Sperm(InstanceTemplates[0]);
+            sperm.CollisionEnabled = false;
+            sperm.Instance.PlayAnim("Swim");
+            sperm.Size = 0.3f + rand.Next(40)/100.0f;
+            sperm.AmmoWeakType = (int)AmmoType.Bullet;
+            sperm.bDoAccurateCollision = false;
+            sperm.Life = PrivatesHelper.Tweakables.SpermHealth;
+            return sperm;
 
         }
     }

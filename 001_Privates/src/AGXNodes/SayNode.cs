@@ -285,7 +285,7 @@ namespace Privates.AGXNodes
         {
             // Index into PrivatesHelper.Privates for the chosen alive private; -1 means no private
             // was asked for.
-            int hack_PrivateOfChar = -1;
+            int privateIndex = -1;
             BaseSoldier soldier = null;
             switch (Speaking)
             {
@@ -296,39 +296,39 @@ namespace Privates.AGXNodes
                     break;
                 case Speaking.FirstAlivePrivate:
                     {
-                        hack_PrivateOfChar = 0;
+                        privateIndex = 0;
                     }
                     break;
                 case Speaking.SecondAlivePrivate:
                     {
-                        hack_PrivateOfChar = 1;
+                        privateIndex = 1;
                     }
                     break;
                 case Speaking.ThirdAlivePrivate:
                     {
-                        hack_PrivateOfChar = 2;
+                        privateIndex = 2;
                     }
                     break;
             }
-            if (soldier == null && hack_PrivateOfChar != -1)
+            if (soldier == null && privateIndex != -1)
             {
                 // With fewer privates than asked, fall back to the last one; an empty list gives
                 // -1, so no soldier and the node ends.
-                if (hack_PrivateOfChar >= PrivatesHelper.Privates.Count)
+                if (privateIndex >= PrivatesHelper.Privates.Count)
                 {
-                    hack_PrivateOfChar = PrivatesHelper.Privates.Count - 1;
+                    privateIndex = PrivatesHelper.Privates.Count - 1;
                 }
 
-                if (hack_PrivateOfChar >= PrivatesHelper.Privates.Count)
+                if (privateIndex >= PrivatesHelper.Privates.Count)
                 {
 
                     return new NodeActionData(NodeAction.Kill);
                 }
 
                 //Handle Errors
-                if (hack_PrivateOfChar >= 0)
+                if (privateIndex >= 0)
                 {
-                    soldier = PrivatesHelper.Privates[hack_PrivateOfChar];
+                    soldier = PrivatesHelper.Privates[privateIndex];
                 }
 
 

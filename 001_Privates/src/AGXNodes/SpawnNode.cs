@@ -366,8 +366,8 @@ namespace Privates.AGXNodes
             this.Spline = IxvaZa.Map.Manager.Instance.Splines[spline];
         }
 
-        public SplineSpawnNode(SpawnType spawn, int count, String spline, int waves, float SecondsBetweenWaves, String CutsceneOnWhatsit)
-            : base(spawn, count, null, waves, SecondsBetweenWaves, CutsceneOnWhatsit)
+        public SplineSpawnNode(SpawnType spawn, int count, String spline, int waves, float SecondsBetweenWaves, String CutsceneOnKillLastWave)
+            : base(spawn, count, null, waves, SecondsBetweenWaves, CutsceneOnKillLastWave)
         {
             this.Spline = IxvaZa.Map.Manager.Instance.Splines[spline];
         }
@@ -387,8 +387,8 @@ namespace Privates.AGXNodes
             this.Speed = speed;
         }
 
-        public SplineSpawnNode(SpawnType spawn, int count, float speed, String spline, int waves, float SecondsBetweenWaves, String CutsceneOnWhatsit)
-            : base(spawn, count, null, waves, SecondsBetweenWaves, CutsceneOnWhatsit)
+        public SplineSpawnNode(SpawnType spawn, int count, float speed, String spline, int waves, float SecondsBetweenWaves, String CutsceneOnKillLastWave)
+            : base(spawn, count, null, waves, SecondsBetweenWaves, CutsceneOnKillLastWave)
         {
             this.Spline = IxvaZa.Map.Manager.Instance.Splines[spline];
             this.Speed = speed;
@@ -418,8 +418,8 @@ namespace Privates.AGXNodes
             }
         }
 
-        public SplineSpawnNode(SpawnType spawn, int count, float speed, String spline, int waves, float SecondsBetweenWaves, String CutsceneOnWhatsit, bool bDestroyOnSplineEnd)
-            : base(spawn, count, null, waves, SecondsBetweenWaves, CutsceneOnWhatsit)
+        public SplineSpawnNode(SpawnType spawn, int count, float speed, String spline, int waves, float SecondsBetweenWaves, String CutsceneOnKillLastWave, bool bDestroyOnSplineEnd)
+            : base(spawn, count, null, waves, SecondsBetweenWaves, CutsceneOnKillLastWave)
         {
             this.Spline = IxvaZa.Map.Manager.Instance.Splines[spline];
             this.Speed = speed;
