@@ -937,7 +937,7 @@ namespace Privates
                             this.Facing = Instance.Facing;
                         }
 
-                    Vector2 oldVector = new Vector2(Position.X, Position.Y);
+                    Vector2 posBefore = new Vector2(Position.X, Position.Y);
 
                     if (!ScriptedWalk)
                     {
@@ -952,11 +952,11 @@ namespace Privates
                                 GroundAnchor.Move(dir * MaxFloorSpeed);
 
 
-                                Vector2 oldVector2 = new Vector2(Position.X, Position.Y);
+                                Vector2 posAfter = new Vector2(Position.X, Position.Y);
                                 // GroundVelocity is the actual displacement after
                                 // GroundAnchor.Move, which can differ from dir * MaxFloorSpeed on
                                 // slopes or at ground ends.
-                                GroundVelocity = oldVector2 - oldVector;
+                                GroundVelocity = posAfter - posBefore;
                                 GroundSpeed = dir * MaxFloorSpeed;
 
                                 // why do we do this again?
@@ -972,8 +972,8 @@ namespace Privates
                     {
                         dir *= ScriptedWalkSpeed;
                         GroundAnchor.Move(dir);
-                        Vector2 oldVector2 = new Vector2(Position.X, Position.Y);
-                        GroundVelocity = oldVector2 - oldVector;
+                        Vector2 posAfter = new Vector2(Position.X, Position.Y);
+                        GroundVelocity = posAfter - posBefore;
                         GroundSpeed = dir;
 
                     }

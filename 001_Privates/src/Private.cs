@@ -269,34 +269,34 @@ namespace Privates
                     {
                         if ((this.Captain.GroundAnchor.ConnectedGround != null || this.NodeOverride) && this.GroundAnchor.ConnectedGround != null && (this.ConnectedStyleToCapByGround() == WalkingGameEntity.ConnectedStyle.Not||this.NodeOverride))
                         {
-                            IxvaZa.Navigation.NavNode startNode = null;
+                            IxvaZa.Navigation.NavNode goalNode = null;
                             // This is the captains nearest node to where they are
                             if (!this.NodeOverride)
                             {
-                                startNode = this.Captain.GroundAnchor.ConnectedGround.FindNearestNode(this.Captain);
+                                goalNode = this.Captain.GroundAnchor.ConnectedGround.FindNearestNode(this.Captain);
                             }
                             else
                             {
-                                startNode = this.FindNearestNode(this.PathOverride);
+                                goalNode = this.FindNearestNode(this.PathOverride);
                             }
                             // Remembers which ground the override node is on, so the next frames
                             // can test whether that ground is connected by walking.
-                            if (startNode != null && this.NodeOverride)
+                            if (goalNode != null && this.NodeOverride)
                             {
-                                this.PathOverridePath = startNode.GroundSeg.Ground;
+                                this.PathOverridePath = goalNode.GroundSeg.Ground;
                             }
-                            IxvaZa.Navigation.NavNode lastNode = this.GroundAnchor.ConnectedGround.FindNearestNode(this);
+                            IxvaZa.Navigation.NavNode ownNode = this.GroundAnchor.ConnectedGround.FindNearestNode(this);
                             // RerouteTimer throttles A* searches. This private searches at most
                             // once per 3400 + Rank*50 ms, so ranks do not all search in the same
                             // frame.
-                            if (startNode != lastNode && startNode != null && lastNode != null && !this.RerouteTimer.Running)
+                            if (goalNode != ownNode && goalNode != null && ownNode != null && !this.RerouteTimer.Running)
                             {
-                                    // A* runs from the private's own node (lastNode) to the goal
-                                    // node (startNode).
-                                    if (this.AStar.SearchPath(lastNode.AStarNode, startNode.AStarNode))
+                                    // A* runs from the private's own node (ownNode) to the goal
+                                    // node (goalNode).
+                                    if (this.AStar.SearchPath(ownNode.AStarNode, goalNode.AStarNode))
                                     {
                                         this.ArcIndex = 0;
-                                        this.LastNavNode = lastNode;
+                                        this.LastNavNode = ownNode;
                                         this.NoPathTime = 0.0f;
                                         NeedRoute = false;
                                         this.CurrentConnection = this.AStar.PathByArcs[this.ArcIndex].Connection;
@@ -467,12 +467,12 @@ namespace Privates
                                 moveDistance = this.MaxOverrideSpeed;
                             }
                         }
-                        Vector2 vel1 = new Vector2(this.Position.X, this.Position.Y);
+                        Vector2 posBefore = new Vector2(this.Position.X, this.Position.Y);
                         this.GroundAnchor.Move(moveDistance);
-                        Vector2 vel2 = new Vector2(this.Position.X, this.Position.Y);
+                        Vector2 posAfter = new Vector2(this.Position.X, this.Position.Y);
                         // The velocity is measured from the actual displacement, because the
                         // anchor can cut the move short at ground ends.
-                        this.GroundVelocity = vel2 - vel1;
+                        this.GroundVelocity = posAfter - posBefore;
                         this.GroundSpeed = this.fRunDelta * this.MaxFloorSpeed * this.f;
                         this.Ducking = false;
                         if ((double)this.fRunDelta < 0.0)
@@ -819,8 +819,8 @@ namespace Privates
             {
                 return false;
             }
-            bool isblocked = false;
-            float num1 = this.Captain.FindIdealXSpot(this.Rank, ref isblocked);
+            bool moveAllowed = false;
+            float num1 = this.Captain.FindIdealXSpot(this.Rank, ref moveAllowed);
             if (this.PrivateState == Privates.PrivateState.EngageEnemy)
             {
                 Vector2 vector2 = this.Captain.Position - (Vector2)this.Position;
