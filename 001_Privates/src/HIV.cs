@@ -235,7 +235,7 @@ namespace Privates
                     // distance, so it matches where the anchor actually ended up.
                     this.GroundVelocity = pos2 - pos;
 
-                    this.GroundSpeed = this.fRunDelta * this.MaxFloorSpeed * this.f;
+                    this.GroundSpeed = this.fRunDelta * this.MaxFloorSpeed * this.RunSpeedScale;
 
                     if (this.fRunDelta < 0)
                         this.Facing = Facing.Left;
@@ -320,7 +320,7 @@ namespace Privates
             Vector2 pos2 = new Vector2(this.Position.X, this.Position.Y);
             this.GroundVelocity = pos2 - pos;
 
-            this.GroundSpeed = this.fRunDelta * this.MaxFloorSpeed * this.f;
+            this.GroundSpeed = this.fRunDelta * this.MaxFloorSpeed * this.RunSpeedScale;
 
             if (this.fRunDelta < 0)
                 this.Facing = Facing.Left;

@@ -182,7 +182,7 @@ namespace Privates
             }
             // The Captain's run speed scales this private's floor speed in GetMoveDistance and
             // GroundSpeed.
-            this.f = this.Captain.RunDelta;
+            this.RunSpeedScale = this.Captain.RunDelta;
             this.connectedToCapByGround = this.ConnectedToCapByGround();
             bool flag1 = false;
             if (!this.BlockAI)
@@ -473,7 +473,7 @@ namespace Privates
                         // The velocity is measured from the actual displacement, because the
                         // anchor can cut the move short at ground ends.
                         this.GroundVelocity = posAfter - posBefore;
-                        this.GroundSpeed = this.fRunDelta * this.MaxFloorSpeed * this.f;
+                        this.GroundSpeed = this.fRunDelta * this.MaxFloorSpeed * this.RunSpeedScale;
                         this.Ducking = false;
                         if ((double)this.fRunDelta < 0.0)
                         {
@@ -562,7 +562,7 @@ namespace Privates
             {
                 return fRunDelta;
             }
-            float num = this.fRunDelta * this.MaxFloorSpeed * this.f;
+            float num = this.fRunDelta * this.MaxFloorSpeed * this.RunSpeedScale;
             // Keeps the private's own direction when it is larger than the Captain's step. For
             // example, num = -0.5 with a Captain step of +0.3 becomes -0.3.
             if (Math.Abs(num) > Math.Abs(Captain.TotalWalkDelta)

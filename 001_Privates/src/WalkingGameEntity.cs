@@ -76,7 +76,7 @@ namespace Privates
         public Vector2 PathOverride = Vector2.Zero;
 
         protected Ground LastCapGround = null;
-        protected float f;
+        protected float RunSpeedScale;
 
         protected float IdealRange = 12.0f;
 
