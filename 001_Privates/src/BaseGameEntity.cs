@@ -21,7 +21,7 @@ namespace Privates
         public Timer ColourAddClear = new Timer();
         public float CurrentAttackDelta = 0;
         public bool IgnorePathDepth = false;
-        protected Vector3 e = new Vector3();
+        protected Vector3 SplinePoint = new Vector3();
         public float GamePlaneAngle = 0;
         public float Radius = 1.0f;
         public float ScriptAngle = 0;
@@ -213,9 +213,9 @@ namespace Privates
                 GamePlaneAngle = (float)Math.Atan2(NewVel.X, -NewVel.Y) + (float)(Math.PI / 2.0f);
             }
 
-            // e holds the raw spline point without the deviation offset, and it is written to the
-            // save stream.
-            e = CurrentPos;
+            // SplinePoint holds the raw spline point without the deviation offset, and it is
+            // written to the save stream.
+            SplinePoint = CurrentPos;
         }
 
         public virtual void FollowPath()
@@ -306,7 +306,7 @@ namespace Privates
                 Velocity = Vector2.Zero;
             }
 
-            e = CurrentPos;
+            SplinePoint = CurrentPos;
 
             if (float.IsNaN(Position.X) == true || float.IsNaN(Position.Y) == true)
             {
@@ -621,9 +621,9 @@ namespace Privates
             this.CurrentAttackDelta = stream.ReadSingle();
             this.IgnorePathDepth = stream.ReadBoolean();
             this.IsShootable = stream.ReadBoolean();
-            this.e.X = stream.ReadSingle();
-            this.e.Y = stream.ReadSingle();
-            this.e.Z = stream.ReadSingle();
+            this.SplinePoint.X = stream.ReadSingle();
+            this.SplinePoint.Y = stream.ReadSingle();
+            this.SplinePoint.Z = stream.ReadSingle();
             // The name is present only when the saved name was not null or empty. Otherwise the
             // current Name is left as it is.
             if (stream.ReadBoolean() == true)
@@ -678,9 +678,9 @@ namespace Privates
             stream.Write((float)this.CurrentAttackDelta);
             stream.Write((bool)this.IgnorePathDepth);
             stream.Write((bool)this.IsShootable);
-            stream.Write((float)this.e.X);
-            stream.Write((float)this.e.Y);
-            stream.Write((float)this.e.Z);
+            stream.Write((float)this.SplinePoint.X);
+            stream.Write((float)this.SplinePoint.Y);
+            stream.Write((float)this.SplinePoint.Z);
             // A null or empty name is written as just a false flag.
             if (string.IsNullOrEmpty(this.Name) == true)
             {

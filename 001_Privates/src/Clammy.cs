@@ -317,7 +317,7 @@ namespace Privates
                 GamePlaneAngle = (float)Math.Atan2(Velocity2.X, -Velocity2.Y) + MathHelper.PiOver2;
             }
 
-            e = newPos;
+            SplinePoint = newPos;
         }
 
         public override void Update(GameTime time)

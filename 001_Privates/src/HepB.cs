@@ -211,7 +211,7 @@ namespace Privates
                 GamePlaneAngle = (float)Math.Atan2(diff3.X, -diff3.Y) + MathHelper.PiOver2;
             }
 
-            e = current;
+            SplinePoint = current;
         }
 
         public void Explore()
@@ -635,7 +635,7 @@ namespace Privates
                 GamePlaneAngle = (float)Math.Atan2(diff3.X, -diff3.Y) + MathHelper.PiOver2;
             }
 
-            e = pos;
+            SplinePoint = pos;
         }
 
         /// <summary>

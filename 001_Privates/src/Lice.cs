@@ -443,7 +443,7 @@ namespace Privates
 				GamePlaneAngle = ( float )Math.Atan2( vec.X, -vec.Y ) + ( MathHelper.PiOver2 );
 			}
 
-			e = position;
+			SplinePoint = position;
 		}
 
 		public override void FollowPath()
@@ -523,7 +523,7 @@ namespace Privates
 				GamePlaneAngle = ( float )Math.Atan2( vec.X, -vec.Y ) + ( MathHelper.PiOver2 );
 			}
 
-			e = position;
+			SplinePoint = position;
 		}
 
 		public override void GenerateAttackPath()

@@ -370,7 +370,7 @@ namespace Privates
                 GamePlaneAngle = (float)Math.Atan2(xy.X, -xy.Y) + (float)(Math.PI / 2);
             }
 
-            e = v;
+            SplinePoint = v;
         }
 
         /// <summary>
