@@ -84,7 +84,7 @@ namespace Privates
         /// Scales spline speed in FollowPathNav only. FollowPath, the leap onto a private, does not
         /// use it.
         /// </summary>
-        float Attackatron = 0.4f;
+        float NavPathSpeedScale = 0.4f;
 
         public Timer JockeyHurtTimer = new Timer();
 
@@ -124,8 +124,8 @@ namespace Privates
         /// <summary>
         /// Moves along a jump spline at a roughly constant world speed. The step is divided by the
         /// length of the current segment, so short and long segments take similar time. For
-        /// example, AttackSpeedDelta 0.02 on a segment of length 4 with Attackatron 0.4 adds 0.02 *
-        /// 0.25 * 0.4 = 0.002 per call.
+        /// example, AttackSpeedDelta 0.02 on a segment of length 4 with NavPathSpeedScale 0.4 adds
+        /// 0.02 * 0.25 * 0.4 = 0.002 per call.
         /// </summary>
         public void FollowPathNav()
         {
@@ -135,12 +135,12 @@ namespace Privates
             if (ReversedPath)
             {
                 mod = 1.0f / AttackPath.LengthOfSegment(1.0f - CurrentAttackDelta);
-                CurrentAttackDelta += AttackSpeedDelta * mod * Attackatron;
+                CurrentAttackDelta += AttackSpeedDelta * mod * NavPathSpeedScale;
             }
             else
             {
                 mod = 1.0f / AttackPath.LengthOfSegment(CurrentAttackDelta);
-                CurrentAttackDelta += AttackSpeedDelta * mod * Attackatron;
+                CurrentAttackDelta += AttackSpeedDelta * mod * NavPathSpeedScale;
             }
 
 
@@ -174,12 +174,12 @@ namespace Privates
                 current = AttackPath.InterpolateFast(1.0f - CurrentAttackDelta);
                 // pos is one step ahead along the travel direction. In reversed travel, ahead
                 // means a smaller spline parameter, hence the subtraction.
-                pos = AttackPath.InterpolateFast(1.0f - CurrentAttackDelta - AttackSpeedDelta * mod * Attackatron);
+                pos = AttackPath.InterpolateFast(1.0f - CurrentAttackDelta - AttackSpeedDelta * mod * NavPathSpeedScale);
             }
             else
             {
                 current = AttackPath.InterpolateFast(CurrentAttackDelta);
-                pos = AttackPath.InterpolateFast(CurrentAttackDelta + AttackSpeedDelta * mod * Attackatron);
+                pos = AttackPath.InterpolateFast(CurrentAttackDelta + AttackSpeedDelta * mod * NavPathSpeedScale);
             }
 
             Position.X = current.X;

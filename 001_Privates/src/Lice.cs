@@ -42,7 +42,7 @@ namespace Privates
 		bool GeneratedAttack = false;
 		bool ReversedPath = false;
 		bool NavPath = false;
-		float Attackatron = 0.4f;
+		float NavLookAheadScale = 0.4f;
 
 		PositionalSpline spline2 = new PositionalSpline();
 
@@ -409,14 +409,14 @@ namespace Privates
 			if ( ReversedPath )
 			{
 				position = AttackPath.InterpolateFast( 1.0f - CurrentAttackDelta );
-				// A point a little ahead on the path (scaled by Attackatron) gives the direction
-				// for velocity and facing. Y is flipped to convert to velocity space.
-				otherPosition = AttackPath.InterpolateFast( ( 1.0f - CurrentAttackDelta ) - AttackSpeedDelta * amount * Attackatron );
+				// A point a little ahead on the path (scaled by NavLookAheadScale) gives the
+				// direction for velocity and facing. Y is flipped to convert to velocity space.
+				otherPosition = AttackPath.InterpolateFast( ( 1.0f - CurrentAttackDelta ) - AttackSpeedDelta * amount * NavLookAheadScale );
 			}
 			else
 			{
 				position = AttackPath.InterpolateFast( CurrentAttackDelta );
-				otherPosition = AttackPath.InterpolateFast( CurrentAttackDelta + AttackSpeedDelta * amount * Attackatron );
+				otherPosition = AttackPath.InterpolateFast( CurrentAttackDelta + AttackSpeedDelta * amount * NavLookAheadScale );
 			}
 
 			Position.X = position.X;
