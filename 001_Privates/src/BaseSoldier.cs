@@ -69,7 +69,7 @@ namespace Privates
         public bool bDoingHitReaction;
         public bool BlockAI;
 
-        private Microsoft.Xna.Framework.Audio.Cue antiViralCue;
+        private Microsoft.Xna.Framework.Audio.Cue beamCue;
         private Random rand = new Random();
 
         public bool IsJockeyed;
@@ -79,7 +79,7 @@ namespace Privates
         /// these points, so the beam lags behind the gun when it swings. It also marks where
         /// particles burst when the beam stops.
         /// </summary>
-        public Vector3[] AntiViralPoints = new Vector3[41];
+        public Vector3[] BeamPoints = new Vector3[41];
         private Vector3 LastDir = Vector3.Zero;
 
         public int inc = 1;
@@ -167,8 +167,8 @@ namespace Privates
             bStartFiring = false;
             AIDirector.Instance.SparkActionMusic();
             AudioManager.Instance.PlaySound("soldierhit");
-            if (antiViralCue != null)
-                antiViralCue.Pause();
+            if (beamCue != null)
+                beamCue.Pause();
             if (sprayCue != null)
                 sprayCue.Pause();       
          
@@ -387,8 +387,8 @@ namespace Privates
         public virtual void SetAmmo(AmmoType Type)
         {
             Microsoft.Xna.Framework.Graphics.Texture2D BaseTex = null;         
-            if (antiViralCue != null)
-                antiViralCue.Pause();
+            if (beamCue != null)
+                beamCue.Pause();
             if (sprayCue != null)
                 sprayCue.Pause();
             // A private says a switch line on 1 in 6 real changes. Re-selecting the current type
@@ -504,14 +504,14 @@ namespace Privates
                     GunDir = CalculateTransform(50).Up;
                 }
                 GunPos += GunDir * 2.0f;
-                if (antiViralCue == null)
-                    antiViralCue = AudioManager.Instance.PlayTimedCue("viralduring");
+                if (beamCue == null)
+                    beamCue = AudioManager.Instance.PlayTimedCue("viralduring");
                 // Runs only on the first frame of a new burst: plays the start sound and resumes
                 // the looping cue.
                 if (bLastFiring == false)
                 {
                     AudioManager.Instance.PlaySound("viralend");
-                    antiViralCue.Resume();
+                    beamCue.Resume();
                 }
                 // Gives each soldier's beam its own depth offset in hundredths of a unit. Private
                 // rank 0..3 gives 3..0, and the captain gets 4.
@@ -526,7 +526,7 @@ namespace Privates
                 aimDir.Z = 0;
                 aimDir.Normalize();
                 // The beam is drawn in two passes: a thin core, then a wider additive wobble. Only
-                // the second pass (store = true) writes AntiViralPoints, so the core bends toward
+                // the second pass (store = true) writes BeamPoints, so the core bends toward
                 // the previous frame's wobble.
                 DrawTriStrip(GunPos + new Vector3(0, 0, UnprotectedFix/100.0f), GunPos + (aimDir * 19) + new Vector3(0, 0, UnprotectedFix/100.0f), "Billboards/BulletY_Laser", false, -0.1f, 0.2f, 1, false);
                 DrawTriStrip(GunPos + new Vector3(0, 0, UnprotectedFix/100.0f), GunPos + (aimDir * 19) + new Vector3(0, 0, UnprotectedFix / 100.0f), "Billboards/BulletY_Wibble", true, 0, 1, 1.4f,true);
@@ -535,10 +535,10 @@ namespace Privates
             else if (!bStartFiring && bLastFiring && AmmoType == AmmoType.AntiBac)
             {
                 AudioManager.Instance.PlaySound("viraloff");
-                if (antiViralCue != null)
-                    antiViralCue.Pause();
+                if (beamCue != null)
+                    beamCue.Pause();
                 // 41 points times 10 particles makes 410 particles when the beam shuts off.
-                foreach (Vector3 v3AVPoint in AntiViralPoints)
+                foreach (Vector3 v3AVPoint in BeamPoints)
                 {
                     for (int i = 0; i < 10; i++)
                     {
@@ -588,7 +588,7 @@ namespace Privates
             Vector3 PrevL = Current - (w * (Width / 2));
             Vector3 PrevR = Current + (w * (Width / 2));
 
-            AntiViralPoints[0] = Current;
+            BeamPoints[0] = Current;
 
 
 
@@ -614,9 +614,9 @@ namespace Privates
                 // A stored point pulls the beam toward last frame's shape. The share kept from the
                 // straight path is min(max(1 - i/41, 0.3) * 1.4, 1). That is 1 at the muzzle, so
                 // it does not lag, and 0.42 at the tip, so it trails most.
-                if (AntiViralPoints[i] != Vector3.Zero)
+                if (BeamPoints[i] != Vector3.Zero)
                 {
-                    Vector3 Targ = Vector3.Lerp(AntiViralPoints[i], Current, (float)System.Math.Min(System.Math.Max(1 - ((float)i / 41), 0.3f) * 1.4f, 1));
+                    Vector3 Targ = Vector3.Lerp(BeamPoints[i], Current, (float)System.Math.Min(System.Math.Max(1 - ((float)i / 41), 0.3f) * 1.4f, 1));
                     Current.X = Targ.X;
                     Current.Y = Targ.Y;
                 }
@@ -647,7 +647,7 @@ namespace Privates
 
                 if (store)
                 {
-                    AntiViralPoints[i] = Current;
+                    BeamPoints[i] = Current;
                 }
                 if (bThisSide)
                 {

@@ -613,7 +613,7 @@ namespace Privates.States
                 IxvaZa.Map.Manager.Instance.Update(gameTime);
                 IxvaZa.Graphics.Camera.Instance.Update(gameTime);
 
-                DoAntiViralCollision(gameTime);
+                DoBeamCollision(gameTime);
 
                 DoBlasterCollision(gameTime);
 
@@ -778,14 +778,14 @@ namespace Privates.States
         /// The anti-bacterial beam's shots are a set of points, not particles. Every shootable entity whose X/Y
         /// bounds contain a point is hit, so one point can hit several overlapping entities.
         /// </summary>
-        public void DoAntiViralCollision(GameTime time, BaseSoldier soldier)
+        public void DoBeamCollision(GameTime time, BaseSoldier soldier)
         {
             if (soldier.bStartFiring == false)
                 return;
             if (soldier.AmmoType != AmmoType.AntiBac)
                 return;
 
-            foreach (Vector3 vDir in soldier.AntiViralPoints)
+            foreach (Vector3 vDir in soldier.BeamPoints)
             {
                 for (int i = 0; i < IxvaZa.Map.Manager.Instance.GetObjectCount(); i++)
                 {
@@ -806,12 +806,12 @@ namespace Privates.States
 
         }
 
-        public void DoAntiViralCollision(GameTime time)
+        public void DoBeamCollision(GameTime time)
         {
-            DoAntiViralCollision(time, Captain.Get());
+            DoBeamCollision(time, Captain.Get());
             foreach (Private p in Captain.Get().Privates)
             {
-                DoAntiViralCollision(time, p);
+                DoBeamCollision(time, p);
             }
 
         }
