@@ -19,7 +19,7 @@ namespace Privates.Frontend
 		public float StartLife;
 		public Vector2 Vel;
 		public float Rotation;
-		public bool Invinsible;
+		public bool Invincible;
 		public float ParticleSizeMod;
 		public bool IsDisposed { get; set; }
 

@@ -56,6 +56,6 @@ namespace Privates.Frontend
 		public int MaxParticles;
 
 		public int SizeRand;
-		public bool Invinsible;
+		public bool Invincible;
 	}
 }

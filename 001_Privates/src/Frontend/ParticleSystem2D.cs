@@ -92,10 +92,10 @@ namespace Privates.Frontend
         {
             foreach (Particle p in ActiveParticles)
             {
-                // Life counts down in milliseconds. Particles marked Invinsible stay listed after
+                // Life counts down in milliseconds. Particles marked Invincible stay listed after
                 // Life reaches zero.
                 p.Life -= time.ElapsedGameTime.Milliseconds;
-                if (p.Life <= 0 && p.Invinsible == false)
+                if (p.Life <= 0 && p.Invincible == false)
                 {
                     // Removal waits until after the loop, because removing from ActiveParticles
                     // while enumerating it would throw.
@@ -157,7 +157,7 @@ namespace Privates.Frontend
         public void EmitParticle()
         {
             Particle p = Store.Get();
-            p.Invinsible = Settings.Invinsible;
+            p.Invincible = Settings.Invincible;
             // Lifetime falls between LifeMilli and LifeMilli + LifeRandomMilli - 1.
             p.Life = rand.Next((int)Settings.LifeRandomMilli) + Settings.LifeMilli;
             p.StartLife = p.Life;

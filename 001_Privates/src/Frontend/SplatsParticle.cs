@@ -12,7 +12,7 @@ namespace Privates.Frontend
     {                
         public override void SetupEffect()
         {
-            this.Settings.Invinsible = true;
+            this.Settings.Invincible = true;
             this.Settings.EmitsPerSecond = 12;
             this.Settings.Texture = IxvaZa.Assets.Manager.Instance.GetTexture("Frontend/FE_SpunkSplat256");
             this.Position = new Vector2(400, 100);
