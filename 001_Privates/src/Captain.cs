@@ -1201,7 +1201,7 @@ namespace Privates
                     IxvaZa.Control.Manager.GetSystem(0).RightThumbX(),
                     IxvaZa.Control.Manager.GetSystem(0).RightThumbY());
 
-                // THIS IS THE SUPER HACKY PATCH #12345688888896458
+                // The thumbstick aim is discarded; only the mouse aims.
                 aimAngle = Vector2.Zero;
 
                 Vector3 aimTarget = Vector3.Zero;
