@@ -399,10 +399,10 @@ namespace Privates
             // Four particles are emitted on every update while the timer runs, two at 1 unit and
             // two at 2 units above the instance. Each is jittered by up to 1 unit and given an
             // upward speed between 0 and 1.99.
-            IxvaZa.Graphics.Manager.Instance.ParticleSystems[28].AddParticle(AddRandom(Instance.Position + new Vector3(0, 1, 0), 1.0f), new Vector3(0, rand.Next(200) / (float)100, 0));
-            IxvaZa.Graphics.Manager.Instance.ParticleSystems[28].AddParticle(AddRandom(Instance.Position + new Vector3(0, 1, 0), 1.0f), new Vector3(0, rand.Next(200) / (float)100, 0));
-            IxvaZa.Graphics.Manager.Instance.ParticleSystems[28].AddParticle(AddRandom(Instance.Position + new Vector3(0, 2, 0), 1.0f), new Vector3(0, rand.Next(200) / (float)100, 0));
-            IxvaZa.Graphics.Manager.Instance.ParticleSystems[28].AddParticle(AddRandom(Instance.Position + new Vector3(0, 2, 0), 1.0f), new Vector3(0, rand.Next(200) / (float)100, 0));
+            IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Teleporter].AddParticle(AddRandom(Instance.Position + new Vector3(0, 1, 0), 1.0f), new Vector3(0, rand.Next(200) / (float)100, 0));
+            IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Teleporter].AddParticle(AddRandom(Instance.Position + new Vector3(0, 1, 0), 1.0f), new Vector3(0, rand.Next(200) / (float)100, 0));
+            IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Teleporter].AddParticle(AddRandom(Instance.Position + new Vector3(0, 2, 0), 1.0f), new Vector3(0, rand.Next(200) / (float)100, 0));
+            IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Teleporter].AddParticle(AddRandom(Instance.Position + new Vector3(0, 2, 0), 1.0f), new Vector3(0, rand.Next(200) / (float)100, 0));
             
         }
 

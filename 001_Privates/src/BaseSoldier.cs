@@ -215,12 +215,12 @@ namespace Privates
             {
                 Vector2 v2Pos = (Vector2)this.Position;
                 v2Pos.Y += 0.5f;
-                IxvaZa.Graphics.Manager.Instance.ParticleSystems[12].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
-                IxvaZa.Graphics.Manager.Instance.ParticleSystems[12].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
-                IxvaZa.Graphics.Manager.Instance.ParticleSystems[12].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
-                IxvaZa.Graphics.Manager.Instance.ParticleSystems[12].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
-                IxvaZa.Graphics.Manager.Instance.ParticleSystems[12].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
-                IxvaZa.Graphics.Manager.Instance.ParticleSystems[12].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
+                IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.ImpactStar].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
+                IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.ImpactStar].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
+                IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.ImpactStar].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
+                IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.ImpactStar].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
+                IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.ImpactStar].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
+                IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.ImpactStar].AddParticle(AddRandom(new Vector3(v2Pos, 0), 0.1f), new Vector3(0, 0, 0.0f));
             }
 
             
@@ -542,7 +542,7 @@ namespace Privates
                 {
                     for (int i = 0; i < 10; i++)
                     {
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[18].AddParticle(v3AVPoint, new Vector3((rand.Next(200) / 100.0f) - 1, (rand.Next(200) / 100.0f) - 1, 0) / 8.0f);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.BacterialFalloff].AddParticle(v3AVPoint, new Vector3((rand.Next(200) / 100.0f) - 1, (rand.Next(200) / 100.0f) - 1, 0) / 8.0f);
                     }
                 }
             }
@@ -628,7 +628,7 @@ namespace Privates
                 {
                     if (rand.Next(50) == 0)
                     {
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[18].AddParticle(Current, GunDir / 8.0f);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.BacterialFalloff].AddParticle(Current, GunDir / 8.0f);
                     }
                     if (System.Math.Abs(GunDir.X - LastDir.X) > 0.3f || System.Math.Abs(GunDir.Y - LastDir.Y) > 0.3f)
                     {
@@ -960,7 +960,7 @@ namespace Privates
                     {
                         count = 0;
                         IxvaZa.Map.Manager.Instance.LightsForFrame.Add(new FrameLight(new Vector3(GunPos.X, GunPos.Y, 1), new Vector3(vec, 0), new Vector3(0.05f, 0.08f, 0.2f) * 10.0f, 0, 6));
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[3].AddParticle(GunPos + GunDir/1, GunDir / 10);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.BlasterMuzzle].AddParticle(GunPos + GunDir/1, GunDir / 10);
                         if (this is Captain)
                         {
                             AudioManager.Instance.PlaySound("GUN_blaster_fire_06");
@@ -987,20 +987,20 @@ namespace Privates
                         // Update pause it.
                         sprayCue = AudioManager.Instance.PlayTimedCue("fungalspray3");
                     }
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[5].AddParticle(GunPos, GunDir / 1.5f);
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.AntiFungal].AddParticle(GunPos, GunDir / 1.5f);
                     for (int i = 0; i < 10; i++)
                     {
                         Vector3 v3 = GunDir * 12;
                         v3.X += rand.Next(800) / 100.0f - 4;
                         v3.Y += rand.Next(800) / 100.0f - 4;
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[32].AddParticle(GunPos, v3);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.AntiFungalSpray].AddParticle(GunPos, v3);
                     }
                     // These set the shot delay used from then on, and it stays after switching
                     // ammo: 0 ms means spray every call, and AntiViral waits 150 ms.
                     ShootDelayMax = 0;
                     break;
                 case AmmoType.AntiViral:
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[4].AddParticle(GunPos, GunDir);
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Fire].AddParticle(GunPos, GunDir);
                     ShootDelayMax = 150;
                     IxvaZa.Map.Manager.Instance.LightsForFrame.Add(new FrameLight(GunPos, new Vector3(vec, 0.5f), new Vector3(0.4f, 0.2f, 0.05f) * 7.0f, 0, 5));
                     AudioManager.Instance.PlaySound("GUN_av_fire");

@@ -158,7 +158,7 @@ namespace Privates
                         0);
                     Add.Y -= 300;
                     Add /= 200;
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[31].AddParticle(Position, Add);
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.PukeSplat].AddParticle(Position, Add);
                 }
                 // An ExplodeArc burst sends five smaller Straight blobs 40 units down, left, right
                 // and to the two lower diagonals; they add to PukeBlobList during the list walk in
@@ -271,7 +271,7 @@ namespace Privates
                         0);
                     Add.Y -= 300;
                     Add /= 200;
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[24].AddParticle(Position, Add);
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.GonnoPuke].AddParticle(Position, Add);
                 }
 
                 // Life is counted down but this class never reads it; blobs are removed only
@@ -437,15 +437,15 @@ namespace Privates
                 // frame near the end of the 3-second death.
                 for (int i = 0; i < (int)(ExplodeTimer.Delta * 20); i++)
                 {
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[24].AddParticle(AddRandom(new Vector3(Center, 0), (Bounds.Hi - Bounds.Lo).Length() / 4), (RandDir(20)));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.GonnoPuke].AddParticle(AddRandom(new Vector3(Center, 0), (Bounds.Hi - Bounds.Lo).Length() / 4), (RandDir(20)));
                 }
                 for (int i = 0; i < (int)(ExplodeTimer.Delta * 20); i++)
                 {
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[34].AddParticle(AddRandom(new Vector3(Center, 0), (Bounds.Hi - Bounds.Lo).Length() / 4), (RandDir(20)));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.GonnoPuke2].AddParticle(AddRandom(new Vector3(Center, 0), (Bounds.Hi - Bounds.Lo).Length() / 4), (RandDir(20)));
                 }
                 for (int i = 0; i < (int)(ExplodeTimer.Delta * 20); i++)
                 {
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[31].AddParticle(AddRandom(new Vector3(Center, 0), (Bounds.Hi - Bounds.Lo).Length() / 4), new Vector3(0));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.PukeSplat].AddParticle(AddRandom(new Vector3(Center, 0), (Bounds.Hi - Bounds.Lo).Length() / 4), new Vector3(0));
                 }
 
                 // Dying runs until ExplodeTimer expires once; the state then becomes Dead so this

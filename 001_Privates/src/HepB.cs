@@ -852,12 +852,12 @@ namespace Privates
                 // around the body.
                 for (int i = 0; i < 10; i++)
                 {
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(AddRandom(new Vector3(Position,0.0f), 0.2f), new Vector3(0.0f));
                 }
                 DyingPos = Position;
                 DyingPos.Y -= 10.0f;

@@ -488,8 +488,8 @@ namespace Privates
                     {
                         Vector3 Dir = new Vector3(0, -(10 + rand.Next(5)), 0);
 
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[33].AddParticle(worldMatrix.Translation + hb.LocalPosition, new Vector3(rand.Next(100) / 10f - 5, rand.Next(100) / 10f - 5, 0));
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[17].AddParticle(worldMatrix.Translation + hb.LocalPosition, Dir);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.HerpesSplat].AddParticle(worldMatrix.Translation + hb.LocalPosition, new Vector3(rand.Next(100) / 10f - 5, rand.Next(100) / 10f - 5, 0));
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.HerpesPop].AddParticle(worldMatrix.Translation + hb.LocalPosition, Dir);
                     }
                 }
                 Bubbles.Remove(hb);

@@ -645,9 +645,9 @@ namespace Privates
                         vel3.Y = rand.Next(300, 700);
                         vel3 /= 1000;
                         vel3 *= 1.3f;
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[29].AddParticle(AddRandom(new Vector3(-606f, -274, 0), 4f), vel3);
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[29].AddParticle(AddRandom(new Vector3(-600f, -278, 0), 4f), vel3);
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[29].AddParticle(AddRandom(new Vector3(-599f, -282, 0), 4f), vel3);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.EndExplosionFire].AddParticle(AddRandom(new Vector3(-606f, -274, 0), 4f), vel3);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.EndExplosionFire].AddParticle(AddRandom(new Vector3(-600f, -278, 0), 4f), vel3);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.EndExplosionFire].AddParticle(AddRandom(new Vector3(-599f, -282, 0), 4f), vel3);
 
                         break;
                     case "WhiteFlashFade":
@@ -655,14 +655,14 @@ namespace Privates
                         vel2.Y = rand.Next(300, 500);
                         vel2 /= 1000;
                         vel2 *= 5.3f;
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[29].AddParticle(new Vector3(-606f, -274, 0), vel2);
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[29].AddParticle(new Vector3(-606f, -274, 0), vel2);
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[29].AddParticle(new Vector3(-606f, -274, 0), vel2);
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[29].AddParticle(new Vector3(-606f, -274, 0), vel2);
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[30].AddParticle(new Vector3(-606f, -274, 0), vel2);
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[30].AddParticle(new Vector3(-606f, -274, 0), vel2);
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[30].AddParticle(new Vector3(-606f, -274, 0), vel2);
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[30].AddParticle(new Vector3(-606f, -274, 0), vel2);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.EndExplosionFire].AddParticle(new Vector3(-606f, -274, 0), vel2);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.EndExplosionFire].AddParticle(new Vector3(-606f, -274, 0), vel2);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.EndExplosionFire].AddParticle(new Vector3(-606f, -274, 0), vel2);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.EndExplosionFire].AddParticle(new Vector3(-606f, -274, 0), vel2);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.EndExplosionSmoke].AddParticle(new Vector3(-606f, -274, 0), vel2);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.EndExplosionSmoke].AddParticle(new Vector3(-606f, -274, 0), vel2);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.EndExplosionSmoke].AddParticle(new Vector3(-606f, -274, 0), vel2);
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.EndExplosionSmoke].AddParticle(new Vector3(-606f, -274, 0), vel2);
                         break;
                 }
 

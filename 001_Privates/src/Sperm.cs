@@ -429,20 +429,20 @@ namespace Privates
                 for (var i = 0; i < 10; i++)
                 {
                     var part = AddRandom(new Vector3(Position, 0f), 0.2f);
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(part, new Vector3(0));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(part, new Vector3(0));
                     part = AddRandom(new Vector3(Position, 0f), 0.2f);
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(part, new Vector3(0));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(part, new Vector3(0));
                     part = AddRandom(new Vector3(Position, 0f), 0.2f);
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(part, new Vector3(0));
-                    part = AddRandom(new Vector3(Position, 0f), 0.2f);
-
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(part, new Vector3(0));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(part, new Vector3(0));
                     part = AddRandom(new Vector3(Position, 0f), 0.2f);
 
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(part, new Vector3(0));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(part, new Vector3(0));
                     part = AddRandom(new Vector3(Position, 0f), 0.2f);
 
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[1].AddParticle(part, new Vector3(0));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(part, new Vector3(0));
+                    part = AddRandom(new Vector3(Position, 0f), 0.2f);
+
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Explosion].AddParticle(part, new Vector3(0));
                 }
                 DyingPos = Position;
                 DyingPos.Y -= 10;

@@ -121,7 +121,7 @@ namespace Privates
                 }
             }
             
-            Manager.Instance.ParticleSystems[25].AddParticle(AddRandom(Instance.Position, 4), new Vector3((float)rand.Next(-10, 20) / 20, (float)rand.Next(10, 30) / 20, 0));
+            Manager.Instance.ParticleSystems[(int)Manager.ParticleTypes.Smoke].AddParticle(AddRandom(Instance.Position, 4), new Vector3((float)rand.Next(-10, 20) / 20, (float)rand.Next(10, 30) / 20, 0));
 
             // While TeleportIn plays, only the animation advances, so the enemy cannot move or
             // change state in the middle of an appearance.
@@ -165,7 +165,7 @@ namespace Privates
                 Instance.Position = new Vector3((Vector2)Position, Depth);
                 for (int i = 0; i < 150; i++)
                 {
-                    Manager.Instance.ParticleSystems[26].AddParticle(AddRandom(Instance.Position + new Vector3(0, 2, 0), 3), new Vector3((float)rand.Next(-10, 20) / 20, (float)rand.Next(10, 30) / 20, 0));
+                    Manager.Instance.ParticleSystems[(int)Manager.ParticleTypes.SmokeTeleport].AddParticle(AddRandom(Instance.Position + new Vector3(0, 2, 0), 3), new Vector3((float)rand.Next(-10, 20) / 20, (float)rand.Next(10, 30) / 20, 0));
                 }
                 Instance.PlayAnimUnlooped("TeleportIn", "Idle");
                 State = SyphillisState.Hunting;
@@ -288,7 +288,7 @@ namespace Privates
                     
                     for (int i = 0; i < 150; i++)
                     {
-                        Manager.Instance.ParticleSystems[26].AddParticle(AddRandom(Instance.Position + new Vector3(0, 2, 0), 3), new Vector3((float)rand.Next(-10, 20) / 20, (float)rand.Next(10, 30) / 20, 0));
+                        Manager.Instance.ParticleSystems[(int)Manager.ParticleTypes.SmokeTeleport].AddParticle(AddRandom(Instance.Position + new Vector3(0, 2, 0), 3), new Vector3((float)rand.Next(-10, 20) / 20, (float)rand.Next(10, 30) / 20, 0));
                     }
                     
                 }
@@ -425,7 +425,7 @@ namespace Privates
             axis *= 0.2f;
             start += axis;
                         
-            Manager.Instance.ParticleSystems[16].AddParticle(start, axis);
+            Manager.Instance.ParticleSystems[(int)Manager.ParticleTypes.Cough].AddParticle(start, axis);
         }
 
         public override void Draw(GameTime gameTime)
@@ -505,32 +505,32 @@ namespace Privates
             Instance.PlayAnimUnlooped("Death", "DeathFrame");
             for (int i = 0; i < 10; i++)
             {
-                Manager.Instance.ParticleSystems[1].AddParticle(AddRandom(
+                Manager.Instance.ParticleSystems[(int)Manager.ParticleTypes.Explosion].AddParticle(AddRandom(
                 new Vector3((Vector2)Position, 0), 0.2f
                 ), new Vector3(0)    
                 );
             
-                Manager.Instance.ParticleSystems[1].AddParticle(AddRandom(
+                Manager.Instance.ParticleSystems[(int)Manager.ParticleTypes.Explosion].AddParticle(AddRandom(
                 new Vector3((Vector2)Position, 0), 0.2f
                 ), new Vector3(0)
                 );
                 
-                Manager.Instance.ParticleSystems[1].AddParticle(AddRandom(
+                Manager.Instance.ParticleSystems[(int)Manager.ParticleTypes.Explosion].AddParticle(AddRandom(
                 new Vector3((Vector2)Position, 0), 0.2f
                 ), new Vector3(0)
                 );
                 
-                Manager.Instance.ParticleSystems[1].AddParticle(AddRandom(
+                Manager.Instance.ParticleSystems[(int)Manager.ParticleTypes.Explosion].AddParticle(AddRandom(
                 new Vector3((Vector2)Position, 0), 0.2f
                 ), new Vector3(0)
                 );
                 
-                Manager.Instance.ParticleSystems[1].AddParticle(AddRandom(
+                Manager.Instance.ParticleSystems[(int)Manager.ParticleTypes.Explosion].AddParticle(AddRandom(
                 new Vector3((Vector2)Position, 0), 0.2f
                 ), new Vector3(0)
                 );
                 
-                Manager.Instance.ParticleSystems[1].AddParticle(
+                Manager.Instance.ParticleSystems[(int)Manager.ParticleTypes.Explosion].AddParticle(
                 AddRandom(new Vector3((Vector2)Position, 0), 0.2f), new Vector3(0));
             }
             

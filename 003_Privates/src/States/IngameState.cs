@@ -562,7 +562,7 @@ namespace Privates.States
                     Vector3 pos3 = new Vector3(src, -18);
                     pos3.X += (rand.Next(6000) - (3000)) / 100f;
                     pos3.Y -= (12 + rand.Next(6));
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[23].AddParticle(pos3, new Vector3(0, rand.Next(2) + 1, 0));
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Gas].AddParticle(pos3, new Vector3(0, rand.Next(2) + 1, 0));
                 }
 
 
@@ -600,11 +600,11 @@ namespace Privates.States
                     IxvaZa.Map.Manager.Instance.LightsForFrame.Add(new FrameLight(Vector3.Zero, Dir2, color, 2, 30));
 
                     IxvaZa.Graphics.Manager.Instance.ParticleSystems[11].Alpha = 0;
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[23].Alpha = 1;
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Gas].Alpha = 1;
                 }
                 else
                 {
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[23].Alpha = 1;
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Gas].Alpha = 1;
                     // Below half light, system 11 fades in as light drops: alpha is 1 - 2L.
                     // LightLevel 0.25 gives 0.5, and 0 gives fully visible.
                     IxvaZa.Graphics.Manager.Instance.ParticleSystems[11].Alpha = 1 - (LightLevel * 2);
@@ -620,17 +620,17 @@ namespace Privates.States
                 DoCollision(gameTime, AmmoType.Herpes);
                 DoCollision(gameTime, AmmoType.Yeast);
 
-                // Every live particle of system 16 emits four particles into system 27 each frame.
+                // Every live Cough particle emits four CoughSmoke particles each frame.
                 // Their X velocity is -0.5 to 0.9 and Y velocity 0.5 to 1.45.
-                for (int i = 0; i < IxvaZa.Graphics.Manager.Instance.ParticleSystems[16].settings.MaxParticles; i++)
+                for (int i = 0; i < IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Cough].settings.MaxParticles; i++)
                 {
-                    IHasPosition particle = IxvaZa.Graphics.Manager.Instance.ParticleSystems[16].Get(i);
+                    IHasPosition particle = IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Cough].Get(i);
                     if (particle.Active)
                     {
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[27].AddParticle(particle.Pos, new Vector3((float)rand.Next(-10, 20) / 20f, (float)rand.Next(10, 30) / 20f, 0));
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[27].AddParticle(particle.Pos, new Vector3((float)rand.Next(-10, 20) / 20f, (float)rand.Next(10, 30) / 20f, 0));
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[27].AddParticle(particle.Pos, new Vector3((float)rand.Next(-10, 20) / 20f, (float)rand.Next(10, 30) / 20f, 0));
-                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[27].AddParticle(particle.Pos, new Vector3((float)rand.Next(-10, 20) / 20f, (float)rand.Next(10, 30) / 20f, 0));
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.CoughSmoke].AddParticle(particle.Pos, new Vector3((float)rand.Next(-10, 20) / 20f, (float)rand.Next(10, 30) / 20f, 0));
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.CoughSmoke].AddParticle(particle.Pos, new Vector3((float)rand.Next(-10, 20) / 20f, (float)rand.Next(10, 30) / 20f, 0));
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.CoughSmoke].AddParticle(particle.Pos, new Vector3((float)rand.Next(-10, 20) / 20f, (float)rand.Next(10, 30) / 20f, 0));
+                        IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.CoughSmoke].AddParticle(particle.Pos, new Vector3((float)rand.Next(-10, 20) / 20f, (float)rand.Next(10, 30) / 20f, 0));
                     }
                 }
 
@@ -2030,18 +2030,18 @@ namespace Privates.States
 
             float endOpacity = 0;
 
-            // On level 3, cave layers and particle system 23 appear only left of X -109.
+            // On level 3, cave layers and the Gas particles appear only left of X -109.
             if (IxvaZa.Map.Manager.Instance.Level == 3)
             {
                 float cutoff = -109;
 
-                IxvaZa.Graphics.Manager.Instance.ParticleSystems[23].Alpha = 0;
+                IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Gas].Alpha = 0;
 
                 if (Captain.Get().Position.X < cutoff)
                 {
                     batch.Draw(IxvaZa.Assets.Manager.Instance.GetTexture("Background/Background_0" + (SetUpLevels.Level + 1).ToString()), new Rectangle(0, 0, Game.OffscreenWidth, Game.OffscreenHeight), Color.White);
                     endOpacity = 1;
-                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[23].Alpha = endOpacity;
+                    IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Gas].Alpha = endOpacity;
 
                     float topLevel = 1.0f / 2f;
                     topLevel *= Game.OffscreenHeight;
