@@ -419,27 +419,27 @@ namespace Privates
                                 switch ((ScannerEnemyType)i)
                                 {
                                     case ScannerEnemyType.Clammy:
-                                        if (AttainmentManager.AttainmentList[6].Unlocked)
+                                        if (AttainmentManager.AttainmentList[(int)Attainments.Clammy].Unlocked)
                                             Audio.AudioManager.Instance.PlaySound("p_spotChlamydia");
                                         break;
                                     case ScannerEnemyType.Lice:
-                                        if (AttainmentManager.AttainmentList[2].Unlocked)
+                                        if (AttainmentManager.AttainmentList[(int)Attainments.Lice].Unlocked)
                                             Audio.AudioManager.Instance.PlaySound("p_SpotLice");
                                         break;
                                     case ScannerEnemyType.Sperm:
-                                        if (AttainmentManager.AttainmentList[0].Unlocked)
+                                        if (AttainmentManager.AttainmentList[(int)Attainments.Sperm].Unlocked)
                                             Audio.AudioManager.Instance.PlaySound("p_spotSpunk");
                                         break;
                                     case ScannerEnemyType.Syphillis:
-                                        if (AttainmentManager.AttainmentList[5].Unlocked)
+                                        if (AttainmentManager.AttainmentList[(int)Attainments.Syphilis].Unlocked)
                                             Audio.AudioManager.Instance.PlaySound("p_spotSyphilis");
                                         break;
                                     case ScannerEnemyType.HepB:
-                                        if (AttainmentManager.AttainmentList[4].Unlocked)
+                                        if (AttainmentManager.AttainmentList[(int)Attainments.HepB].Unlocked)
                                             Audio.AudioManager.Instance.PlaySound("p_spotHepB");
                                         break;
                                     case ScannerEnemyType.HIV:
-                                        if (AttainmentManager.AttainmentList[1].Unlocked)
+                                        if (AttainmentManager.AttainmentList[(int)Attainments.HIV].Unlocked)
                                             Audio.AudioManager.Instance.PlaySound("p_spotHIV");
                                         break;
                                 }
@@ -465,23 +465,23 @@ namespace Privates
                                     switch ((ScannerEnemyType)i)
                                     {
                                         case ScannerEnemyType.Clammy:
-                                            if (AttainmentManager.AttainmentList[6].Unlocked)
+                                            if (AttainmentManager.AttainmentList[(int)Attainments.Clammy].Unlocked)
                                                 Audio.AudioManager.Instance.PlaySound("x_spotClammy");
                                             break;
                                         case ScannerEnemyType.Lice:
-                                            if (AttainmentManager.AttainmentList[2].Unlocked)
+                                            if (AttainmentManager.AttainmentList[(int)Attainments.Lice].Unlocked)
                                                 Audio.AudioManager.Instance.PlaySound("x_spotLice");
                                             break;
                                         case ScannerEnemyType.Sperm:
-                                            if (AttainmentManager.AttainmentList[0].Unlocked)
+                                            if (AttainmentManager.AttainmentList[(int)Attainments.Sperm].Unlocked)
                                                 Audio.AudioManager.Instance.PlaySound("x_spotSperm");
                                             break;
                                         case ScannerEnemyType.Syphillis:
-                                            if (AttainmentManager.AttainmentList[5].Unlocked)
+                                            if (AttainmentManager.AttainmentList[(int)Attainments.Syphilis].Unlocked)
                                                 Audio.AudioManager.Instance.PlaySound("x_spotSyph");
                                             break;
                                         case ScannerEnemyType.HepB:
-                                            if (AttainmentManager.AttainmentList[4].Unlocked)
+                                            if (AttainmentManager.AttainmentList[(int)Attainments.HepB].Unlocked)
                                                 Audio.AudioManager.Instance.PlaySound("x_spotHep");
                                             break;
                                     }
