@@ -638,7 +638,7 @@ namespace Privates
 			Instance.Position = gonno.GonzoPos;
 			gonno.TimerArray = new GonzoTimer(gonno);
 			Instance.name = "Gonno";
-			gonno.AmmoWeakType = 3;
+			gonno.AmmoWeakType = (int)AmmoType.AntiViral;
             gonno.Facing = Facing.Left;
 			SetUpLevels.Gonno = gonno;
 

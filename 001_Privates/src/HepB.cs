@@ -889,7 +889,7 @@ namespace Privates
             // The size is random from 0.30 to 0.69. Range becomes 4 to 7, added to the field's
             // initial 4.
             Result.Size = 0.3f + (rand.Next(40) / 100.0f);
-            Result.AmmoWeakType = 3;
+            Result.AmmoWeakType = (int)AmmoType.AntiViral;
 
             Result.Range += rand.Next(4);
 

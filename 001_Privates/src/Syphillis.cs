@@ -559,7 +559,7 @@ namespace Privates
             S.bDoAccurateCollision = false;
             // Scale varies from 0.30 to 0.69.
             S.Size = 0.3f + (rand.Next(40) / 100f);
-            S.AmmoWeakType = 1;
+            S.AmmoWeakType = (int)AmmoType.AntiBac;
             S.Range += rand.Next(4);
             S.Life = PrivatesHelper.Tweakables.SyphHealth;
 
