@@ -210,7 +210,7 @@ namespace Privates
                         // score, since Score[0] drops by the same negative step and so rises.
                         if (i > 0)
                         {
-                            Score[0] -= moveScore;
+                            Score[(int)EndLevelScoreType.Main] -= moveScore;
                         }
                     }
                     else if (CurrentScore[i] > Score[i])
@@ -231,7 +231,7 @@ namespace Privates
 
                         if (i > 0)
                         {
-                            Score[0] -= moveScore;
+                            Score[(int)EndLevelScoreType.Main] -= moveScore;
                         }
                     }
                     else
@@ -341,14 +341,14 @@ namespace Privates
                             // stage zeroes Score.
                             int hatScore = hat * 20000;
 
-                            Score.Score[1] = (int)time;
-                            Score.CurrentScore[1] = (int)time;
+                            Score.Score[(int)EndLevelScoreType.Time] = (int)time;
+                            Score.CurrentScore[(int)EndLevelScoreType.Time] = (int)time;
 
-                            Score.Score[3] = PrivatesHelper.Privates.Count * 50000;
-                            Score.CurrentScore[3] = PrivatesHelper.Privates.Count * 50000;
+                            Score.Score[(int)EndLevelScoreType.Private] = PrivatesHelper.Privates.Count * 50000;
+                            Score.CurrentScore[(int)EndLevelScoreType.Private] = PrivatesHelper.Privates.Count * 50000;
 
-                            Score.Score[2] = hatScore;
-                            Score.CurrentScore[2] = hatScore;
+                            Score.Score[(int)EndLevelScoreType.Hat] = hatScore;
+                            Score.CurrentScore[(int)EndLevelScoreType.Hat] = hatScore;
                         }
                     }
                 }
@@ -358,7 +358,7 @@ namespace Privates
                     string text = Score.GetScoreString(EndLevelScoreType.Main);
                     // The final text already includes all three bonuses, so the splat's end text
                     // matches the total after every bonus drains.
-                    string text2 = Score.GetScoreFinalString(EndLevelScoreType.Main, InGameScore.Instance.Score + Score.CurrentScore[3] + Score.CurrentScore[2] + Score.CurrentScore[1]);
+                    string text2 = Score.GetScoreFinalString(EndLevelScoreType.Main, InGameScore.Instance.Score + Score.CurrentScore[(int)EndLevelScoreType.Private] + Score.CurrentScore[(int)EndLevelScoreType.Hat] + Score.CurrentScore[(int)EndLevelScoreType.Time]);
                     Score.splatMain = new SplatText(IxvaZa.Assets.Manager.Instance.GetFont("MainMenuFont4"), text, text2, new Vector2(400, 100), 5.0f, 0.0f, false);
 
                     SplatRenderer.Instance.SplatTextList.Add(Score.splatMain);
@@ -368,7 +368,7 @@ namespace Privates
                 if (stage == "AddMainScore")
                 {
                     // Setting Score[0] starts the main count from 0 up to the in-game score.
-                    Score.Score[0] = InGameScore.Instance.Score;
+                    Score.Score[(int)EndLevelScoreType.Main] = InGameScore.Instance.Score;
                 }
 
                 if (stage == "SplatTimeBonusScore")
@@ -383,7 +383,7 @@ namespace Privates
                     // Freezes the splat layout before its value starts counting down to zero.
                     Score.splatTime.DoRecalc = false;
                     // Zeroing the target makes Update drain this bonus into Score[0].
-                    Score.Score[1] = 0;
+                    Score.Score[(int)EndLevelScoreType.Time] = 0;
                 }
 
                 if (stage == "SplatHatBonusScore")
@@ -397,7 +397,7 @@ namespace Privates
                 if (stage == "AddHatBonusScore")
                 {
                     Score.splatHat.DoRecalc = false;
-                    Score.Score[2] = 0;
+                    Score.Score[(int)EndLevelScoreType.Hat] = 0;
                 }
 
                 if (stage == "SplatPrivatesBonusScore")
@@ -410,7 +410,7 @@ namespace Privates
                 if (stage == "AddPrivatesBonusScore")
                 {
                     Score.splatPrivate.DoRecalc = false;
-                    Score.Score[3] = 0;
+                    Score.Score[(int)EndLevelScoreType.Private] = 0;
                 }
 
                 base.OnStageStart(stage);

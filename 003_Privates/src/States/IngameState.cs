@@ -724,9 +724,9 @@ namespace Privates.States
                     SetUpLevels.LevelUnlocked[3] = true;
                 }
 
-                if (EndLevelScore.Instance.Score[0] > SetUpLevels.HighScore[SetUpLevels.Level])
+                if (EndLevelScore.Instance.Score[(int)EndLevelScoreType.Main] > SetUpLevels.HighScore[SetUpLevels.Level])
                 {
-                    SetUpLevels.HighScore[SetUpLevels.Level] = EndLevelScore.Instance.Score[0];
+                    SetUpLevels.HighScore[SetUpLevels.Level] = EndLevelScore.Instance.Score[(int)EndLevelScoreType.Main];
                 }
 
                 SetUpLevels.SaveLevelData();
