@@ -1162,7 +1162,7 @@ namespace Privates
             // The model preview uses a 40-degree field of view. The game's 60-degree projection is
             // restored further down, so both projections have to be kept in step if either
             // changes.
-            Graphics.Camera.Instance.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(40f), ((float)Graphics.Manager.BackbufferWidth) / ((float)Graphics.Manager.BackbufferHeight), 1f, 10000f);
+            Graphics.Camera.Instance.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(40f), Graphics.Manager.BackbufferWidth / Graphics.Manager.BackbufferHeight, 1f, 10000f);
             // The guard on Selected keeps the indexer in range if the list has shrunk since the
             // model was built.
             if ((this.Spinny != null) && (this.EnemyOnScreenList.Count > this.Selected))
@@ -1222,7 +1222,7 @@ namespace Privates
                 graphicsDevice.RenderState.FillMode = FillMode.Solid;
                 this.SetSpecular(false);
             }
-            Graphics.Camera.Instance.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(60f), ((float)Graphics.Manager.BackbufferWidth) / ((float)Graphics.Manager.BackbufferHeight), 1f, 10000f);
+            Graphics.Camera.Instance.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(60f), Graphics.Manager.BackbufferWidth / Graphics.Manager.BackbufferHeight, 1f, 10000f);
             Graphics.Camera.Instance.View = view;
             // StartFrame runs again with the restored view and projection so that the main scene
             // in this frame does not use the preview camera.

@@ -238,7 +238,7 @@ namespace Privates.States
 
             PrivatesGame.Bloom.Visible = true;
 
-            IxvaZa.Graphics.Camera.Instance.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(60), (float)IxvaZa.Graphics.Manager.BackbufferWidth / IxvaZa.Graphics.Manager.BackbufferHeight, 1, 10000);
+            IxvaZa.Graphics.Camera.Instance.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(60), IxvaZa.Graphics.Manager.BackbufferWidth / IxvaZa.Graphics.Manager.BackbufferHeight, 1, 10000);
 
             return base.Exit(gameTime);
         }

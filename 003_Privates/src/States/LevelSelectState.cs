@@ -246,8 +246,8 @@ namespace Privates.States
             SplatRenderer.Instance.SplatTextList.Clear();
             Camera.Instance.Projection = Matrix.CreatePerspectiveFieldOfView(
                 MathHelper.ToRadians(60.0f), // 60 degree angle
-                (float)IxvaZa.Graphics.Manager.BackbufferWidth /
-                (float)IxvaZa.Graphics.Manager.BackbufferHeight,
+                IxvaZa.Graphics.Manager.BackbufferWidth /
+                IxvaZa.Graphics.Manager.BackbufferHeight,
                 1, 10000);
             return base.Exit(gameTime);
         }

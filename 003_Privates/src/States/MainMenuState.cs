@@ -221,8 +221,8 @@ namespace Privates.States
 
             // This restores a 60-degree field of view for gameplay, replacing the 50-degree one
             // set in Enter for the logo.
-            Camera.Instance.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(60), (float)IxvaZa.Graphics.Manager.BackbufferWidth /
-                (float)IxvaZa.Graphics.Manager.BackbufferHeight, 1.0f, 10000.0f);
+            Camera.Instance.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(60), IxvaZa.Graphics.Manager.BackbufferWidth /
+                IxvaZa.Graphics.Manager.BackbufferHeight, 1.0f, 10000.0f);
 
             return base.Exit(gameTime);
         }

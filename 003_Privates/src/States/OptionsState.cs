@@ -217,7 +217,7 @@ namespace Privates.States
 
             IxvaZa.Graphics.Camera.Instance.Projection = Microsoft.Xna.Framework.Matrix.CreatePerspectiveFieldOfView(
                     Microsoft.Xna.Framework.MathHelper.ToRadians( 60f ),
-                    (float)IxvaZa.Graphics.Manager.BackbufferWidth / (float)IxvaZa.Graphics.Manager.BackbufferHeight,
+                    IxvaZa.Graphics.Manager.BackbufferWidth / IxvaZa.Graphics.Manager.BackbufferHeight,
                     1.0f, 10000.0f );
 
             return base.Exit( gameTime );
