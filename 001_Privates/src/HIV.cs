@@ -808,27 +808,27 @@ namespace Privates
 
             if (vec.X > 0 && vec.Y > 0)
             {
-                TargetAngle = (float)MathHelper.TwoPi - TargetAngle;
-                TargetAngle += (float)MathHelper.PiOver2;
+                TargetAngle = MathHelper.TwoPi - TargetAngle;
+                TargetAngle += MathHelper.PiOver2;
             }
 
             if (vec.X > 0 && vec.Y < 0)
             {
-                TargetAngle = (float)MathHelper.TwoPi - TargetAngle;
-                TargetAngle -= (float)MathHelper.PiOver2;
-                TargetAngle -= (float)MathHelper.PiOver2;
+                TargetAngle = MathHelper.TwoPi - TargetAngle;
+                TargetAngle -= MathHelper.PiOver2;
+                TargetAngle -= MathHelper.PiOver2;
             }
 
             if (vec.X < 0 && vec.Y < 0)
             {
-                TargetAngle = (float)MathHelper.TwoPi - TargetAngle;
-                TargetAngle -= (float)MathHelper.PiOver2;
+                TargetAngle = MathHelper.TwoPi - TargetAngle;
+                TargetAngle -= MathHelper.PiOver2;
             }
 
             if (vec.X < 0 && vec.Y > 0)
             {
-                TargetAngle = (float)MathHelper.TwoPi - TargetAngle;
-                TargetAngle += (float)MathHelper.PiOver2;
+                TargetAngle = MathHelper.TwoPi - TargetAngle;
+                TargetAngle += MathHelper.PiOver2;
             }
         }
 
@@ -845,12 +845,12 @@ namespace Privates
 
         public override void FaceLeft()
         {
-            TargetAngle = (float)MathHelper.PiOver2;
+            TargetAngle = MathHelper.PiOver2;
         }
 
         public override void FaceRight()
         {
-            TargetAngle = -(float)MathHelper.PiOver2;
+            TargetAngle = -MathHelper.PiOver2;
         }
 
         public void DoCollide(BaseSoldier soldier)

@@ -831,9 +831,9 @@ namespace Privates
                 // The score popup is offset by up to ±0.5 on each axis so overlapping popups
                 // separate.
                 Vector2 Offset = new Vector2();
-                Offset.X = (float)rand.Next((int)100) / 100.0f;
+                Offset.X = (float)rand.Next(100) / 100.0f;
                 Offset.X -= 0.5f;
-                Offset.Y = (float)rand.Next((int)100) / 100.0f;
+                Offset.Y = (float)rand.Next(100) / 100.0f;
                 Offset.Y -= 0.5f;
 
                 InGameScore.Instance.AddScore(1500);

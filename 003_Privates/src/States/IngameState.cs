@@ -2049,11 +2049,11 @@ namespace Privates.States
                     float bottomLevel = 1.0f / 3f;
                     bottomLevel *= Game.OffscreenHeight;
 
-                    batch.Draw(IxvaZa.Assets.Manager.Instance.GetTexture("Background/BkgTile_CaveTop02"), new Rectangle((int)(Para - Game.OffscreenWidth), (int)0, Game.OffscreenWidth, (int)topLevel), new Color(1, 1, 1, endOpacity));
+                    batch.Draw(IxvaZa.Assets.Manager.Instance.GetTexture("Background/BkgTile_CaveTop02"), new Rectangle((int)(Para - Game.OffscreenWidth), 0, Game.OffscreenWidth, (int)topLevel), new Color(1, 1, 1, endOpacity));
 
                     batch.Draw(IxvaZa.Assets.Manager.Instance.GetTexture("Background/BkgTile_CaveTop02"), new Rectangle((int)(Para), 0, Game.OffscreenWidth, (int)topLevel), new Color(1, 1, 1, endOpacity));
 
-                    batch.Draw(IxvaZa.Assets.Manager.Instance.GetTexture("Background/BkgTile_CaveTop01"), new Rectangle((int)(Pos - Game.OffscreenWidth), (int)0, Game.OffscreenWidth, (int)bottomLevel), new Color(1, 1, 1, endOpacity));
+                    batch.Draw(IxvaZa.Assets.Manager.Instance.GetTexture("Background/BkgTile_CaveTop01"), new Rectangle((int)(Pos - Game.OffscreenWidth), 0, Game.OffscreenWidth, (int)bottomLevel), new Color(1, 1, 1, endOpacity));
 
                     batch.Draw(IxvaZa.Assets.Manager.Instance.GetTexture("Background/BkgTile_CaveTop01"), new Rectangle((int)Pos, 0, Game.OffscreenWidth, (int)bottomLevel), new Color(1, 1, 1, endOpacity));
                 }

@@ -53,7 +53,7 @@ namespace Privates.States
             BlurTimer.Start();
 
             //drawing offset
-            Vector2 off = new Vector2((int)(250.0f), (int)(80));
+            Vector2 off = new Vector2((int)(250.0f), 80);
             off.X *= IxvaZa.Graphics.Manager.ScreenWidth / 800.0f;
             off.Y *= IxvaZa.Graphics.Manager.ScreenHeight / 600.0f;
 
