@@ -1320,7 +1320,7 @@ namespace Privates.States
                 IxvaZa.Graphics.PrimitiveBatch3D.primitiveBatch.Begin(PrimitiveType.TriangleList, backDif2, null, backNor, fAlpha, true);
             }
 
-            Vector2 Start = new Vector2(((Captain.Get() as Captain).Position - new Vector2(350, 350)).X, ((Captain.Get() as Captain).Position - new Vector2(350, 350)).Y);
+            Vector2 Start = new Vector2((Captain.Get().Position - new Vector2(350, 350)).X, (Captain.Get().Position - new Vector2(350, 350)).Y);
             Start.X = (int)Start.X;
             Start.Y = (int)Start.Y;
             // Snaps the grid origin down to a multiple of the 20-unit tile step so the tiles stay
@@ -1480,7 +1480,7 @@ namespace Privates.States
                 IxvaZa.Map.Manager.Instance.DoBackground = true;
             }
 
-            Vector2 Start = new Vector2(((Captain.Get() as Captain).Position - new Vector2(350, 350)).X, ((Captain.Get() as Captain).Position - new Vector2(350, 350)).Y);
+            Vector2 Start = new Vector2((Captain.Get().Position - new Vector2(350, 350)).X, (Captain.Get().Position - new Vector2(350, 350)).Y);
             Start.X = (int)Start.X;
             Start.Y = (int)Start.Y;
             // Same snapping as the cell grid, but to the 160-unit step. For example, 500 becomes
