@@ -86,7 +86,7 @@ namespace Privates.AGXNodes
             switch (Character)
             {
                 case Character.Captain:
-                    Entity = (BaseGameEntity)PrivatesHelper.Captain;
+                    Entity = PrivatesHelper.Captain;
                     break;
                 case Character.FirstAlivePrivate:
                     ID = 0;
@@ -104,7 +104,7 @@ namespace Privates.AGXNodes
                 // anything.
                 if (ID >= PrivatesHelper.Privates.Count)
                     return;
-                Entity = (BaseGameEntity)PrivatesHelper.Privates[ID];
+                Entity = PrivatesHelper.Privates[ID];
                 if (Entity == null)
                     return;
              }
@@ -179,7 +179,7 @@ namespace Privates.AGXNodes
             switch (Character)
             {
                 case Character.Captain:
-                    Entity = (BaseGameEntity)PrivatesHelper.Captain;
+                    Entity = PrivatesHelper.Captain;
                     break;
                 case Character.FirstAlivePrivate:
                     ID = 0;
@@ -197,7 +197,7 @@ namespace Privates.AGXNodes
                 // cutscene.
                 if (ID >= PrivatesHelper.Privates.Count)
                     return new NodeActionData(NodeAction.Move);
-                Entity = (BaseGameEntity)PrivatesHelper.Privates[ID];
+                Entity = PrivatesHelper.Privates[ID];
                 if (Entity == null)
                     return new NodeActionData(NodeAction.Move);
             }
