@@ -642,62 +642,62 @@ namespace Privates
         public override void Serialize(System.IO.BinaryWriter stream)
         {
             base.Serialize(stream);
-            stream.Write((bool)this.AllowCutsceneAttack);
+            stream.Write(this.AllowCutsceneAttack);
             // A flag comes first so that a null path can be written. ReadStream then leaves
             // AttackPath as it already was.
             if (this.AttackPath != null)
             {
-                stream.Write((bool)true);
-                stream.Write((bool)AttackPath.MapGenerated);
+                stream.Write(true);
+                stream.Write(AttackPath.MapGenerated);
                 if (AttackPath.MapGenerated == true)
                 {
-                    stream.Write((string)AttackPath.Name);
+                    stream.Write(AttackPath.Name);
                 }
                 else
                 {
-                    stream.Write((int)AttackPath.PointCount);
+                    stream.Write(AttackPath.PointCount);
                     for (int i = 0; i < AttackPath.PointCount; i++)
                     {
                         var p = AttackPath.GetPoint(i);
-                        stream.Write((float)p.X);
-                        stream.Write((float)p.Y);
-                        stream.Write((float)p.Z);
+                        stream.Write(p.X);
+                        stream.Write(p.Y);
+                        stream.Write(p.Z);
                     }
-                    stream.Write((bool)AttackPath.Looped);
-                    stream.Write((float)AttackPath.Deviation);
-                    stream.Write((float)AttackPath.Accuracy);
+                    stream.Write(AttackPath.Looped);
+                    stream.Write(AttackPath.Deviation);
+                    stream.Write(AttackPath.Accuracy);
                 }
             }
             else
             {
-                stream.Write((bool)false);
+                stream.Write(false);
             }
-            stream.Write((float)this.AttackSpeedDelta);
-            stream.Write((float)this.AttackSpeedMod);
+            stream.Write(this.AttackSpeedDelta);
+            stream.Write(this.AttackSpeedMod);
             this.ColourAddClear.Serialize(stream);
-            stream.Write((float)this.CurrentAttackDelta);
-            stream.Write((bool)this.IgnorePathDepth);
-            stream.Write((bool)this.IsShootable);
-            stream.Write((float)this.SplinePoint.X);
-            stream.Write((float)this.SplinePoint.Y);
-            stream.Write((float)this.SplinePoint.Z);
+            stream.Write(this.CurrentAttackDelta);
+            stream.Write(this.IgnorePathDepth);
+            stream.Write(this.IsShootable);
+            stream.Write(this.SplinePoint.X);
+            stream.Write(this.SplinePoint.Y);
+            stream.Write(this.SplinePoint.Z);
             // A null or empty name is written as just a false flag.
             if (string.IsNullOrEmpty(this.Name) == true)
             {
-                stream.Write((bool)false);
+                stream.Write(false);
             }
             else
             {
-                stream.Write((bool)true);
-                stream.Write((string)this.Name);
+                stream.Write(true);
+                stream.Write(this.Name);
             }
-            stream.Write((float)this.PathSpeed);
-            stream.Write((float)this.Radius);
-            stream.Write((float)this.ScriptAngle);
-            stream.Write((float)this.SplineDeviation);
-            stream.Write((int)this.TrailIndex);
-            stream.Write((int)this.TrailIndexTotal);
-            stream.Write((bool)this.UseScriptAngle);
+            stream.Write(this.PathSpeed);
+            stream.Write(this.Radius);
+            stream.Write(this.ScriptAngle);
+            stream.Write(this.SplineDeviation);
+            stream.Write(this.TrailIndex);
+            stream.Write(this.TrailIndexTotal);
+            stream.Write(this.UseScriptAngle);
         }
     }
 }
