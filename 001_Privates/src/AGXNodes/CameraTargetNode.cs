@@ -13,9 +13,7 @@ namespace Privates.AGXNodes
 		{
 			get
 			{
-				string xml;
-				xml = base.Xml;
-				return xml;
+				return base.Xml;
 			}
 		}
 

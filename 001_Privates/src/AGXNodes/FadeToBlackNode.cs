@@ -28,9 +28,7 @@ namespace Privates.AGXNodes {
 
         public override string Xml {
             get {
-                string r = base.Xml;
-
-                return r;
+                return base.Xml;
             }
         }
 

@@ -33,8 +33,7 @@ namespace Privates.AGXNodes
         {
             get
             {
-                string s = base.Xml;
-                return s;
+                return base.Xml;
             }
         }
         public override NodeActionData Process()

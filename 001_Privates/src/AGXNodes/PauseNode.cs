@@ -28,8 +28,7 @@ namespace Privates.AGXNodes
         {
             get
             {
-                string xml = base.Xml;
-                return xml;
+                return base.Xml;
             }
         }
 

@@ -49,9 +49,7 @@ namespace Privates.AGXNodes
         {
             get
             {
-                string r = base.Xml;
-              
-                return r;
+                return base.Xml;
             }
         }
         public override void DoQuickRun()

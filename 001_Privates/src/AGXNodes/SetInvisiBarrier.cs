@@ -36,8 +36,7 @@ namespace Privates.AGXNodes
         {
             get
             {
-                String NodeString = base.Xml;
-                return NodeString;
+                return base.Xml;
             }
         }
 

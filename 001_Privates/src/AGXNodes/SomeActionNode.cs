@@ -29,8 +29,7 @@ namespace Privates.AGXNodes
         {
             get
             {
-                string str = base.Xml;
-                return str;
+                return base.Xml;
             }
 
         }

@@ -38,8 +38,7 @@ namespace Privates.AGXNodes
         {
             get
             {
-                string str = base.Xml;
-                return str;
+                return base.Xml;
             }
 
         }
