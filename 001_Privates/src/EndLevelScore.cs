@@ -111,12 +111,8 @@ namespace Privates
         /// Same labels as GetScoreString, but formats the given value instead of the live
         /// CurrentScore; used as the second, final text of a splat.
         /// </summary>
-        public string GetScoreFinalString(EndLevelScoreType type, int i)
+        public string GetScoreFinalString(EndLevelScoreType type, int score)
         {
-            int score = i;
-
-
-
             string scoreString = AddScoreCommas(score.ToString());
 
             int hat = 0;
