@@ -596,7 +596,7 @@ namespace Privates
             IxvaZa.Graphics.Manager.Instance.Batch3d.AddVertex(PrevL, Color.White, Normal, new Vector2(0, 0));    // top L
             IxvaZa.Graphics.Manager.Instance.Batch3d.AddVertex(PrevR, Color.White, Normal, new Vector2(0, 0)); // top R
             IxvaZa.Graphics.Manager.Instance.Batch3d.Alpha = 1;
-            // count is a twentieth of the step length. For a 19 unit beam, count = 0.475 and each
+            // count is a fortieth of the beam length. For a 19 unit beam, count = 0.475 and each
             // left step moves count*2 = 0.95 units, so 21 steps cover about 20 units.
             Vector3 Direction = From - To;
             float count = System.Math.Abs(Direction.Length() / 40);

@@ -668,7 +668,7 @@ namespace Privates
 
         void DoFallOver()
         {
-            // Stage stops at 6; the fifth knockdown (Stage 5) keeps the boss down for 5 s, and all
+            // Stage stops at 6; the sixth knockdown (Stage 5) keeps the boss down for 5 s, and all
             // other knockdowns for 3 s.
             if (Stage <= 5)
                 Stage++;

@@ -109,8 +109,8 @@ namespace Privates
 			if ( Camera.Instance.Mode == CameraMode.FreeCam )
 				return;
 
-			// A lice left anchored for more than 6 seconds is killed through the normal Shot path
-			// so that it gets the same death handling. IsShootable is set first, so that call
+			// A lice left off the ground for more than 6 seconds is killed through the normal Shot
+			// path so that it gets the same death handling. IsShootable is set first, so that call
 			// reaches the death handling.
 			if ( GroundAnchor.TimeSinceAnchored > 6000 && State != LiceState.Dying )
 			{

@@ -457,7 +457,7 @@ namespace Privates
 
             if (water != null && water.Active)
             {
-                // This keeps the camera from dropping more than 3 units below the water surface.
+                // This keeps the camera at least 3 units above the water surface.
                 Camera.Instance.MinY = water.myPosition.Y + 3;
 
                 // On level 3 the rise stops itself once the surface passes 76.5, and the zero

@@ -121,7 +121,7 @@ namespace Privates
 
         /// <summary>
         /// X difference is tripled and Y is offset by 8, so the aim point sits to the captain's
-        /// side and below. For example, dx 2 and dy 0 give (6, 8).
+        /// side and above. For example, dx 2 and dy 0 give (6, 8).
         /// </summary>
         public void Explore()
         {
@@ -226,7 +226,7 @@ namespace Privates
 
             if (State != SpermState.Dying && !LatchedOn)
             {
-                // While the enemy is above the captain's Y + 3, the timer is reset so a new state
+                // While the enemy is below the captain's Y + 3, the timer is reset so a new state
                 // is picked at once, every update.
                 if (Position.Y < Captain.Get().Position.Y + 3)
                 {

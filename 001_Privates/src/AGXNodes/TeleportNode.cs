@@ -120,9 +120,9 @@ namespace Privates.AGXNodes
                 entity.GroundAnchor.Anchored = false;
                 entity.Instance.Locked = false;
 
-                // Ten steps at one sixtieth of a second each, so the character settles at the new
-                // spot before the scene goes on. 1000000/60 ticks is about 1.67 ms of TimeSpan.
-                // GameTime keeps the integer tick count.
+                // Ten steps of 1000000/60 ticks each, about 1.67 ms of TimeSpan, so the character
+                // settles at the new spot before the scene goes on. GameTime keeps the integer
+                // tick count.
                 for (int i = 0; i < 10; ++i)
                     entity.Update(new GameTime(new TimeSpan(1000000 / 60), new TimeSpan(1000000 / 60), new TimeSpan(1000000 / 60), new TimeSpan(1000000 / 60)));
 
