@@ -1,8 +1,8 @@
 #!/usr/bin/env python3
-"""Writes the game's binary level data into 003_Privates/Content/:
+"""Writes the game's binary level data into Privates/Content/:
 
   TileDefs.zcd                       the ground and walls of each tile model
-                                     (format: comment at the top of 002_IxvaZa/src/Map/LevelSchemes.cs)
+                                     (format: comment at the top of IxvaZa/src/Map/LevelSchemes.cs)
   levels/Untitled Map.zcl ... 5.zcl  the five levels (format: IxvaZa.Map.Manager.Load)
 
 Both are .NET BinaryWriter data: little-endian ints and floats, bools as one byte, strings as a
@@ -15,11 +15,11 @@ import os
 import struct
 
 ROOT = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
-CONTENT = os.path.join(ROOT, "003_Privates", "Content")
+CONTENT = os.path.join(ROOT, "Privates", "Content")
 
 TILE = 40.0  # width of every floor tile
 
-# TriggerType.Entry, TriggerCount.Once, TriggerCommand.Run (002_IxvaZa/src/ObdaDex/Map/TriggerEnums.cs)
+# TriggerType.Entry, TriggerCount.Once, TriggerCommand.Run (IxvaZa/src/ObdaDex/Map/TriggerEnums.cs)
 ENTRY, ONCE, RUN = 0, 0, 0
 
 
