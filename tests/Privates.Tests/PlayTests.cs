@@ -74,6 +74,8 @@ namespace Privates.Tests
             int row = (int)(at.Y * 24 / IxvaZa.Graphics.Manager.BackbufferHeight) + 1;
             ConsoleInput.Feed("\u001b[<0;" + column + ";" + row + "M");
             Assert.True(RunUntil(game, () => egg.Life < life, 3), "gun " + captain.GunDir);
+            // The squad joins his fire, so the gun itself must point back at the egg.
+            Assert.True(captain.GunDir.X < 0, "gun " + captain.GunDir);
         }
 
         [Fact]
@@ -117,10 +119,15 @@ namespace Privates.Tests
         public void SpaceScansTheEnemiesOnScreenAndEachOneBrowsedIsUnlocked()
         {
             PrivatesGame game = StartPlay();
-            // The sperm that swims at the start goes to the middle of the screen, and the map's
-            // syphilis, further on, beside it.
+            // A sperm in the middle of the screen, added as the map's spawn points add them, and
+            // the map's syphilis, further on, beside it. The squad's blasters may have shot the
+            // sperm that swims at the start, and would shoot this one unless it lasts.
             Vector3 middle = Camera.Instance.Position;
-            IxvaZa.Map.Manager.Instance.ObjectList.OfType<Sperm>().First().Position = new ZcVector2(middle.X, middle.Y);
+            Sperm sperm = Sperm.Create();
+            sperm.Position = new ZcVector2(middle.X, middle.Y);
+            sperm.Life = 1000;
+            IxvaZa.Map.Manager.Instance.AddObject(sperm);
+            Run(game, 1);
             IxvaZa.Map.Manager.Instance.ObjectList.OfType<Syphillis>().First().Position = new ZcVector2(middle.X + 15, middle.Y);
 
             ConsoleInput.Feed(Space);
