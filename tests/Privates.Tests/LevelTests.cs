@@ -72,18 +72,27 @@ namespace Privates.Tests
             captain.Position = new ZcVector2(x, y);
         }
 
+        /// <summary>
+        /// After the intro, drops the captain into the HPV's arena and waits until the HPV can be
+        /// shot: it leaves its seat once the arena's script has the camera on it.
+        /// </summary>
+        HPV EnterTheHpvArena()
+        {
+            Assert.True(RunUntil(() => !Running("Intro"), 1500));
+
+            DropCaptainAt(1068, -312);
+            HPV hpv = SetUpLevels.HPV;
+            Assert.True(RunUntil(() => hpv.IsShootable, 1500));
+            return hpv;
+        }
+
         [Fact]
         public void TheFirstLevelEndsWhenItsHpvDies()
         {
             Enter("Untitled Map.zcl");
             Assert.Equal(0, SetUpLevels.Level);
             AssertTriggersHaveScripts();
-            Assert.True(RunUntil(() => !Running("Intro"), 1500));
-
-            DropCaptainAt(1068, -312);
-            HPV hpv = SetUpLevels.HPV;
-            // It leaves its seat once the arena's script has the camera on it.
-            Assert.True(RunUntil(() => hpv.IsShootable, 1500));
+            HPV hpv = EnterTheHpvArena();
             // The arena's script blends the action music in over two seconds; then it leads.
             Assert.True(RunUntil(() => AIDirector.Instance.From.Name == "Action", 900));
             while (!hpv.Killed)
@@ -105,11 +114,7 @@ namespace Privates.Tests
         public void TheHpvEndsTheDangerOfAShotItGivesUpForWantOfACell()
         {
             Enter("Untitled Map.zcl");
-            Assert.True(RunUntil(() => !Running("Intro"), 1500));
-
-            DropCaptainAt(1068, -312);
-            HPV hpv = SetUpLevels.HPV;
-            Assert.True(RunUntil(() => hpv.IsShootable, 1500));
+            HPV hpv = EnterTheHpvArena();
             SetUpLevels.floor.CellArray[11, 0].Cancerize();
             SetUpLevels.floor.CellArray[12, 0].Cancerize();
             // An infecting shot, then a sweep.
@@ -125,11 +130,7 @@ namespace Privates.Tests
         public void TheHpvKillsACaptainPennedAtItsArenasEndAndEnterRetriesFromItsCheckpoint()
         {
             Enter("Untitled Map.zcl");
-            Assert.True(RunUntil(() => !Running("Intro"), 1500));
-
-            DropCaptainAt(1068, -312);
-            HPV hpv = SetUpLevels.HPV;
-            Assert.True(RunUntil(() => hpv.IsShootable, 1500));
+            HPV hpv = EnterTheHpvArena();
             // Right to the arena's barrier, onto the last cell: the HPV's infecting shots can
             // only reach the last two, so its second one infects this cell at the latest, and a
             // cell it has infected hurts the captain standing on it.

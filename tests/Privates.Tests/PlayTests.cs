@@ -12,16 +12,17 @@ using Xunit;
 namespace Privates.Tests
 {
     /// <summary>
-    /// Play on the second map, once the intro cutscene and its script are over: the captain's
-    /// moves and weapons, the scanner, and the pause menu.
+    /// Play on the second map (the fifth where a lice egg or a lice is the target), once the
+    /// intro cutscene and its script are over: the captain's moves and weapons, the squad's
+    /// fire, the scanner, and the pause menu.
     /// </summary>
     public class PlayTests : Play
     {
         private const string Space = " ";
 
-        private static PrivatesGame StartPlay()
+        private static PrivatesGame StartPlay(string map = "Untitled Map 2.zcl")
         {
-            PrivatesGame game = StartOn("Untitled Map 2.zcl");
+            PrivatesGame game = StartOn(map);
             Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.StartsWith(":score") && AGXManager.Instance.RunningScripts.Count == 0, 20));
             return game;
         }
@@ -59,8 +60,7 @@ namespace Privates.Tests
         [Fact]
         public void TheMouseAimsTheGunAndItsShotsHurtTheEnemyItPointsAt()
         {
-            PrivatesGame game = StartOn("Untitled Map 5.zcl");
-            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.StartsWith(":score") && AGXManager.Instance.RunningScripts.Count == 0, 20));
+            PrivatesGame game = StartPlay("Untitled Map 5.zcl");
             Captain captain = Captain.Get();
             // A lice egg behind the captain; the blaster hurts it.
             Egg egg = IxvaZa.Map.Manager.Instance.ObjectList.OfType<Egg>().First();
@@ -81,8 +81,7 @@ namespace Privates.Tests
         [Fact]
         public void APrivatesBlasterHurtsTheEnemyWhileTheCaptainFiresElsewhere()
         {
-            PrivatesGame game = StartOn("Untitled Map 5.zcl");
-            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.StartsWith(":score") && AGXManager.Instance.RunningScripts.Count == 0, 20));
+            PrivatesGame game = StartPlay("Untitled Map 5.zcl");
             Captain captain = Captain.Get();
             // One lice egg, behind the captain, is left for the privates to shoot.
             Egg egg = IxvaZa.Map.Manager.Instance.ObjectList.OfType<Egg>().First();
@@ -100,8 +99,7 @@ namespace Privates.Tests
         [Fact]
         public void ALiceOffTheGroundForSixSecondsDiesAndFadesAway()
         {
-            PrivatesGame game = StartOn("Untitled Map 5.zcl");
-            Assert.True(RunUntil(game, () => ConsoleScreen.LastLine.StartsWith(":score") && AGXManager.Instance.RunningScripts.Count == 0, 20));
+            PrivatesGame game = StartPlay("Untitled Map 5.zcl");
             // A lice below the captain's floor, where it falls and never lands, out of the
             // squad's reach.
             Lice lice = Lice.Create();
