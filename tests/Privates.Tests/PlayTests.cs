@@ -1,9 +1,12 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using AGX;
+using IxvaZa.Entities;
 using IxvaZa.Graphics;
 using IxvaZa.Maths;
+using Privates.AGXNodes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -111,6 +114,41 @@ namespace Privates.Tests
             Assert.True(RunUntil(game, () => lice.Killed, 10), "state " + lice.State + " in the air " + lice.GroundAnchor.TimeSinceAnchored);
             Assert.Equal(LiceState.Dying, lice.State);
             Assert.True(RunUntil(game, () => !IxvaZa.Map.Manager.Instance.ObjectList.Contains(lice), 15));
+        }
+
+        /// <summary>
+        /// A spline spawn node of two waves, run as a level's script: once the second wave is
+        /// shot down, its kill script runs once and the node ends, with no third wave.
+        /// </summary>
+        [Fact]
+        public void ASplineSpawnNodesLastWaveKilledRunsItsKillScriptOnceAndEnds()
+        {
+            PrivatesGame game = StartPlay("Untitled Map 5.zcl");
+            SplineSpawnNode waves = new SplineSpawnNode(SpawnType.Sperm, 1, "Egg_spline", 2, 0.5f, "Waves_killed");
+            Script script = new Script();
+            script.NodeList.Add(waves);
+            AGXManager.Instance.AddScript("Waves", script);
+            Script killed = new Script();
+            killed.NodeList.Add(new AGX.Nodes.WaitNode(100));
+            AGXManager.Instance.AddScript("Waves_killed", killed);
+            ScriptTests.Listener listener = new ScriptTests.Listener();
+            AGXManager.Instance.TriggerListeners.Add(listener);
+            AGXManager.Instance.RunScript("Waves");
+
+            HashSet<BaseEntity> spawned = new HashSet<BaseEntity>();
+            for (int frame = 0; frame < 4 * 60; frame++)
+            {
+                game.Tick();
+                foreach (BaseGameEntity sperm in waves.Spawned)
+                {
+                    spawned.Add(sperm);
+                    while (!sperm.Killed)
+                        sperm.Shot(new Vector3(sperm.Position.X, sperm.Position.Y, 0), AmmoType.Bullet);
+                }
+            }
+            Assert.Equal(2, spawned.Count);
+            Assert.Equal(1, listener.Heard.Count(name => name == "Waves_killed"));
+            Assert.DoesNotContain(waves, AGXManager.Instance.PostProcessList);
         }
 
         [Fact]

@@ -102,7 +102,7 @@ namespace Privates.Tests
             Assert.Equal(NodeAction.Stay, none.Process().NodeAction);
         }
 
-        class Listener : ITriggerListener
+        internal class Listener : ITriggerListener
         {
             public List<string> Heard = new List<string>();
 

@@ -572,10 +572,7 @@ namespace Privates.AGXNodes
                         if (this.OnKill != null)
                             AGXManager.Instance.RunScript(this.OnKill);
 
-                        // Unlike the base node, a last wave without bDestroyOnEnd falls through
-                        // and restarts the timer and LeftToDo.
-                        if (this.bDestroyOnEnd)
-                            return true;
+                        return true;
                     }
                     this.TimeTillNextWave.Start();
                     this.Spawned.Clear();
