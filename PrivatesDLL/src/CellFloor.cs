@@ -253,8 +253,10 @@ namespace Privates
 
                         ground.Owner = CellArray[x, y];
 
-                        // Edges run right to left. The last segment's end point is compared with
-                        // another ground's first start point when they are linked below.
+                        // Each edge runs left to right (GroundSegment takes its end point first),
+                        // and they are added left to right. The last segment's end point is
+                        // compared with another ground's first start point when they are linked
+                        // below.
                         if (leftAvailable)
                         {
                             ground.AddSegment(new GroundSegment(
