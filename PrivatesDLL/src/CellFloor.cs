@@ -581,11 +581,13 @@ namespace Privates
                             c.Model.blend = 0f;
                         else
                             c.Model.blend = 1f;
-                        // Only the flag is loaded; ground is not rebuilt here, and neither
-                        // leftCount nor Lives is restored.
+                        // The tile shows as the flag says and the ground is rebuilt below;
+                        // neither leftCount nor Lives is restored.
                         c.Destroyed = stream.ReadBoolean();
+                        c.Model.Alpha = c.Destroyed ? 0 : 1;
                         c.CancerTurnTimer.ReadStream(stream);
                     }
+                CreateGroundList();
             }
         }
     }

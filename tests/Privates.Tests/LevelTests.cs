@@ -136,7 +136,16 @@ namespace Privates.Tests
             // cell it has infected hurts the captain standing on it.
             ConsoleInput.Feed(new string('d', 150));
             Captain before = Captain.Get();
-            Assert.True(RunUntil(() => before.DoneDeadMessage, 6000), "captain at " + before.Position.X + " with " + before.Health);
+            Assert.True(RunUntil(() => before.Dead, 6000), "captain at " + before.Position.X + " with " + before.Health);
+            // Before the death message stops the world, anti-viral fire breaks the infected cell.
+            Cell cell = SetUpLevels.floor.CellArray.Cast<Cell>().First(c => c.Cancerous);
+            for (int shot = 0; shot < 60 && !cell.Destroyed; shot++)
+            {
+                IxvaZa.Graphics.Manager.Instance.ParticleSystems[(int)IxvaZa.Graphics.Manager.ParticleTypes.Fire].AddParticle(new Vector3(cell.Centre.X, cell.Pos.Y + 1, 0), -Vector3.UnitY);
+                Run(1);
+            }
+            Assert.True(cell.Destroyed);
+            Assert.True(RunUntil(() => before.DoneDeadMessage, 600));
             Assert.True(before.Position.X > 1160);
 
             ConsoleInput.Reset();
@@ -144,6 +153,10 @@ namespace Privates.Tests
             Assert.True(RunUntil(() => Captain.Get() != before, 30));
             Run(10);
             Assert.False(Captain.Get().Dead);
+            // The cell stands again as it was saved: seen, and walked on.
+            Assert.False(cell.Destroyed);
+            Assert.Equal(1, cell.Model.Alpha);
+            Assert.Contains(SetUpLevels.floor.GroundList, ground => ground.Owner == cell);
             Assert.InRange(Captain.Get().Position.X, 1066, 1070);
             Assert.NotSame(hpv, SetUpLevels.HPV);
             Assert.True(RunUntil(() => SetUpLevels.HPV.IsShootable, 1500));
