@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 using IxvaZa.Control;
 using IxvaZa.UI;
 using IxvaZa.Utility;
@@ -11,7 +12,8 @@ namespace Privates.Tests
 {
     /// <summary>
     /// SuperMenu as the screens use it: items added after the font, Update once a frame, input
-    /// from control systems 0 and 1, and the shared timer advanced by TimerManager.
+    /// from control systems 0 and 1, and the shared timer advanced by TimerManager. Also the
+    /// screen elements that UI animations create and move.
     /// </summary>
     public class MenuTests
     {
@@ -117,6 +119,41 @@ namespace Privates.Tests
             Press(menu, ControlSystemButtons.Right);
             Assert.Equal(1, menu.SelectedIndex);
             Assert.Equal(0, volume.SelectedOption);
+        }
+
+        private static void UIFrame(int milliseconds)
+        {
+            TimeSpan step = TimeSpan.FromMilliseconds(milliseconds);
+            TimerManager.Instance.Update(new GameTime(step, step, step, step));
+            ScreenUIManager.Update(new GameTime(step, step, step, step));
+        }
+
+        /// <summary>
+        /// A child element on screen stands at its parent's position plus its own; a move starts
+        /// from there, with the parent's position counted once, and ends at its target.
+        /// </summary>
+        [Fact]
+        public void AMovedChildElementStartsWhereItStands()
+        {
+            ScreenUIManager.SetTexture("Blank", new ContentManager(null).Load<Texture2D>("Blank"));
+            XmlDocument document = new XmlDocument();
+            document.LoadXml("<Anim>"
+                + "<Node><Action>CreateItem</Action><Element>Panel</Element><Texture>#Blank</Texture><X>100</X><Y>50</Y></Node>"
+                + "<Node><Action>CreateItem</Action><Element>Label</Element><Texture>#Blank</Texture><Parent>Panel</Parent><X>10</X><Y>5</Y></Node>"
+                + "<Node><Action>HoldFor</Action><Duration>0</Duration></Node>"
+                + "<Node><Action>MoveTo</Action><Element>Label</Element><X>30</X><Y>5</Y><Duration>1</Duration></Node>"
+                + "</Anim>");
+            UIAnim anim = new UIAnim();
+            anim.Load(document.DocumentElement);
+            anim.Playing = true;
+            ScreenUIManager.ToAddAnimList.Add(anim);
+
+            UIFrame(16);
+            UIFrame(16);
+            UIFrame(0);
+            Assert.Equal(new Vector2(110, 55), ScreenUIManager.ElementMap["Label"].CurrentPos);
+            UIFrame(1000);
+            Assert.Equal(new Vector2(130, 55), ScreenUIManager.ElementMap["Label"].CurrentPos);
         }
     }
 }

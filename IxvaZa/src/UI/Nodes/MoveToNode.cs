@@ -32,14 +32,16 @@ namespace IxvaZa.UI.Nodes
 
         /// <summary>
         /// Position is an absolute target. Start comes from CurrentPos so an interrupted move
-        /// carries on from there. An X or Y missing from the XML stays 0, which moves the element
-        /// to that edge.
+        /// carries on from there; the parent's position, which Update adds to CurrentPos, is taken
+        /// off first. An X or Y missing from the XML stays 0, which moves the element to that edge.
         /// </summary>
         public override void PerformAction()
         {
             var Name = ParseNodeName(NodeName);
             ScreenUIManager.ElementMap[Name].StartPos.X = ScreenUIManager.ElementMap[Name].CurrentPos.X;
             ScreenUIManager.ElementMap[Name].StartPos.Y = ScreenUIManager.ElementMap[Name].CurrentPos.Y;
+            if (ScreenUIManager.ElementMap[Name].Parent != null)
+                ScreenUIManager.ElementMap[Name].StartPos -= ScreenUIManager.ElementMap[Name].Parent.CurrentPos;
             ScreenUIManager.ElementMap[Name].EndPos.X = Position.X;
             ScreenUIManager.ElementMap[Name].EndPos.Y = Position.Y;
             ScreenUIManager.ElementMap[Name].Duration = Duration;
