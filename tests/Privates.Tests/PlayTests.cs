@@ -15,9 +15,9 @@ using Xunit;
 namespace Privates.Tests
 {
     /// <summary>
-    /// Play on the second map (the fifth where a lice egg or a lice is the target), once the
-    /// intro cutscene and its script are over: the captain's moves and weapons, the squad's
-    /// fire, the scanner, and the pause menu.
+    /// Play on the second map (the fifth where a lice egg, a lice or its spline is needed), once
+    /// the intro cutscene and its script are over: the captain's moves and weapons, the squad's
+    /// fire, waves spawned along a spline, the scanner, and the pause menu.
     /// </summary>
     public class PlayTests : Play
     {
